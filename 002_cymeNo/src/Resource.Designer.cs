@@ -1,0 +1,9 @@
+namespace cymeNo
+{
+	public partial class Resource : _Microsoft.Android.Resource.Designer.ResourceConstant
+	{
+		public Resource()
+		{
+		}
+	}
+}
