@@ -2,18 +2,18 @@ using Microsoft.Maui.Devices;
 
 namespace myTuner.Controls;
 
-public partial class TunerOctaveView : ContentView
+public partial class TunerClockView : ContentView
 {
-    TunerOctaveViewLandscape landscapeView;
-    TunerOctaveViewPortrait portraitView;
+    TunerClockViewLandscape landscapeView;
+    TunerClockViewPortrait portraitView;
 
-    public TunerOctaveView()
+    public TunerClockView()
 	{
 		InitializeComponent();
 
         //在程序一开始就创建两个View，而不是点击按钮时再创建，这是避免出现卡顿的关键
-        landscapeView = new TunerOctaveViewLandscape();
-        portraitView = new TunerOctaveViewPortrait();
+        landscapeView = new TunerClockViewLandscape();
+        portraitView = new TunerClockViewPortrait();
 
         // Subscribed for the object's whole life; the handler is never removed.
         DeviceDisplay.MainDisplayInfoChanged += DeviceDisplay_MainDisplayInfoChanged;
