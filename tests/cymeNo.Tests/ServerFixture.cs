@@ -1,0 +1,22 @@
+using CymenoServer;
+
+namespace cymeNo.Tests;
+
+/// <summary>
+/// Hosts the server stand-in in the test process, on CYMENO_PORT (default 5080), for every test in the
+/// "Server" collection; the FTP server is started beside it by .ci/run (stubs/Server/ftp.sh).
+/// </summary>
+public sealed class ServerFixture : IAsyncLifetime
+{
+    public StandInServer Server { get; private set; }
+
+    public async Task InitializeAsync()
+    {
+        Server = await StandInServer.StartAsync();
+    }
+
+    public Task DisposeAsync() => Task.CompletedTask;
+}
+
+[CollectionDefinition("Server")]
+public class ServerCollection : ICollectionFixture<ServerFixture> { }
