@@ -1,9 +1,7 @@
 using CommunityToolkit.Maui.Storage;
-using Java.Util.Logging;
 using Microsoft.Maui.Storage;
-using cymeNo.DataServices;
+using Microsoft.Maui.Controls.Internals;
 using cymeNo.Models;
-using cymeNo.SubViews;
 using cymeNo.ViewModels;
 using System;
 using System.Buffers;
@@ -16,8 +14,6 @@ namespace cymeNo.Views;
 
 public partial class ClassesPage : ContentPage
 {
-    ClassesViewModel classesVM;
-
     Border borderJoinClass;
     Label labJoinClass;
     ImageButton imgBtnAddClass;
@@ -40,203 +36,6 @@ public partial class ClassesPage : ContentPage
     ActivityIndicator actInd;
     Image imgPreview;
     TapGestureRecognizer imgPreviewTapGes;
-
-
-    public ClassesPage()
-    {
-        InitializeComponent();
-
-        // Every handler below dereferences classesVM, so BindingContext must already be a
-        // ClassesViewModel here; otherwise the cast yields null.
-        classesVM = BindingContext as ClassesViewModel;
-    }
-
-    //添加班级
-    
-    private void imgBtnAddClass_Clicked(object sender, EventArgs e)
-    {
-        // The second argument selects the popup's mode: 0 is used for adding a class, and 1 for
-        // deleting one.
-        Core.MyPopupPage addClassPage = new ClassOptionPopupPage(classesVM, 0);
-        App.Current.MainPage.ShowPopupAsync(addClassPage);
-    }
-
-    //删除班级
-    
-    private void imgBtnDeleteClass_Clicked(object sender, EventArgs e)
-    {
-        // Deleting needs a target, so the popup opens only while a class is selected in cvClasses.
-        if (classesVM.selectedClassItem != null)
-        {
-            Core.MyPopupPage addClassPage = new ClassOptionPopupPage(classesVM, 1);
-            App.Current.MainPage.ShowPopupAsync(addClassPage);
-
-        }
-        else
-        {
-            MainService.ShowToast("请先选择班级");
-        }
-
-
-    }
-
-    //分享班级
-    
-    private void imgBtnShareClass_Clicked(object sender, EventArgs e)
-    {
-        Core.MyPopupPage addClassPage = new ClassPopupPage(classesVM);
-        App.Current.MainPage.ShowPopupAsync(addClassPage);
-    }
-
-    //加入班级
-    
-    private void imgBtnJoinClass_Clicked(object sender, EventArgs e)
-    {
-
-        // A user with pending review info gets the review popup; everyone else is asked for a
-        // class password.
-        if (classesVM.userReviewInfo == null)
-        {
-            Core.MyPopupPage joinClassPassWordPage = new JoinClassPasswordPage(classesVM);
-            App.Current.MainPage.ShowPopupAsync(joinClassPassWordPage);
-        }
-        else
-        {
-            Core.MyPopupPage joinClassPassReviewPage = new JoinClassReviewPage(classesVM);
-            App.Current.MainPage.ShowPopupAsync(joinClassPassReviewPage);
-        }
-
-    }
-
-    
-    private void imgBtnUserClasses_Clicked(object sender, EventArgs e)
-    {
-        Core.MyPopupPage joinClassPassWordPage = new UserClassPopupPage(classesVM);
-        App.Current.MainPage.ShowPopupAsync(joinClassPassWordPage);
-    }
-
-
-
-
-    private void imgBtnReviewJoinClass_Clicked(object sender, EventArgs e)
-    {
-        Core.MyPopupPage joinClassPassReviewPage = new JoinClassReviewPage(classesVM);
-        App.Current.MainPage.ShowPopupAsync(joinClassPassReviewPage);
-    }
-
-    private void imgBtnChart_Clicked(object sender, EventArgs e)
-    {
-        // With no classmates or no selected classmate, the chart falls back to a one-person list
-        // built from the logged-in user's own profile.
-        if (classesVM.classUserItems.Count == 0 || classesVM.selectedClassUserItem == null)
-        {
-            // Without a user ObjectId there is no profile to chart, so the user is asked to
-            // register first.
-            if (!string.IsNullOrEmpty(classesVM.cymeNoUserService.userInfo.ObjectId))
-            {
-                // This list starts empty, so the placeholder branch below runs and builds the
-                // single self entry.
-                List<UserData> monthUserItems = new List<UserData>();
-
-
-                if (monthUserItems.Count == 0)
-                {
-                    UserData userData = new UserData(classesVM.cymeNoUserService.userInfo.ObjectId, classesVM.getUserName());
-                    userData.BodyHeight = classesVM.cymeNoUserService.userInfo.Height;
-                    userData.BodyWeight = classesVM.cymeNoUserService.userInfo.Weight;
-                    userData.Correct = 0;
-                    userData.Error = 0;
-                    // Height is truncated to an int before the level lookup, so 175.9 is passed as
-                    // 175.
-                    userData.Level = getLevel((int)userData.BodyHeight);
-                    userData.MonthBestCorrectCount = 0;
-                    userData.Spent = 0;
-                    userData.TotalCount = 0;
-                    userData.selfIntro = "我在积极寻找同学";
-
-                    userData.isSelf = true;
-
-                    // This uses the current culture's default date format, so the stored text
-                    // varies by device locale.
-                    userData.UpdatedAt = classesVM.currentDateTime.ToString();
-
-                    userData.photoUrl = "drawable/nophoto.png";
-                    userData.trainAge = 0;
-
-                    monthUserItems.Add(userData);
-
-                }
-                else
-                {
-                    monthUserItems[0].isSelf = true;
-                }
-
-
-                ChartPage chartPage = new ChartPage(monthUserItems, 0);
-                App.Current.MainPage.Navigation.PushAsync(chartPage);
-            }
-            else
-            {
-                MainService.ShowToast("请先注册登录");
-            }
-        }
-        else
-        {
-            // The chart receives every class member plus the selected member's correctCount as its
-            // second argument.
-            ChartPage chartPage = new ChartPage(classesVM.classUserItems.ToList(), classesVM.selectedClassUserItem.correctCount);
-
-
-            App.Current.MainPage.Navigation.PushAsync(chartPage);
-        }
-
-    }
-
-    public void imgBtnClassTeacherVideos_Clicked(System.Object sender, System.EventArgs e)
-    {
-
-    }
-
-    public void imgBtnClassUserVideos_Clicked(System.Object sender, System.EventArgs e)
-    {
-        Core.MyPopupPage classUserVideoPopupPage = new ClassUserVideoPopupPage(classesVM);
-        App.Current.MainPage.ShowPopupAsync(classUserVideoPopupPage);
-    }
-
-    public void imgBtnClassUsers_Clicked(System.Object sender, System.EventArgs e)
-    {
-        Core.MyPopupPage classUserPopupPage = new ClassUserPopupPage(classesVM);
-        App.Current.MainPage.ShowPopupAsync(classUserPopupPage);
-    }
-
-
-
-
-
-    private void imgBtnClassMissions_Clicked(System.Object sender, System.EventArgs e)
-    {
-        Core.MyPopupPage popupPage = new ClassMissionPopupPage(classesVM);
-        App.Current.MainPage.ShowPopupAsync(popupPage);
-    }
-
-    
-
-    
-    private void listViewMission_ItemSelected(System.Object sender, Microsoft.Maui.Controls.SelectedItemChangedEventArgs e)
-    {
-        // Clearing the selection through the TwoWay binding raises ItemSelected with index -1, so
-        // that case must not open a popup.
-        if(e.SelectedItemIndex != -1)
-        {
-            var mission = e.SelectedItem as ClassMission;
-            Core.MyPopupPage popupPage = new ClassMissionPopupPage(classesVM,mission.missionName,mission.missionVideoId);
-
-            App.Current.MainPage.ShowPopupAsync(popupPage);
-        }
-
-
-        
-    }
 
     /// <summary>
     /// The root rows are a fixed 130 for classes, then members and missions in a 2:1 split of the
@@ -369,7 +168,7 @@ public partial class ClassesPage : ContentPage
             ItemsLayout = new GridItemsLayout(2, ItemsLayoutOrientation.Vertical),
             SelectionMode = SelectionMode.Single,
             VerticalOptions = LayoutOptions.Fill,
-            ItemTemplate = new DataTemplate(LoadClassItemTemplate)
+            ItemTemplate = LoadClassItemTemplate()
         };
         Grid.SetRow(cvClasses, 1);
         cvClasses.SetBinding(SelectableItemsView.SelectedItemProperty, new Binding("selectedClassItem"));
@@ -478,6 +277,10 @@ public partial class ClassesPage : ContentPage
         imgPreview.GestureRecognizers.Add(imgPreviewTapGes);
         rootGrid.Children.Add(imgPreview);
 
+        INameScope nameScope = new NameScope();
+        NameScope.SetNameScope(this, nameScope);
+        nameScope.RegisterName("cvClasses", cvClasses);
+        nameScope.RegisterName("listViewMission", listViewMission);
         Content = rootGrid;
     }
 }

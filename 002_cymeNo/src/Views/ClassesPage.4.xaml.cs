@@ -9,7 +9,7 @@ public partial class ClassesPage : ContentPage
 {
 
 
-    DataTemplate LoadDataTemplate()
+    DataTemplate LoadClassItemTemplate()
     {
         // This factory runs for every row, so each row gets its own controls and its own
         // subscribed handler.

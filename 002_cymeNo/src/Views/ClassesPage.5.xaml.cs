@@ -8,7 +8,6 @@ using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Controls.Shapes;
 using cymeNo.Services;
 using cymeNo.Models;
-using cymeNo.Utils;
 using System.Text.Json;
 using Colors = Microsoft.Maui.Graphics.Colors;
 using LayoutOptions = Microsoft.Maui.Controls.LayoutOptions;
@@ -23,7 +22,7 @@ public partial class ClassesPage : ContentPage
     /// Builds one list entry per call, so every student gets its own controls, bindings and name
     /// scope. All bindings resolve against the entry's BindingContext.
     /// </summary>
-    public object LoadDataTemplate()
+    public object LoadClassUserItemTemplate()
     {
         Grid grid = new Grid();
         grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });

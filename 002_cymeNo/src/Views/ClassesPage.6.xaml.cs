@@ -6,8 +6,11 @@ namespace cymeNo.Views;
 
 public partial class ClassesPage : ContentPage
 {
+    object LoadClassMissionItemTemplate() => new cj { _scope0 = NameScope.GetNameScope(this) }.LoadDataTemplate();
+
     private sealed partial class cj
     {
+        internal INameScope _scope205, _scope193, _scope185, _scope162, _scope17, _scope0;
         internal object LoadDataTemplate()
         {
             object listViewMission = FindListViewMission();

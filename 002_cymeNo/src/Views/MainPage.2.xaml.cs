@@ -156,7 +156,7 @@ namespace cymeNo.Views
             await Shell.Current.GoToAsync("createMissionPage", true, parameters);
         }
 
-        private void imgPreviewTapGes_Tapped(object sender, TappedEventArgs e)
+        private void imageTapGes_Tapped(object sender, TappedEventArgs e)
         {
             Image sourceImg = sender as Image;
             if (sourceImg != null)
@@ -169,7 +169,7 @@ namespace cymeNo.Views
 
         }
 
-        private void imageTapGes_Tapped(object sender, TappedEventArgs e)
+        private void imgPreviewTapGes_Tapped(object sender, TappedEventArgs e)
         {
             imgPreview.Scale = 1;
             imgPreview.ScaleTo(0, 200);

@@ -12,6 +12,7 @@ namespace cymeNo.Views
   {
     private sealed partial class dg
     {
+      internal NameScope _scope243, _scope235, _scope214, _scope35, _scope4, _scope0;
       /// <summary>
       /// Builds a new row for each item; every control here binds against that item's
       /// BindingContext unless a binding names another source.
@@ -115,7 +116,7 @@ namespace cymeNo.Views
         // Takes the first scope, in this order, that knows "listViewUserMissions". If none does,
         // the result is null.
         object listViewUserMissions = new NameScope[6] { _scope243, _scope235, _scope214, _scope35, _scope4, _scope0 }
-          .Select(scope => ((INameScope) scope).FindByName("listViewUserMissions"))
+          .Select(scope => ((INameScope) scope)?.FindByName("listViewUserMissions"))
           .FirstOrDefault(element => element != null);
 
         ImageButton detailButton = new ImageButton()

@@ -9,6 +9,7 @@ public partial class MainPage : ContentPage
 {
 	private sealed partial class dh
 	{
+		internal INameScope _scope305, _scope294, _scope255, _scope250, _scope4, _scope0;
 		internal object LoadDataTemplate()
 		{
 			var classNameLabel = new Label { Padding = new Thickness(5, 0, 0, 0) };
