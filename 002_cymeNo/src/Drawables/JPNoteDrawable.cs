@@ -14,11 +14,11 @@ class JPNoteDrawable : IDrawable
 {
     private Note note;
     private Color color;
-    private Font font;
+    private Microsoft.Maui.Graphics.Font font;
     private float fontsize;
     private string key;
 
-    public JPNoteDrawable(Note n,Color c, Font f, float fs,string k)
+    public JPNoteDrawable(Note n,Color c, Microsoft.Maui.Graphics.Font f, float fs,string k)
     {
         note = n;
         color = c;

@@ -19,8 +19,6 @@ using Microsoft.Maui.Controls.Shapes;
 using cymeNo.Models;
 using Microsoft.Maui.Layouts;
 using System.Collections.Concurrent;
-using AlohaKit.Animations;
-using CommunityToolkit.Maui;
 using Rect = Microsoft.Maui.Graphics.Rect;
 namespace cymeNo.ViewModels
 {

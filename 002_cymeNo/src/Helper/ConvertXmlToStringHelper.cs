@@ -1,0 +1,9 @@
+namespace cymeNo.Helper
+{
+    /// <summary>
+    /// Named by a using static in JPScoreViewModel; nothing of it is used there.
+    /// </summary>
+    public static class ConvertXmlToStringHelper
+    {
+    }
+}
