@@ -2,8 +2,6 @@ using Android.App;
 using Android.Content.PM;
 
 namespace cymeNo;
-using Android.Webkit;
-using Java.Interop;
 using Android.OS;
 
 /// <summary>
