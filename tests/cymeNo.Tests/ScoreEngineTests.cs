@@ -152,3 +152,7 @@ public class ScoreEngineTests
         Assert.All(events, e => { Assert.Equal(-1, e.PitchFrequence); Assert.True(e.VolumeDB < 50); });
     }
 }
+
+/// <summary>CYMENO_MIC_WAV is one setting for the whole process: tests that set it run apart from all others.</summary>
+[CollectionDefinition("Microphone", DisableParallelization = true)]
+public class MicrophoneCollection { }
