@@ -1,4 +1,3 @@
-using cymeNo.Constants;
 using cymeNo.Models;
 using System;
 using System.Collections.Generic;
