@@ -3,6 +3,7 @@ using MediaStream;
 
 namespace cymeNo.Tests;
 
+[Collection("Microphone")]
 public class MediaStreamTests
 {
     [Fact]
@@ -28,8 +29,10 @@ public class MediaStreamTests
         sound.Init(8000, 16, 1, 100);
         sound.SoundDataDetected += (s, e) =>
         {
+            // Only the first five: a chunk raised after StopWaveIn may carry AudioRecord's error code as its length.
             lock (chunks)
             {
+                if (chunks.Count == 5) return;
                 chunks.Add(e.Data[..e.Length]);
                 if (chunks.Count == 5) five.Set();
             }
@@ -38,11 +41,10 @@ public class MediaStreamTests
         Assert.True(five.Wait(TimeSpan.FromSeconds(10)));
         sound.StopWaveIn();
         sound.Dispose();
+        Environment.SetEnvironmentVariable("CYMENO_MIC_WAV", null);
+        File.Delete(wav);
 
-        lock (chunks)
-        {
-            Assert.All(chunks, c => Assert.Equal(1600, c.Length));
-            Assert.Equal(pcm, chunks.Take(5).SelectMany(c => c).ToArray());
-        }
+        Assert.All(chunks, c => Assert.Equal(1600, c.Length));
+        Assert.Equal(pcm, chunks.SelectMany(c => c).ToArray());
     }
 }
