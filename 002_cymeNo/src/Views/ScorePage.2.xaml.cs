@@ -8,13 +8,9 @@ using AlohaKit.Animations;
 using AlohaKit.Animations.Base;
 using AlohaKit.Animations.Types;
 using CommunityToolkit.Maui.Core;
-using cymeNo.Views.Mission;
 
 namespace cymeNo.Views;
 
-[QueryProperty(nameof(ScoreItem), nameof(ScoreItem))]
-[QueryProperty(nameof(MissionItem), nameof(MissionItem))]
-[QueryProperty(nameof(UserVideoItem), nameof(UserVideoItem))]
 public partial class ScorePage : ContentPage
 {
     /// <summary>

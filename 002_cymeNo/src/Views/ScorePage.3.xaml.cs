@@ -4,8 +4,6 @@ using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Layouts;
 using cymeNo.Helper;
 using cymeNo.ViewModels;
-using cymeNo.Views.Core;
-using Permission = cymeNo.Helper.Permission;
 
 namespace cymeNo.Views;
 
@@ -424,8 +422,7 @@ public partial class ScorePage
                 }
             }
 
-            // The measures can be tapped again only while the video is hidden. The remove call at
-            // the end of this method still runs afterwards on both paths.
+            // The measures can be tapped again only while the video is hidden.
             AddMeasureTapGestureRecognizers(jpView.measureList);
         }
         else
@@ -435,6 +432,7 @@ public partial class ScorePage
             await mediaElement.ScaleTo(1, 300);
             mediaElement.Play();
             gridVideoControl.IsVisible = true;
+            RemoveMeasureTapGestureRecognizers(jpView.measureList);
 
             if (isStartMeasurePractise || isStartScorePractise)
             {
@@ -488,8 +486,6 @@ public partial class ScorePage
                 }
             }
         }
-
-        RemoveMeasureTapGestureRecognizers(jpView.measureList);
     }
 
     private void imgBtnVideo_Pressed(object sender, EventArgs e)

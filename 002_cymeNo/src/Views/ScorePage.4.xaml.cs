@@ -1,6 +1,5 @@
 using AlohaKit.Models;
 using CommunityToolkit.Maui.Views;
-using cymeNo.GraphicsDrawable;
 using cymeNo.Helper;
 using cymeNo.Models;
 using cymeNo.Platforms.Android;

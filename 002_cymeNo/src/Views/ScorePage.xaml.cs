@@ -33,7 +33,6 @@ using PitchDSP;
 
 using Plugin.Maui.Audio;
 
-using cymeNo.Resources.Language;
 
 namespace cymeNo.Views;
 
