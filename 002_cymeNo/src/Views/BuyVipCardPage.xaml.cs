@@ -177,7 +177,11 @@ public partial class BuyVipCardPage : ContentPage
     }
     private void BuyVipCardPage_Loaded(object sender, EventArgs e)
     {
+#if ANDROID
         var activity = Microsoft.Maui.ApplicationModel.Platform.CurrentActivity;        
+#else
+        object activity = null; // no Android activity in this build
+#endif
         wxAPI = WXAPIFactory.CreateWXAPI(activity, WeChatAppId, true);
         wxAPI.RegisterApp(WeChatAppId);
     }

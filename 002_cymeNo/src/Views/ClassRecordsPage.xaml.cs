@@ -1,7 +1,6 @@
 using AlohaKit.Animations;
 using AlohaKit.Controls;
 using Microsoft.Maui.Controls;
-using cymeNo.DTO;
 using cymeNo.Helper;
 using cymeNo.Models;
 using cymeNo.ViewModels;

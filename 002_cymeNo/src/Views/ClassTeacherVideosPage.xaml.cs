@@ -1,4 +1,3 @@
-using cymeNo.Method;
 using cymeNo.Models;
 using cymeNo.ViewModels;
 

@@ -79,7 +79,7 @@ public partial class ModifyUserPage : ContentPage
     async Task<string> CompressPhoto(FileResult result)
     {
         Stream stream = await result.OpenReadAsync();
-        IImage image;
+        Microsoft.Maui.Graphics.IImage image;
         string ext = Path.GetExtension(result.FullPath);
         string filename = Guid.NewGuid().ToString() + ext;
         string path = Path.Combine(FileSystem.Current.CacheDirectory, filename);

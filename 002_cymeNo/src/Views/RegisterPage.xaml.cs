@@ -2,7 +2,6 @@ using System.Security.Cryptography;
 using AlohaKit.Animations;
 using CommunityToolkit.Maui.Views;
 using cymeNo.Helper;
-using cymeNo.Lib.DB;
 using cymeNo.Models;
 using cymeNo.Services;
 using cymeNo.ViewModels;
@@ -247,14 +246,14 @@ public partial class RegisterPage : ContentPage
     private async Task<string> CompressPhoto(FileResult result)
     {
         Stream stream = await result.OpenReadAsync();
-        IImage? image;
+        Microsoft.Maui.Graphics.IImage? image;
         string extension = System.IO.Path.GetExtension(result!.FullPath);
         string filename = Guid.NewGuid().ToString() + extension;
         string filePath = System.IO.Path.Combine(FileSystem.Current.CacheDirectory, filename);
         image = Microsoft.Maui.Graphics.Platform.PlatformImage.FromStream(stream);
         if (image != null)
         {
-            IImage newImg = image.Resize(200, 200, ResizeMode.Fit);
+            Microsoft.Maui.Graphics.IImage newImg = image.Resize(200, 200, ResizeMode.Fit);
             using (MemoryStream memoryStream = new MemoryStream())
             {
                 newImg.Save(memoryStream);

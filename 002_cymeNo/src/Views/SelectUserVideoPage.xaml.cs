@@ -1,5 +1,4 @@
 using cymeNo.Models;
-using cymeNo.Tools;
 using cymeNo.ViewModels;
 using System.Numerics;
 

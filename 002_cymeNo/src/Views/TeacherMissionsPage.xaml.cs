@@ -118,7 +118,7 @@ public partial class TeacherMissionsPage : ContentPage
             "确认","取消");
         if (isOk)
         {
-            bool ok= await mainViewModel.missionService.CloseMission(mainViewModel.SelectedTeacherMission);
+            bool ok= await mainViewModel.missionService.CloseMission(mainViewModel.SelectedTeacherMission) != null;
             mainViewModel.TeacherMissions.Remove(mainViewModel.SelectedTeacherMission);
         }
     }

@@ -1,7 +1,6 @@
 using Java.Lang;
 
 using cymeNo.Helper;
-using cymeNo.Language;
 
 using MediaStream;
 

@@ -1,5 +1,4 @@
 using cymeNo.Models;
-using cymeNo.NetService.Parent;
 using cymeNo.ViewModels;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
