@@ -12,6 +12,7 @@ public sealed class ServerFixture : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
+        Android.App.AndroidHost.Start();
         Server = await StandInServer.StartAsync();
     }
 
