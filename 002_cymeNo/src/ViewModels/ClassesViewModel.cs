@@ -3,7 +3,6 @@ using AlohaKit.Controls;
 using CommunityToolkit.Maui.Core.Extensions;
 using CommunityToolkit.Maui.Views;
 using cymeNo.Models;
-using cymeNo.Pages;
 using cymeNo.Services;
 using cymeNo.ViewModels;
 using System;
@@ -367,11 +366,11 @@ namespace cymeNo.ViewModels
                     // counts for the same index are added up. This is rebuilt for each pupil by
                     // scanning all records.
                     Dictionary<int, int> DicDoneNotes = new Dictionary<int, int>();
-                    foreach (RecordItem record in records)
+                    foreach (RecordItem record3 in records)
                     {
-                        if (record.UserId == user1.Id && record.NoteDone != null && record.NoteDone != "")
+                        if (record3.UserId == user1.Id && record3.NoteDone != null && record3.NoteDone != "")
                         {
-                            foreach (string notedone in record.NoteDone.Split('|'))
+                            foreach (string notedone in record3.NoteDone.Split('|'))
                             {
                                 if (notedone != "")
                                 {

@@ -7,7 +7,6 @@ using Microsoft.Maui.Graphics;
 using System.Threading.Tasks;
 using Microsoft.Maui.Media;
 using AlohaKit.Animations;
-using Java.Nio.Channels;
 using Camera.MAUI;
 
 using MusicXmlSchema;
