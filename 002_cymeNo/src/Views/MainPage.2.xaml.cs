@@ -7,12 +7,6 @@ using cymeNo.ViewModels;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using AlohaKit.Controls;
-#if IOS
-using UIKit;
-#elif ANDROID
-using Android.Systems;
-using Android.Content.PM;
-#endif
 
 namespace cymeNo.Views
 {
