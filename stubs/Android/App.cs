@@ -16,6 +16,14 @@ namespace Android.Content.PM
         Orientation = 0x80, ScreenLayout = 0x100, UiMode = 0x200, ScreenSize = 0x400,
         SmallestScreenSize = 0x800, Density = 0x1000,
     }
+
+    public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
+}
+
+namespace Android.Content
+{
+    /// <summary>What an activity is started with.</summary>
+    public class Intent : Java.Lang.Object { }
 }
 
 namespace Android.App
@@ -25,6 +33,14 @@ namespace Android.App
     {
         protected virtual void OnCreate(Android.OS.Bundle savedInstanceState) { }
 
+        protected virtual void OnNewIntent(Android.Content.Intent intent) => Intent = intent;
+
+        /// <summary>The intent the activity was started with.</summary>
+        public Android.Content.Intent Intent { get; set; } = new Android.Content.Intent();
+
+        /// <summary>Closes the activity's screen.</summary>
+        public void Finish() { }
+
         internal void PerformCreate(Android.OS.Bundle savedInstanceState) => OnCreate(savedInstanceState);
     }
 
@@ -33,6 +49,9 @@ namespace Android.App
     public sealed class ActivityAttribute : Attribute
     {
         public string Theme { get; set; }
+        public string Name { get; set; }
+        public bool Exported { get; set; }
+        public Android.Content.PM.LaunchMode LaunchMode { get; set; }
         public bool MainLauncher { get; set; }
         public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
         public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
