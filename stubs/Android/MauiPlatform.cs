@@ -30,7 +30,50 @@ namespace Microsoft.Maui
             var mauiApp = CreateMauiApp();
             Services = mauiApp.Services;
             Application = Services.GetRequiredService<IApplication>();
-            Application.Handler = new HostHandler(new MauiContext(Services));
+            Application.Handler = new HostHandler(WithMainThreadAnimations(new MauiContext(Services)));
+        }
+
+        /// <summary>As on Android, animations are stepped on the main thread (MAUI's own ticker on plain net10.0 fires on pool threads).</summary>
+        internal static MauiContext WithMainThreadAnimations(MauiContext context)
+        {
+            typeof(MauiContext).GetMethod("AddSpecific", BindingFlags.Instance | BindingFlags.NonPublic).MakeGenericMethod(typeof(Animations.IAnimationManager))
+                .Invoke(context, new object[] { new Animations.AnimationManager(new MainThreadTicker()) });
+            return context;
+        }
+    }
+
+    /// <summary>The display's frame clock: while running it calls Fire on the main thread, MaxFps times a second.</summary>
+    sealed class MainThreadTicker : Animations.ITicker
+    {
+        Timer timer;
+        int pending;
+
+        public bool IsRunning => timer != null;
+        public bool SystemEnabled => true;
+        public int MaxFps { get; set; } = 60;
+        public Action Fire { get; set; }
+
+        public void Start()
+        {
+            if (timer != null)
+                return;
+            timer = new Timer(_ =>
+            {
+                if (Interlocked.Exchange(ref pending, 1) == 1)
+                    return;
+                ApplicationModel.MainThread.BeginInvokeOnMainThread(() =>
+                {
+                    pending = 0;
+                    if (timer != null)
+                        Fire?.Invoke();
+                });
+            }, null, 0, 1000 / MaxFps);
+        }
+
+        public void Stop()
+        {
+            timer?.Dispose();
+            timer = null;
         }
     }
 
@@ -43,7 +86,7 @@ namespace Microsoft.Maui
         {
             base.OnCreate(savedInstanceState);
             var application = IPlatformApplication.Current.Application;
-            var context = new MauiContext(IPlatformApplication.Current.Services);
+            var context = MauiApplication.WithMainThreadAnimations(new MauiContext(IPlatformApplication.Current.Services));
             Window = application.CreateWindow(new ActivationState(context));
             Window.Handler = new HostHandler(context);
             Window.Created();
