@@ -1,3 +1,4 @@
+using cymeNo.Helper;
 using cymeNo.Models;
 using cymeNo.ViewModels;
 using System.Numerics;
@@ -30,6 +31,8 @@ public partial class SelectUserVideoPage : ContentPage
     public SelectUserVideoPage(UserViewModel u)
     {
         InitializeComponent();
+        // The demo video is on the app's file server, wherever the settings point it.
+        mediaElement.Source = FtpConstant.FileUrl + "/video/pipa.mp4";
         userViewModel = u;
         viewModel = new UserVideoViewModel();
         BindingContext = viewModel;
