@@ -1,5 +1,8 @@
 using CymenoServer;
 
+// The tests share one app process: its data folder, its settings and its main thread.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace cymeNo.Tests;
 
 /// <summary>

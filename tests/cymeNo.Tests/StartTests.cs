@@ -9,7 +9,17 @@ namespace cymeNo.Tests;
 [Collection("Server")]
 public class StartTests
 {
-    static readonly Lazy<Window> started = new(() => AndroidHost.Launch(() => new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer)));
+    static readonly Lazy<Window> started = new(() =>
+    {
+        // A first start: no agreement accepted yet on this device (other tests share the app's data folder).
+        AndroidHost.Start();
+        using (var db = new SQLite.SQLiteConnection(Data.SqliteConstants.DatabasePath))
+        {
+            db.CreateTable<Models.Agreement>();
+            db.DeleteAll<Models.Agreement>();
+        }
+        return AndroidHost.Launch(() => new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer));
+    });
 
     public StartTests(ServerFixture server) { }
 
