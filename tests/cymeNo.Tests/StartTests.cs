@@ -18,36 +18,45 @@ public class StartTests
             db.CreateTable<Models.Agreement>();
             db.DeleteAll<Models.Agreement>();
         }
-        return AndroidHost.Launch(() => new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer));
+        var window = AndroidHost.Launch(() => new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer));
+        firstModal = OnMain(async () =>
+        {
+            for (int i = 0; i < 50 && window.Navigation.ModalStack.Count == 0; i++)
+                await Task.Delay(100);
+            return window.Navigation.ModalStack.FirstOrDefault();
+        }).GetAwaiter().GetResult();
+        return window;
     });
+    static Page firstModal;
+
+    /// <summary>The app's window, started once for all tests (the first start shows the agreement popup, kept in firstModal).</summary>
+    internal static Window Started => started.Value;
 
     public StartTests(ServerFixture server) { }
 
-    static async Task<T> OnMain<T>(Func<Task<T>> work) => await MainThread.InvokeOnMainThreadAsync(work);
+    internal static async Task<T> OnMain<T>(Func<Task<T>> work) => await MainThread.InvokeOnMainThreadAsync(work);
 
     [Fact]
     public async Task Start_ShowsTheFourTabsTheHomePageAndTheAgreementPopup()
     {
-        var window = started.Value;
-        var (tabs, page, modals) = await OnMain(async () =>
+        var window = Started;
+        var (tabs, page) = await OnMain(() =>
         {
-            for (int i = 0; i < 50 && window.Navigation.ModalStack.Count == 0; i++)
-                await Task.Delay(100);
             var shell = (AppShell)window.Page;
             var tabs = shell.Items.SelectMany(item => item.Items).Select(tab => tab.Title).ToList();
-            return (tabs, ((IShellContentController)shell.CurrentItem.CurrentItem.CurrentItem).Page, window.Navigation.ModalStack.ToList());
+            return Task.FromResult((tabs, ((IShellContentController)shell.Items[0].Items[0].Items[0]).Page));
         });
 
         Assert.Equal(new[] { "首页", "琴谱", "班级", "我的" }, tabs);
         Assert.IsType<Views.MainPage>(page);
         // The agreement popup is open over the home page, with its 同意 / 不同意 buttons.
-        Assert.Contains(modals, modal => ((IVisualTreeElement)modal).GetVisualTreeDescendants().OfType<Button>().Any(b => b.Text == "同意"));
+        Assert.Contains(((IVisualTreeElement)firstModal).GetVisualTreeDescendants().OfType<Button>(), b => b.Text == "同意");
     }
 
     [Fact]
     public async Task EveryRegisteredRoute_OpensItsPage()
     {
-        var window = started.Value;
+        var window = Started;
         // Most pages are reached signed in (SettingPage leads to modifyUserPage, and so on).
         var user = await ServiceTests.Register(true, "赵老师");
         var userViewModel = MauiApplication.Current.Services.GetRequiredService<ViewModels.UserViewModel>();
