@@ -40,6 +40,18 @@ namespace Android.App
             }
         }
 
+        /// <summary>The button the user taps on the next alert: accept (true) or cancel (false). Untold, alerts are cancelled.</summary>
+        public static void TapOnNextAlert(bool accept) => DeviceDialogs.NextTaps.Enqueue(accept);
+
+        /// <summary>Takes the alerts shown so far ("title: message"), oldest first.</summary>
+        public static List<string> TakeAlerts()
+        {
+            var shown = new List<string>();
+            while (DeviceDialogs.Shown.TryDequeue(out string alert))
+                shown.Add(alert);
+            return shown;
+        }
+
         /// <summary>Calls the internal SetCurrent/SetDefault of an Essentials class with the device's implementation.</summary>
         static void SetEssential(Type essential, object implementation)
         {
