@@ -48,7 +48,8 @@ public class Popup : Element
 
         page = new PopupPage(this) { BackgroundColor = Color.FromRgba(0, 0, 0, 0.4), Content = grid };
         if (BindingContext != null) page.BindingContext = BindingContext;
-        navigation = owner.Navigation;
+        // On the window, as a dialog is: not a Shell navigation, so the page below gets no NavigatedTo when it closes.
+        navigation = owner.Window?.Navigation ?? owner.Navigation;
         pushing = navigation.PushModalAsync(page, false);
         await pushing;
         return await result.Task;
