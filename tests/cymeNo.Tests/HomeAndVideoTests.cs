@@ -1,0 +1,201 @@
+using Android.App;
+using cymeNo.Models;
+using cymeNo.Services;
+using cymeNo.ViewModels;
+using cymeNo.Views;
+
+namespace cymeNo.Tests;
+
+/// <summary>
+/// The home tab (agreement popup, a student's practice and missions, a teacher's requests and missions,
+/// creating and ending missions) and the video pages (my videos, upload, delete, save, review, comment, pick),
+/// driven through the started app as a user drives them.
+/// </summary>
+[Collection("Server")]
+public class HomeAndVideoTests
+{
+    public HomeAndVideoTests(ServerFixture server)
+    {
+        _ = StartTests.Started;
+        // The user agreed at the first start (the agreement test starts over without it).
+        using var db = new SQLite.SQLiteConnection(Data.SqliteConstants.DatabasePath);
+        if (db.Table<Agreement>().Count() == 0)
+            db.Insert(new Agreement { Id = Guid.NewGuid().ToString(), UserAgreement = true, PrivateAgreement = true });
+    }
+
+    static Window Window => StartTests.Started;
+    static AppShell Shell => (AppShell)Window.Page;
+    static Task<T> OnMain<T>(Func<T> work) => StartTests.OnMain(() => Task.FromResult(work()));
+    static Task Do(Func<Task> work) => StartTests.OnMain(async () => { await work(); return 0; });
+
+    static async Task Until(Func<Task<bool>> done)
+    {
+        for (int i = 0; i < 100; i++)
+        {
+            if (await done()) return;
+            await Task.Delay(50);
+        }
+        Assert.Fail("not reached in 5 s");
+    }
+
+    /// <summary>Waits for what the page shows (read on the main thread).</summary>
+    static Task Until(Func<bool> done) => Until(() => OnMain(done));
+
+    /// <summary>Closes what other tests left open and goes to a tab.</summary>
+    static Task GoTo(string route) => Do(async () =>
+    {
+        while (Window.Navigation.ModalStack.Count > 0)
+            await Window.Navigation.PopModalAsync(false);
+        await Shell.GoToAsync(route, false);
+    });
+
+    static Page Current => Shell.CurrentPage;
+    static Page Modal => Window.Navigation.ModalStack.LastOrDefault();
+    static T Named<T>(Element page, string name) where T : class => (T)page.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(page);
+    static IEnumerable<T> All<T>(Element root) => ((IVisualTreeElement)root).GetVisualTreeDescendants().OfType<T>();
+
+    /// <summary>Signs in on LoginPage, as 我的 → 登录 does.</summary>
+    static async Task SignIn(User user)
+    {
+        await GoTo("//MyPage");
+        await Do(() => Shell.GoToAsync("loginPage", false));
+        await OnMain(() =>
+        {
+            var login = (LoginPage)Current;
+            login.FindByName<Entry>("entryUserName").Text = user.PhoneNumber;
+            login.FindByName<Entry>("entryPsw").Text = user.Password;
+            All<Button>(login).Single(b => b.Text == "登录").SendClicked();
+            return 0;
+        });
+        await Until(() => Current is not LoginPage);
+        await GoTo("//MainPage");
+    }
+
+    /// <summary>A user registered on the server, with VIP for vipDays more days.</summary>
+    static async Task<User> NewUser(bool isTeacher, string name, int vipDays = 30)
+    {
+        var user = new User { PhoneNumber = "139" + Random.Shared.Next(10000000, 99999999), Password = "pw123456", Name = name, Sex = "", ImageUrl = "", IsTeacher = isTeacher, RegisterTime = DateTime.Now.AddDays(-60), VipTime = DateTime.Now.AddDays(vipDays) };
+        Assert.Equal("注册成功", await new UserViewModel().Register(user));
+        return user;
+    }
+
+    /// <summary>The row the list shows for its index-th item (as the platform realises it).</summary>
+    static Cell Row(ListView list, int index) => ((ITemplatedItemsView<Cell>)list).TemplatedItems[index];
+
+    /// <summary>The view a CollectionView's template makes for an item.</summary>
+    static View Row(CollectionView cv, object item)
+    {
+        var view = (View)cv.ItemTemplate.CreateContent();
+        view.BindingContext = item;
+        return view;
+    }
+
+    /// <summary>A tap on a view: each of its tap recognizers fires (command and Tapped).</summary>
+    static void Tap(View view)
+    {
+        foreach (var g in view.GestureRecognizers.OfType<TapGestureRecognizer>())
+            typeof(TapGestureRecognizer).GetMethod("SendTapped", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.Invoke(g, new object[] { view, null });
+    }
+
+    static MainPage Home => (MainPage)((IShellContentController)Shell.Items[0].Items[0].Items[0]).Page;
+
+    [Fact]
+    public async Task AgreementPopup_NotAgreedComesBack_AgreedIsSavedAndStaysAway()
+    {
+        // A first start on this device: no agreement saved (the page keeps what it has seen only in memory).
+        using (var db = new SQLite.SQLiteConnection(Data.SqliteConstants.DatabasePath))
+            db.DeleteAll<Agreement>();
+        await OnMain(() => { typeof(MainPage).GetField("Agreemented", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.SetValue(Home, false); return 0; });
+
+        // Each time the user comes back to the home tab, the popup shows until it is agreed to.
+        async Task<Page> ComeHome()
+        {
+            await GoTo("//ClassesPage");
+            await Do(() => Shell.GoToAsync("//MainPage", false));
+            for (int i = 0; i < 20 && await OnMain(() => Modal) == null; i++) await Task.Delay(50);
+            return await OnMain(() => Modal);
+        }
+        async Task Tap(Page popup, string text)
+        {
+            await OnMain(() => { All<Button>(popup).Single(b => b.Text == text).SendClicked(); return 0; });
+            await Until(() => Modal == null);
+        }
+
+        await Tap(await ComeHome(), "不同意");
+        Assert.Empty(await new Data.SqliteDatabase().GetAgreementItemAsync());
+
+        await Tap(await ComeHome(), "同意");
+        await Until(async () => (await new Data.SqliteDatabase().GetAgreementItemAsync()).Count > 0);
+        var saved = Assert.Single(await new Data.SqliteDatabase().GetAgreementItemAsync());
+        Assert.True(saved.UserAgreement && saved.PrivateAgreement);
+
+        Assert.Null(await ComeHome());
+    }
+
+    [Fact]
+    public async Task Student_SeesTodaysPractice_AndTheChartByWeekMonthAndYear()
+    {
+        var student = await NewUser(false, "小芳");
+        var record = new RecordItem { UserId = student.Id, ScoreId = "score-twinkle", StartTime = DateTime.Now.AddMinutes(-12), EndTime = DateTime.Now, SpendSec = 720, SpendMin = 12, Scores = 1, Measures = 8, Notes = 30, Suspends = 4 };
+        new RecordItemService().SaveDataAsync(record);
+        await Until(async () => await new RecordItemService().GetUserRecordById(record.Id) != null);
+
+        await SignIn(student);
+        var home = await OnMain(() => Home);
+        await Until(() => All<Label>(home).Any(l => l.Text == "今日练琴12分钟"));
+        Assert.True(await OnMain(() => All<Label>(home).Any(l => l.Text == "停顿4次") && home.FindByName<Grid>("gridUser").IsVisible));
+        var bars = await OnMain(() => home.FindByName<AlohaKit.Controls.BarChart>("barChart"));
+        string[] week = { "星期日", "星期一", "星期二", "星期三", "星期四", "星期五", "星期六" };
+        Assert.Equal(12, bars.Entries.Single(e => e.Label == week[(int)DateTime.Today.DayOfWeek]).Value);
+
+        // 月: the bars are the weeks of this month; 年: the months.
+        async Task Press(string border) => await OnMain(() => { Tap(home.FindByName<Border>(border)); return 0; });
+        await Press("borderMonth");
+        int weekOfMonth = (DateTime.Today.Day - 1 + (int)new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).DayOfWeek) / 7;
+        await Until(() => bars.Entries.Count >= 4 && bars.Entries[0].Label == "第一周");
+        Assert.Equal(12, bars.Entries[weekOfMonth].Value);
+        await Press("borderYear");
+        await Until(() => bars.Entries.Count == 12);
+        Assert.Equal(12, bars.Entries[DateTime.Today.Month - 1].Value);
+
+        // 练琴时间 shows the bar chart in place of the growth curve.
+        await OnMain(() => { home.FindByName<AlohaKit.Controls.SegmentedControl>("segTab").SelectedIndex = 1; return 0; });
+        Assert.True(await OnMain(() => bars.IsVisible && !home.FindByName<View>("multiChart").IsVisible));
+        await OnMain(() => { home.FindByName<AlohaKit.Controls.SegmentedControl>("segTab").SelectedIndex = 0; return 0; });
+    }
+
+    [Fact]
+    public async Task Student_TapsAPendingMission_ScorePageOpensWithIt_AndItsDetailPopupTellsIt()
+    {
+        var (_, student, _, mission) = await ServiceTests.ClassWithMission();
+        await SignIn(student);
+        var list = await OnMain(() => Home.FindByName<ListView>("listViewUserMissions"));
+        await Until(() => list.IsVisible && (list.ItemsSource as IEnumerable<Mission>)?.Any(m => m.Id == mission.Id) == true);
+
+        // The row's detail icon opens the 任务详情 popup.
+        await OnMain(() => { All<ImageButton>(((ViewCell)Row(list, 0)).View).Single().SendClicked(); return 0; });
+        await Until(() => Modal != null);
+        var texts = await OnMain(() => All<Label>(Modal).Select(l => l.Text).ToList());
+        Assert.Contains("任务详情", texts);
+        Assert.Contains("《小星星》  ♪100", texts);
+        Assert.Contains("李老师 [二班]", texts);
+        Assert.Contains("整谱练习2遍", texts);
+        Assert.Contains("跟奏练习", texts);
+
+        // Tapping the row opens the score page on the mission.
+        await GoTo("//MainPage");
+        await OnMain(() => { list.NotifyRowTapped(0, null); return 0; });
+        await Until(() => Current is ScorePage);
+        Assert.Equal(mission.Id, await OnMain(() => ((ScorePage)Current).MissionItem.Id));
+        await GoTo("//MainPage");
+    }
+
+    [Fact]
+    public async Task StudentWithoutVip_GetsTheTipInPlaceOfTheMissions()
+    {
+        var student = await NewUser(false, "小军", vipDays: -3);
+        await SignIn(student);
+        await Until(() => Home.FindByName<Label>("labMissionTip").IsVisible);
+        Assert.False(await OnMain(() => Home.FindByName<ListView>("listViewUserMissions").IsVisible));
+    }
+}
