@@ -198,4 +198,143 @@ public class HomeAndVideoTests
         await Until(() => Home.FindByName<Label>("labMissionTip").IsVisible);
         Assert.False(await OnMain(() => Home.FindByName<ListView>("listViewUserMissions").IsVisible));
     }
+
+    /// <summary>A student's practice video of the mission, uploaded (server row and files) as J51 does it.</summary>
+    static async Task<UserVideo> MissionVideo(User student, Mission mission)
+    {
+        var record = new RecordItem { UserId = student.Id, ScoreId = mission.ScoreId, MissionId = mission.Id, StartTime = DateTime.Now.AddMinutes(-5), EndTime = DateTime.Now, SpendSec = 300, SpendMin = 5, Notes = 20, Suspends = 2, Measures = 2, MeasureDone = "0:1", NoteSuspend = "0:0:2" };
+        new RecordItemService().SaveDataAsync(record);
+        await Until(async () => await new RecordItemService().GetUserRecordById(record.Id) != null);
+        var video = await LocalVideo(student, mission.ScoreId, mission.Name, "twinkle.musicxml", record.Id);
+        await new UserVideoViewModel().UploadVideo(video);
+        Assert.True(video.IsUpload);
+        return video;
+    }
+
+    /// <summary>A video the score page recorded and kept on the phone: its files in the app's folder and its SQLite row.</summary>
+    static async Task<UserVideo> LocalVideo(User user, string scoreId, string scoreName, string scoreFile, string recordId = "")
+    {
+        string name = Guid.NewGuid().ToString("N");
+        File.Copy(Path.Combine(CymenoServer.StandInServer.ProjectDir(), "files", "video", "pipa.mp4"), Path.Combine(FileSystem.Current.AppDataDirectory, name + ".mp4"));
+        File.WriteAllBytes(Path.Combine(FileSystem.Current.AppDataDirectory, name + ".jpg"), new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+        var video = new UserVideo
+        {
+            Id = Guid.NewGuid().ToString(), UserId = user.Id, ScoreId = scoreId, ScoreName = scoreName, ScoreFileName = scoreFile, Tempo = 90, RecordItemId = recordId,
+            VideoUrl = name + ".mp4", VideoSnapUrl = name + ".jpg", RecordTime = DateTime.Now.AddSeconds(-30), EndTime = DateTime.Now,
+        };
+        video.VideoLength = new FileInfo(video.FullVideoUrl).Length;
+        await new Data.SqliteDatabase().SaveUserVideoAsync(video);
+        return video;
+    }
+
+    [Fact]
+    public async Task Teacher_ApprovesOneJoinRequestAndRejectsAnother_OnTheHomePage()
+    {
+        var teacher = await NewUser(true, "周老师");
+        var classItem = await new ClassService().CreateClass(new ClassItem { Name = "三班", Description = "", CreateTime = DateTime.Now, TeacherId = teacher.Id, TeacherName = teacher.Name, TeacherImageUrl = "" });
+        var (a, b) = (await NewUser(false, "小甲"), await NewUser(false, "小乙"));
+        foreach (var s in new[] { a, b })
+            await new JoinClassService().JoinClass(new JoinClassItem { UserId = s.Id, ClassId = classItem.Id, TeacherId = teacher.Id, TeacherName = teacher.Name, TeacherImageUrl = "", ClassName = classItem.Name, JoinTime = DateTime.Now, ReviewStatus = "等待审核" });
+
+        await SignIn(teacher);
+        var home = await OnMain(() => Home);
+        var list = await OnMain(() => home.FindByName<ListView>("listViewJoinClass"));
+        await Until(() => home.FindByName<Grid>("gridTeacher").IsVisible && (list.ItemsSource as IList<JoinClassItem>)?.Count == 2);
+        // 同意/拒绝 wait for a request to be picked.
+        Assert.False(await OnMain(() => home.FindByName<Button>("btnAgree").IsEnabled || home.FindByName<Button>("btnReject").IsEnabled));
+
+        async Task Review(User student, string button)
+        {
+            await OnMain(() =>
+            {
+                list.NotifyRowTapped(((IList<JoinClassItem>)list.ItemsSource).ToList().FindIndex(j => j.UserId == student.Id), null);
+                Assert.True(home.FindByName<Button>(button).IsEnabled);
+                home.FindByName<Button>(button).SendClicked();
+                return 0;
+            });
+            await Until(() => ((IList<JoinClassItem>)list.ItemsSource).All(j => j.UserId != student.Id));
+        }
+        await Review(a, "btnAgree");
+        await Review(b, "btnReject");
+
+        Assert.Equal(a.Id, Assert.Single(await new UserService().GetClassUser(classItem.Id)).Id);
+        var reviewed = await new JoinClassService().GetJoinClassesByTeacher(new JoinClassItem { TeacherId = teacher.Id });
+        Assert.Equal("拒绝", reviewed.Single(j => j.UserId == b.Id).ReviewStatus);
+    }
+
+    [Fact]
+    public async Task Teacher_SelectsAMission_SeesItsVideos_AndOpensOneFromTheMissionVideosPage()
+    {
+        var (teacher, student, _, mission) = await ServiceTests.ClassWithMission();
+        var video = await MissionVideo(student, mission);
+
+        await SignIn(teacher);
+        var home = await OnMain(() => Home);
+        var missions = await OnMain(() => home.FindByName<ListView>("listViewTeacherMissions"));
+        await Until(() => (missions.ItemsSource as IList<Mission>)?.Count == 1);
+        await OnMain(() => { missions.NotifyRowTapped(0, null); return 0; });
+        var tiles = await OnMain(() => home.FindByName<CollectionView>("cvVideos"));
+        await Until(() => (tiles.ItemsSource as IList<UserVideo>)?.SingleOrDefault()?.Id == video.Id);
+
+        // The expand icon opens 任务视频 with the same videos; a tile opens the review page.
+        await OnMain(() => { ((IButtonController)home.FindByName<ImageButton>("imgBtnMissionUsersVideos")).SendClicked(); return 0; });
+        await Until(() => Current is UsersVideosPage);
+        var page = await OnMain(() => Current);
+        Assert.Equal("任务视频", await OnMain(() => page.Title));
+        var shown = await OnMain(() => Assert.Single((IList<UserVideo>)page.FindByName<CollectionView>("cvVideos").ItemsSource));
+        await OnMain(() => { Tap(All<View>(Row(page.FindByName<CollectionView>("cvVideos"), shown)).First(v => v.GestureRecognizers.Count > 0)); return 0; });
+        await Until(() => Current is UserVideoReviewPage);
+        Assert.Equal(video.Id, await OnMain(() => ((UserVideoReviewPage)Current).UserVideoItem.Id));
+        await GoTo("//MainPage");
+    }
+
+    [Fact]
+    public async Task Teacher_EndsAMissionEarly_OnlyAfterPickingItAndConfirming()
+    {
+        var (teacher, _, _, mission) = await ServiceTests.ClassWithMission();
+        await SignIn(teacher);
+        var home = await OnMain(() => Home);
+        var missions = await OnMain(() => home.FindByName<ListView>("listViewTeacherMissions"));
+        await Until(() => (missions.ItemsSource as IList<Mission>)?.Count == 1);
+        var close = await OnMain(() => (IButtonController)home.FindByName<ImageButton>("imgBtnClose"));
+        AndroidHost.TakeAlerts();
+
+        await OnMain(() => { close.SendClicked(); return 0; });
+        await Until(() => AndroidHost.TakeAlerts().Contains("提醒: 请选择任务"));
+
+        await OnMain(() => { missions.NotifyRowTapped(0, null); close.SendClicked(); return 0; });    // 取消
+        await Until(() => AndroidHost.TakeAlerts().Contains("提醒！: 确认提前结束《小星星》任务？"));
+        Assert.Single(await new MissionService().GetMissionsByTeacher(teacher.Id));
+
+        AndroidHost.TapOnNextAlert(true);
+        await OnMain(() => { close.SendClicked(); return 0; });
+        await Until(() => ((IList<Mission>)missions.ItemsSource).Count == 0);
+        Assert.Empty(await new MissionService().GetMissionsByTeacher(teacher.Id));
+    }
+
+    [Fact]
+    public async Task TeacherMissionsPage_ListsTheMissions_ChecksOnesVideos_AndEndsOne()
+    {
+        var (teacher, student, _, mission) = await ServiceTests.ClassWithMission();
+        var video = await MissionVideo(student, mission);
+        await SignIn(teacher);
+        await Until(() => (Home.FindByName<ListView>("listViewTeacherMissions").ItemsSource as IList<Mission>)?.Count == 1);
+        await OnMain(() => { ((IButtonController)Home.FindByName<ImageButton>("imgBtnTeacherMissions")).SendClicked(); return 0; });
+        await Until(() => Current is TeacherMissionsPage);
+        var page = await OnMain(() => Current);
+        var list = await OnMain(() => page.FindByName<ListView>("listViewTeacherMissions"));
+        Assert.Equal(mission.Id, await OnMain(() => Assert.Single((IList<Mission>)list.ItemsSource).Id));
+
+        // The row's check icon opens the mission's videos.
+        await OnMain(() => { ((IButtonController)All<ImageButton>(((ViewCell)Row(list, 0)).View).Last()).SendClicked(); return 0; });
+        await Until(() => Current is UsersVideosPage && (Current.FindByName<CollectionView>("cvVideos").ItemsSource as IList<UserVideo>)?.SingleOrDefault()?.Id == video.Id);
+        await Do(() => Shell.GoToAsync("..", false));
+
+        // 结束任务 on the toolbar, confirmed.
+        AndroidHost.TapOnNextAlert(true);
+        await OnMain(() => { list.NotifyRowTapped(0, null); ((IMenuItemController)page.ToolbarItems.Single(t => t.IconImageSource.ToString().Contains("closemission"))).Activate(); return 0; });
+        await Until(() => ((IList<Mission>)list.ItemsSource).Count == 0);
+        Assert.Empty(await new MissionService().GetMissionsByTeacher(teacher.Id));
+        await GoTo("//MainPage");
+    }
 }
