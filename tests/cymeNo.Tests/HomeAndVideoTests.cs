@@ -72,7 +72,7 @@ public class HomeAndVideoTests
     }
 
     /// <summary>A user registered on the server, with VIP for vipDays more days.</summary>
-    static async Task<User> NewUser(bool isTeacher, string name, int vipDays = 30)
+    static async Task<User> NewUser(bool isTeacher, string name, double vipDays = 30)
     {
         var user = new User { PhoneNumber = "139" + Random.Shared.Next(10000000, 99999999), Password = "pw123456", Name = name, Sex = "", ImageUrl = "", IsTeacher = isTeacher, RegisterTime = DateTime.Now.AddDays(-60), VipTime = DateTime.Now.AddDays(vipDays) };
         Assert.Equal("注册成功", await new UserViewModel().Register(user));
@@ -96,6 +96,34 @@ public class HomeAndVideoTests
         foreach (var g in view.GestureRecognizers.OfType<TapGestureRecognizer>())
             typeof(TapGestureRecognizer).GetMethod("SendTapped", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.Invoke(g, new object[] { view, null });
     }
+
+    /// <summary>A tap on a CollectionView row: on the part of it that carries the row's tap command.</summary>
+    static void TapRow(CollectionView cv, object item) =>
+        Tap(All<View>(Row(cv, item)).First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any(g => g.Command != null)));
+
+    /// <summary>我的 → 我的视频, signed in as the user: the page once its list has loaded.</summary>
+    static async Task<(UserVideoPage page, CollectionView list)> MyVideos(User user, int count)
+    {
+        await SignIn(user);
+        await GoTo("//MyPage");
+        await OnMain(() =>
+        {
+            var cell = All<TableView>(Current).Single().Root.SelectMany(section => section).OfType<TextCell>().Single(c => c.Text == "我的视频");
+            typeof(Cell).GetMethod("OnTapped", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)!.Invoke(cell, null);
+            return 0;
+        });
+        await Until(() => Current is UserVideoPage && (Current.FindByName<CollectionView>("cvVideos").ItemsSource as IList<UserVideo>)?.Count == count);
+        return await OnMain(() => ((UserVideoPage)Current, Current.FindByName<CollectionView>("cvVideos")));
+    }
+
+    static IList<UserVideo> Videos(CollectionView list) => (IList<UserVideo>)list.ItemsSource;
+
+    /// <summary>The row's 删除 / 保存 swipe item.</summary>
+    static void Swipe(CollectionView list, string id, string text) =>
+        ((Microsoft.Maui.ISwipeItem)((SwipeView)Row(list, Videos(list).Single(v => v.Id == id))).RightItems.OfType<SwipeItem>().Single(i => i.Text == text)).OnInvoked();
+
+    static void Upload(CollectionView list, string id) =>
+        ((IButtonController)All<ImageButton>(Row(list, Videos(list).Single(v => v.Id == id))).Single()).SendClicked();
 
     static MainPage Home => (MainPage)((IShellContentController)Shell.Items[0].Items[0].Items[0]).Page;
 
@@ -215,7 +243,7 @@ public class HomeAndVideoTests
     static async Task<UserVideo> LocalVideo(User user, string scoreId, string scoreName, string scoreFile, string recordId = "")
     {
         string name = Guid.NewGuid().ToString("N");
-        File.Copy(Path.Combine(CymenoServer.StandInServer.ProjectDir(), "files", "video", "pipa.mp4"), Path.Combine(FileSystem.Current.AppDataDirectory, name + ".mp4"));
+        File.Copy(Path.Combine(CymenoServer.StandInServer.ProjectDir(), "seed", "files", "video", "pipa.mp4"), Path.Combine(FileSystem.Current.AppDataDirectory, name + ".mp4"));
         File.WriteAllBytes(Path.Combine(FileSystem.Current.AppDataDirectory, name + ".jpg"), new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
         var video = new UserVideo
         {
@@ -282,7 +310,7 @@ public class HomeAndVideoTests
         var page = await OnMain(() => Current);
         Assert.Equal("任务视频", await OnMain(() => page.Title));
         var shown = await OnMain(() => Assert.Single((IList<UserVideo>)page.FindByName<CollectionView>("cvVideos").ItemsSource));
-        await OnMain(() => { Tap(All<View>(Row(page.FindByName<CollectionView>("cvVideos"), shown)).First(v => v.GestureRecognizers.Count > 0)); return 0; });
+        await OnMain(() => { TapRow(page.FindByName<CollectionView>("cvVideos"), shown); return 0; });
         await Until(() => Current is UserVideoReviewPage);
         Assert.Equal(video.Id, await OnMain(() => ((UserVideoReviewPage)Current).UserVideoItem.Id));
         await GoTo("//MainPage");
@@ -336,5 +364,183 @@ public class HomeAndVideoTests
         await Until(() => ((IList<Mission>)list.ItemsSource).Count == 0);
         Assert.Empty(await new MissionService().GetMissionsByTeacher(teacher.Id));
         await GoTo("//MainPage");
+    }
+
+    /// <summary>On CreateMissionPage: 琴谱 + opens the score library in pick mode; the tapped score comes back and its measures show.</summary>
+    static async Task PickScore(Page page, string scoreId)
+    {
+        await OnMain(() => { page.FindByName<Button>("btnSelectScore").SendClicked(); return 0; });
+        await Until(() => Current is ScoresPage && (((ScoresViewModel)Current.BindingContext).Scores?.Count ?? 0) > 0);
+        await OnMain(() => { var cv = Current.FindByName<CollectionView>("cvScores"); TapRow(cv, ((IList<Score>)cv.ItemsSource).Single(x => x.Id == scoreId)); return 0; });
+        await Until(() => Current == page && ((CreateMissionViewModel)page.BindingContext).JPViewModel != null);
+    }
+
+    [Fact]
+    public async Task Teacher_CreatesAMission_PickingClassScoreMeasuresAndADemoVideo()
+    {
+        var (teacher, student, classItem, _) = await ServiceTests.ClassWithMission();
+        var demo = await LocalVideo(teacher, "score-twinkle", "小星星", "twinkle.musicxml");
+        await new UserVideoViewModel().UploadVideo(demo);
+        await LocalVideo(teacher, "score-ode", "欢乐颂", "ode_to_joy.musicxml");
+        await SignIn(teacher);
+        await OnMain(() => { ((IButtonController)Home.FindByName<ImageButton>("imgBtnCreate")).SendClicked(); return 0; });
+        await Until(() => Current is CreateMissionPage);
+        var page = await OnMain(() => Current);
+        var vm = await OnMain(() => (CreateMissionViewModel)page.BindingContext);
+
+        // 班级: its members are all picked.
+        await OnMain(() => { var picker = page.FindByName<Picker>("pickerClass"); picker.SelectedItem = ((IList<ClassItem>)picker.ItemsSource).Single(c => c.Id == classItem.Id); return 0; });
+        await Until(() => page.FindByName<CollectionView>("cvClassUsers").SelectedItems?.Count == 1);
+
+        // 琴谱 +: the score library in pick mode hands the tapped score back; its measures show.
+        await PickScore(page, "score-twinkle");
+        Assert.Equal("小星星", await OnMain(() => page.FindByName<Entry>("entrySelectedScore").Text));
+        await OnMain(() => { Tap(vm.JPViewModel.measureList[0].border); Tap(vm.JPViewModel.measureList[1].border); return 0; });
+
+        // 示范 +: only this score's videos of mine are offered; the tapped one comes back.
+        await OnMain(() => { page.FindByName<Button>("btnSelectVideo").SendClicked(); return 0; });
+        await Until(() => Current is SelectUserVideoPage && (Current.FindByName<CollectionView>("cvVideos").ItemsSource as IList<UserVideo>)?.Count > 0);
+        await OnMain(() => { var cv = Current.FindByName<CollectionView>("cvVideos"); TapRow(cv, Assert.Single((IList<UserVideo>)cv.ItemsSource)); return 0; });
+        await Until(() => Current == page && vm.SelectedUserVideo != null);
+        Assert.Equal(demo.RecordTime.ToString("yyyy-MM-dd HH:mm"), await OnMain(() => page.FindByName<Entry>("entrySelectedVideo").Text));
+
+        await OnMain(() => { All<Editor>(page).Single().Text = "注意左手"; All<Button>(page).Single(b => b.Text == "创建任务").SendClicked(); return 0; });
+        await Until(() => Current != page);
+        Assert.Equal("创建成功", vm.Tips);
+        var created = (await new MissionService().GetMissionsByTeacher(teacher.Id)).Single(m => m.Description == "注意左手");
+        Assert.Equal(("小星星", "score-twinkle", student.Id, demo.Id, 0), (created.Name, created.ScoreId, created.NeedUsers, created.TeacherVideoId, created.NeedScores));
+        Assert.Equal($"0:{vm.JPViewModel.measureList[0].labMeasure.Text}|1:{vm.JPViewModel.measureList[1].labMeasure.Text}", created.NeedMeasures);
+        Assert.Equal(vm.JPViewModel.scoreHeadInfo.scoreTempo, created.Tempo);
+        await GoTo("//MainPage");
+    }
+
+    [Fact]
+    public async Task CreateMission_TellsWhatIsMissing_AndRefusesAnEndBeforeTheStartOrNow()
+    {
+        var (teacher, _, classItem, _) = await ServiceTests.ClassWithMission();
+        await SignIn(teacher);
+        // Reached from the 待检查任务 page's toolbar this time.
+        await OnMain(() => { ((IButtonController)Home.FindByName<ImageButton>("imgBtnTeacherMissions")).SendClicked(); return 0; });
+        await Until(() => Current is TeacherMissionsPage);
+        await OnMain(() => { ((IMenuItemController)Current.ToolbarItems.Single(t => t.IconImageSource.ToString().Contains("newmission"))).Activate(); return 0; });
+        await Until(() => Current is CreateMissionPage);
+        var page = await OnMain(() => Current);
+        var vm = await OnMain(() => (CreateMissionViewModel)page.BindingContext);
+        async Task<string> Create() { await OnMain(() => { All<Button>(page).Single(b => b.Text == "创建任务").SendClicked(); return 0; }); return await OnMain(() => vm.Tips); }
+
+        Assert.Equal("请选择任务班级！", await Create());
+        await OnMain(() => { page.FindByName<Button>("btnSelectVideo").SendClicked(); return 0; });
+        Assert.Equal("请选择琴谱", vm.Tips);
+        await OnMain(() => { var picker = page.FindByName<Picker>("pickerClass"); picker.SelectedItem = ((IList<ClassItem>)picker.ItemsSource).Single(c => c.Id == classItem.Id); return 0; });
+        await Until(() => vm.SelectedClassUsers?.Count == 1);
+        vm.Tips = "";
+        Assert.Equal("请选择琴谱", await Create());
+
+        await PickScore(page, "score-ode");
+        await OnMain(() => All<DatePicker>(page).Last().Date = DateTime.Today.AddDays(-1));
+        Assert.Equal("结束时间不能早于开始时间！", await Create());
+        await OnMain(() => { All<DatePicker>(page).First().Date = DateTime.Today.AddDays(-2); return 0; });
+        Assert.Equal("结束时间不能早于当前时间！", await Create());
+        Assert.Single(await new MissionService().GetMissionsByTeacher(teacher.Id));
+        await GoTo("//MainPage");
+    }
+
+    /// <summary>A cloud video: recorded on the phone, then uploaded.</summary>
+    static async Task<UserVideo> CloudVideo(User user, string recordId = "")
+    {
+        var video = await LocalVideo(user, "score-twinkle", "小星星", "twinkle.musicxml", recordId);
+        await new UserVideoViewModel().UploadVideo(video);
+        Assert.True(video.IsUpload);
+        return video;
+    }
+
+    [Fact]
+    public async Task MyVideos_ListsTheLocalAndTheCloudVideos_AndTheCloudSpaceUsed()
+    {
+        var student = await NewUser(false, "小兰");
+        var cloud = await CloudVideo(student);
+        var local = await LocalVideo(student, "score-ode", "欢乐颂", "ode_to_joy.musicxml");
+        var (page, list) = await MyVideos(student, 2);
+
+        var shown = await OnMain(() => Videos(list).ToDictionary(v => v.Id));
+        Assert.True(shown[cloud.Id].IsUpload && !shown[local.Id].IsUpload);
+        Assert.Equal("140B/5GB", await OnMain(() => page.ToolbarItems.Single(t => t.Text?.EndsWith("/5GB") == true).Text));
+        var texts = await OnMain(() => All<Label>(Row(list, shown[local.Id])).Select(l => l.Text).ToList());
+        Assert.Contains("🎼《欢乐颂》", texts);
+        Assert.Contains("♪=90", texts);
+        Assert.Contains("30秒", texts);
+        Assert.Equal("", await OnMain(() => page.FindByName<Label>("labTip").Text ?? ""));
+    }
+
+    [Fact]
+    public async Task StudentWithLapsedVip_IsToldToSaveTheCloudVideos_AndCannotUpload()
+    {
+        var student = await NewUser(false, "小东", vipDays: -2.5);
+        var local = await LocalVideo(student, "score-ode", "欢乐颂", "ode_to_joy.musicxml");
+        var (page, list) = await MyVideos(student, 1);
+        Assert.Equal("VIP期限失效 (3天)，请在失效后30天内保存云端视频到本地，以免视频丢失。", await OnMain(() => page.FindByName<Label>("labTip").Text));
+
+        await OnMain(() => { Upload(list, local.Id); return 0; });
+        Assert.Equal("VIP期限无效，购买VIP会员卡可使用此功能。", await OnMain(() => page.FindByName<Label>("labTip").Text));
+        await Task.Delay(300);
+        Assert.Empty(await new UserVideoService().GetUserVideosByUser(student.Id));
+    }
+
+    [Fact]
+    public async Task Student_UploadsAPracticeVideo_ItGoesToTheCloudAndLeavesThePhone_UnlessItWouldPassTheQuota()
+    {
+        var student = await NewUser(false, "小南");
+        var local = await LocalVideo(student, "score-ode", "欢乐颂", "ode_to_joy.musicxml");
+        var huge = await LocalVideo(student, "score-ode", "欢乐颂", "ode_to_joy.musicxml");
+        huge.VideoLength = 6L << 30;
+        await new Data.SqliteDatabase().SaveUserVideoAsync(huge);
+        var (page, list) = await MyVideos(student, 2);
+
+        await OnMain(() => { Upload(list, huge.Id); return 0; });
+        Assert.Equal("云端空间将超过5G，请先删除部分云端视频。", await OnMain(() => page.FindByName<Label>("labTip").Text));
+
+        await OnMain(() => { Upload(list, local.Id); return 0; });
+        await Until(() => Videos(list).Single(v => v.Id == local.Id).IsUpload);
+        var uploaded = Assert.Single(await new UserVideoService().GetUserVideosByUser(student.Id));
+        Assert.Equal($"/video/{student.Id}/{Path.GetFileName(local.VideoUrl)}", uploaded.VideoUrl);
+        Assert.Equal(140, (await new HttpClient().GetByteArrayAsync(Helper.FtpConstant.FileUrl + uploaded.VideoUrl)).Length);
+        Assert.DoesNotContain(await new Data.SqliteDatabase().GetUserVideoAsync(), v => v.Id == local.Id);
+        Assert.False(File.Exists(local.FullVideoUrl));
+        Assert.Equal("140B/5GB", await OnMain(() => page.ToolbarItems.Single(t => t.Text?.EndsWith("/5GB") == true).Text));
+    }
+
+    [Fact]
+    public async Task DeletingVideos_TakesACloudOneOffTheServer_AndALocalOneOffThePhone()
+    {
+        var student = await NewUser(false, "小北");
+        var cloud = await CloudVideo(student);
+        var local = await LocalVideo(student, "score-ode", "欢乐颂", "ode_to_joy.musicxml");
+        var (_, list) = await MyVideos(student, 2);
+
+        await OnMain(() => { Swipe(list, cloud.Id, "删除"); return 0; });
+        await OnMain(() => { Swipe(list, local.Id, "删除"); return 0; });
+        await Until(() => Videos(list).Count == 0);
+        Assert.Empty(await new UserVideoService().GetUserVideosByUser(student.Id));
+        Assert.Equal(System.Net.HttpStatusCode.NotFound, (await new HttpClient().GetAsync(cloud.FullVideoUrl)).StatusCode);
+        Assert.DoesNotContain(await new Data.SqliteDatabase().GetUserVideoAsync(), v => v.Id == local.Id);
+        Assert.False(File.Exists(local.FullVideoUrl));
+    }
+
+    [Fact]
+    public async Task SavingVideos_CopiesACloudAndALocalOneIntoTheAlbum()
+    {
+        var student = await NewUser(false, "小西");
+        var cloud = await CloudVideo(student);
+        var local = await LocalVideo(student, "score-ode", "欢乐颂", "ode_to_joy.musicxml");
+        var (_, list) = await MyVideos(student, 2);
+        string album = Path.Combine(FileSystem.Current.AppDataDirectory, "DCIM");
+
+        await OnMain(() => { Swipe(list, cloud.Id, "保存"); Swipe(list, local.Id, "保存"); return 0; });
+        await Until(() => File.Exists(Path.Combine(album, Path.GetFileName(cloud.VideoUrl))) && File.Exists(Path.Combine(album, Path.GetFileName(local.VideoUrl))));
+        await Until(() => !Videos(list).Any(v => v.aciUploadIsRunning));
+        Assert.Equal(140, new FileInfo(Path.Combine(album, Path.GetFileName(cloud.VideoUrl))).Length);
+        // The cloud video's download is not kept; the local video stays where it was.
+        Assert.False(File.Exists(Path.Combine(FileSystem.Current.CacheDirectory, Path.GetFileName(cloud.VideoUrl))));
+        Assert.True(File.Exists(local.FullVideoUrl));
     }
 }
