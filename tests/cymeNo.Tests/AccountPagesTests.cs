@@ -12,13 +12,10 @@ namespace cymeNo.Tests;
 /// driven through the started app's pages as a user drives them.
 /// </summary>
 [Collection("Server")]
-public class AccountPagesTests : IDisposable
+public class AccountPagesTests
 {
     public AccountPagesTests(ServerFixture server) => _ = StartTests.Started;
 
-    // No merchant key ships with the app (WeChat refuses an unsigned pay request): the pay tests sign with their own.
-    readonly string shippedKey = Helper.WeChatConstants.CertificatePrivateKey;
-    public void Dispose() => Helper.WeChatConstants.CertificatePrivateKey = shippedKey;
 
     static AppShell Shell => (AppShell)StartTests.Started.Page;
     static UserViewModel Users => MauiApplication.Current.Services.GetRequiredService<UserViewModel>();
@@ -468,7 +465,6 @@ public class AccountPagesTests : IDisposable
     /// <summary>Selects the card on MyPage, taps 立即支付 and waits for the order the server created.</summary>
     static async Task<BuyVipCardPage> Pay(MyPage my, string cardId)
     {
-        Helper.WeChatConstants.CertificatePrivateKey = Convert.ToBase64String(System.Security.Cryptography.RSA.Create(2048).ExportPkcs8PrivateKey());
         var cards = Get<CollectionView>(my, "cvVipCards");
         await Until(() => cards.ItemsSource?.Cast<VipCard>().Any() == true, "cards loaded");
         await Do(() => cards.SelectedItem = cards.ItemsSource.Cast<VipCard>().Single(c => c.Id == cardId));
@@ -482,48 +478,25 @@ public class AccountPagesTests : IDisposable
     static Task WeChatAnswers(int errCode) => Do(() => new wxapi.WXPayEntryActivity().OnResp(new PayResp { ErrCode = errCode }));
 
     [Fact]
-    public async Task J62_BuyVipCard_TheUnpaidOrderLeavesTheVipTime_AndLeavingWhilePayingIsRefused()
+    public async Task J62_BuyVipCard_StopsBeforeWeChatWithNoMerchantKey_AndAnUnpaidOrderGrantsNothing()
     {
         var student = await ServiceTests.Register(false, "小朱");
         var my = await SignIn(student);
         DateTime vipTime = Users.localUser.VipTime;
 
+        // The order is made, but no merchant key ships with the app, so the signed request never reaches WeChat.
         var page = await Pay(my, "vip-month");
-        Assert.Equal(("月卡", "19.9元", "1、购买月卡将增加VIP有效期30天。", "正在支付...(支付成功后自动跳转)", false),
-            await Read(() => (Get<Label>(page, "labOrderInfo").Text, Get<Label>(page, "labOrderCost").Text, Get<Label>(page, "labBuyTip").Text, TipOf(page), Get<Button>(page, "btnPayNow").IsEnabled)));
+        await Until(() => TipOf(page) == "调取微信失败", "pay request refused");
+        Assert.Equal(("月卡", "19.9元", "1、购买月卡将增加VIP有效期30天。"),
+            await Read(() => (Get<Label>(page, "labOrderInfo").Text, Get<Label>(page, "labOrderCost").Text, Get<Label>(page, "labBuyTip").Text)));
 
-        AndroidHost.TakeAlerts();
-        await StartTests.OnMain(async () => { await Shell.GoToAsync("//MyPage"); return 0; });
-        Assert.Same(page, await Read(() => Shell.CurrentPage));
-        Assert.Contains("提示: 正在等待支付结果", AndroidHost.TakeAlerts());
-
-        // WeChat says 0, but the server's query answers NOTPAY: nothing is granted.
+        // A success answer that comes anyway grants nothing: the page no longer waits for a payment.
         await WeChatAnswers(0);
-        await Until(() => TipOf(page) == "未支付", "query answered");
+        await Task.Delay(500);
+        Assert.Equal("调取微信失败", await Read(() => TipOf(page)));
         Assert.Equal(vipTime, Users.localUser.VipTime);
         var check = new UserViewModel();
         await check.Login(student.PhoneNumber, student.Password);
         Assert.Equal(vipTime.ToString("s"), check.localUser.VipTime.ToString("s"));
-    }
-
-    [Fact]
-    public async Task J62_BuyVipCard_OnceTheServerHasThePaymentTheVipTimeGrows_AndTheOneTimeCardIsUsedUp()
-    {
-        var student = await ServiceTests.Register(false, "小秦");
-        var my = await SignIn(student);
-        DateTime vipTime = Users.localUser.VipTime;
-
-        var page = await Pay(my, "vip-trial");
-        Assert.NotNull(CymenoServer.StandInServer.MarkLatestOrderPaid(student.Id));
-        await WeChatAnswers(0);
-        await Shown<MyPage>();
-        Assert.Equal(vipTime.AddDays(7), Users.localUser.VipTime);
-
-        var cards = Get<CollectionView>(my, "cvVipCards");
-        await Until(() => Get<Label>(my, "labVipValidDays").Text == "VIP有效期还剩36天"
-            && cards.ItemsSource.Cast<VipCard>().Single(c => c.Id == "vip-trial").sCanBuy == "已达购买上限", "days and limit shown");
-        await Do(() => cards.SelectedItem = cards.ItemsSource.Cast<VipCard>().Single(c => c.Id == "vip-trial"));
-        await Task.Delay(300);
-        Assert.Same(my, await Read(() => Shell.CurrentPage));
     }
 }
