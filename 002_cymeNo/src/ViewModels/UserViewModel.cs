@@ -129,9 +129,7 @@ namespace cymeNo.ViewModels
             {
                 // The passed-in object is kept, not anything returned by the service.
                 localUser = user;
-                // The save is not awaited, so the method can return before the local row is
-                // written.
-                db.SaveUserItemAsync(localUser);
+                await db.SaveUserItemAsync(localUser);
                 return "注册成功";
             }
             else
