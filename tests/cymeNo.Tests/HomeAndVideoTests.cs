@@ -303,8 +303,13 @@ public class HomeAndVideoTests
         await OnMain(() => { missions.NotifyRowTapped(0, null); return 0; });
         var tiles = await OnMain(() => home.FindByName<CollectionView>("cvVideos"));
         await Until(() => (tiles.ItemsSource as IList<UserVideo>)?.SingleOrDefault()?.Id == video.Id);
+        // A tile opens the review page.
+        await OnMain(() => { TapRow(tiles, ((IList<UserVideo>)tiles.ItemsSource)[0]); return 0; });
+        await Until(() => Current is UserVideoReviewPage);
+        Assert.Equal(video.Id, await OnMain(() => ((UserVideoReviewPage)Current).UserVideoItem.Id));
+        await Do(() => Shell.GoToAsync("..", false));
 
-        // The expand icon opens 任务视频 with the same videos; a tile opens the review page.
+        // The expand icon opens 任务视频 with the same videos; there too a tile opens the review page.
         await OnMain(() => { ((IButtonController)home.FindByName<ImageButton>("imgBtnMissionUsersVideos")).SendClicked(); return 0; });
         await Until(() => Current is UsersVideosPage);
         var page = await OnMain(() => Current);
@@ -542,5 +547,59 @@ public class HomeAndVideoTests
         // The cloud video's download is not kept; the local video stays where it was.
         Assert.False(File.Exists(Path.Combine(FileSystem.Current.CacheDirectory, Path.GetFileName(cloud.VideoUrl))));
         Assert.True(File.Exists(local.FullVideoUrl));
+    }
+
+    [Fact]
+    public async Task ReviewPage_ReplaysTheVideoOnItsScore_WithThePracticeSummary()
+    {
+        var student = await NewUser(false, "小青");
+        var record = new RecordItem { UserId = student.Id, ScoreId = "score-ode", StartTime = DateTime.Now.AddMinutes(-3), EndTime = DateTime.Now, SpendSec = 150, SpendMin = 2, Measures = 2, Notes = 20, Suspends = 2, MeasureDone = "0:1|1:1", NoteSuspend = "0:0:1|1:1:2" };
+        new RecordItemService().SaveDataAsync(record);
+        await Until(async () => await new RecordItemService().GetUserRecordById(record.Id) != null);
+        var local = await LocalVideo(student, "score-ode", "欢乐颂", "ode_to_joy.musicxml", record.Id);
+        var (_, list) = await MyVideos(student, 1);
+
+        await OnMain(() => { TapRow(list, Videos(list).Single()); return 0; });
+        await Until(() => Current is UserVideoReviewPage review && !string.IsNullOrEmpty(review.FindByName<Label>("labRecordSummary").Text));
+        var page = await OnMain(() => Current);
+        string summary = await OnMain(() => page.FindByName<Label>("labRecordSummary").Text);
+        Assert.Contains("有效练琴时长：150秒", summary);
+        Assert.Contains("练习音符：20个", summary);
+        Assert.Contains("练习准确率：90%", summary);
+        Assert.Contains("其中第2小节停顿最多2次", summary);
+        Assert.Equal(local.FullVideoUrl, await OnMain(() => page.FindByName<CommunityToolkit.Maui.Views.MediaElement>("mediaElement").Source.ToString()));
+        Assert.Equal(90, await OnMain(() => page.FindByName<Slider>("sliderTemple").Value));
+        // Not a teacher: no 点评.
+        Assert.False(await OnMain(() => page.ToolbarItems.Single(t => t == page.FindByName<ToolbarItem>("toolAddComment")).IsEnabled));
+        await GoTo("//MainPage");
+    }
+
+    [Fact]
+    public async Task Teacher_CommentsOnAStudentsVideo_AndTheStudentSeesIt()
+    {
+        var (teacher, student, _, mission) = await ServiceTests.ClassWithMission();
+        var video = await MissionVideo(student, mission);
+        async Task<Page> Review(User user)
+        {
+            await SignIn(user);
+            var item = (await new UserVideoService().GetUserVideosByMission(mission.Id)).Single();
+            await Do(() => Shell.GoToAsync("userVideoReviewPage", false, new Dictionary<string, object> { { "UserVideoItem", item } }));
+            await Until(() => Current is UserVideoReviewPage review && review.FindByName<ActivityIndicator>("acIndicator").IsRunning == false);
+            return await OnMain(() => Current);
+        }
+
+        var page = await Review(teacher);
+        await OnMain(() => { ((IMenuItemController)page.FindByName<ToolbarItem>("toolAddComment")).Activate(); return 0; });
+        await Until(() => Modal != null);
+        await OnMain(() => { All<Editor>(Modal).Single().Text = "节奏很稳"; All<Button>(Modal).Single(b => b.Text == "确认").SendClicked(); return 0; });
+        await Until(async () => (await new UserVideoService().GetUserVideosByUser(student.Id)).Single().TeacherComment == "节奏很稳");
+        Assert.Equal("节奏很稳", await OnMain(() => page.FindByName<Label>("labTeacherComment").Text));
+
+        page = await Review(student);
+        await Until(() => page.FindByName<Label>("labTeacherComment").Text == "节奏很稳");
+        await OnMain(() => { ((IMenuItemController)page.FindByName<ToolbarItem>("toolAddComment")).Activate(); return 0; });
+        await Task.Delay(300);
+        Assert.Null(await OnMain(() => Modal));
+        await GoTo("//MainPage");
     }
 }
