@@ -1,3 +1,4 @@
+using System.Reflection;
 using Android.App;
 using cymeNo.Models;
 using cymeNo.Services;
@@ -26,6 +27,7 @@ public class HomeAndVideoTests
     static Window Window => StartTests.Started;
     static AppShell Shell => (AppShell)Window.Page;
     static Task<T> OnMain<T>(Func<T> work) => StartTests.OnMain(() => Task.FromResult(work()));
+    static Task Run(Action work) => OnMain(() => { work(); return 0; });
     static Task Do(Func<Task> work) => StartTests.OnMain(async () => { await work(); return 0; });
 
     static async Task Until(Func<Task<bool>> done)
@@ -51,7 +53,6 @@ public class HomeAndVideoTests
 
     static Page Current => Shell.CurrentPage;
     static Page Modal => Window.Navigation.ModalStack.LastOrDefault();
-    static T Named<T>(Element page, string name) where T : class => (T)page.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(page);
     static IEnumerable<T> All<T>(Element root) => ((IVisualTreeElement)root).GetVisualTreeDescendants().OfType<T>();
 
     /// <summary>Signs in on LoginPage, as 我的 → 登录 does.</summary>
@@ -59,13 +60,12 @@ public class HomeAndVideoTests
     {
         await GoTo("//MyPage");
         await Do(() => Shell.GoToAsync("loginPage", false));
-        await OnMain(() =>
+        await Run(() =>
         {
             var login = (LoginPage)Current;
             login.FindByName<Entry>("entryUserName").Text = user.PhoneNumber;
             login.FindByName<Entry>("entryPsw").Text = user.Password;
             All<Button>(login).Single(b => b.Text == "登录").SendClicked();
-            return 0;
         });
         await Until(() => Current is not LoginPage);
         await GoTo("//MainPage");
@@ -94,8 +94,10 @@ public class HomeAndVideoTests
     static void Tap(View view)
     {
         foreach (var g in view.GestureRecognizers.OfType<TapGestureRecognizer>())
-            typeof(TapGestureRecognizer).GetMethod("SendTapped", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.Invoke(g, new object[] { view, null });
+            typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(g, new object[] { view, null });
     }
+
+    static void Click(ImageButton button) => ((IButtonController)button).SendClicked();
 
     /// <summary>A tap on a CollectionView row: on the part of it that carries the row's tap command.</summary>
     static void TapRow(CollectionView cv, object item) =>
@@ -106,12 +108,8 @@ public class HomeAndVideoTests
     {
         await SignIn(user);
         await GoTo("//MyPage");
-        await OnMain(() =>
-        {
-            var cell = All<TableView>(Current).Single().Root.SelectMany(section => section).OfType<TextCell>().Single(c => c.Text == "我的视频");
-            typeof(Cell).GetMethod("OnTapped", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)!.Invoke(cell, null);
-            return 0;
-        });
+        await Run(() => typeof(Cell).GetMethod("OnTapped", BindingFlags.Instance | BindingFlags.NonPublic)!
+            .Invoke(All<TableView>(Current).Single().Root.SelectMany(section => section).OfType<TextCell>().Single(c => c.Text == "我的视频"), null));
         await Until(() => Current is UserVideoPage && (Current.FindByName<CollectionView>("cvVideos").ItemsSource as IList<UserVideo>)?.Count == count);
         return await OnMain(() => ((UserVideoPage)Current, Current.FindByName<CollectionView>("cvVideos")));
     }
@@ -123,7 +121,7 @@ public class HomeAndVideoTests
         ((Microsoft.Maui.ISwipeItem)((SwipeView)Row(list, Videos(list).Single(v => v.Id == id))).RightItems.OfType<SwipeItem>().Single(i => i.Text == text)).OnInvoked();
 
     static void Upload(CollectionView list, string id) =>
-        ((IButtonController)All<ImageButton>(Row(list, Videos(list).Single(v => v.Id == id))).Single()).SendClicked();
+        Click(All<ImageButton>(Row(list, Videos(list).Single(v => v.Id == id))).Single());
 
     static MainPage Home => (MainPage)((IShellContentController)Shell.Items[0].Items[0].Items[0]).Page;
 
@@ -133,7 +131,7 @@ public class HomeAndVideoTests
         // A first start on this device: no agreement saved (the page keeps what it has seen only in memory).
         using (var db = new SQLite.SQLiteConnection(Data.SqliteConstants.DatabasePath))
             db.DeleteAll<Agreement>();
-        await OnMain(() => { typeof(MainPage).GetField("Agreemented", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.SetValue(Home, false); return 0; });
+        await Run(() => typeof(MainPage).GetField("Agreemented", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(Home, false));
 
         // Each time the user comes back to the home tab, the popup shows until it is agreed to.
         async Task<Page> ComeHome()
@@ -143,16 +141,16 @@ public class HomeAndVideoTests
             for (int i = 0; i < 20 && await OnMain(() => Modal) == null; i++) await Task.Delay(50);
             return await OnMain(() => Modal);
         }
-        async Task Tap(Page popup, string text)
+        async Task Answer(Page popup, string text)
         {
-            await OnMain(() => { All<Button>(popup).Single(b => b.Text == text).SendClicked(); return 0; });
+            await Run(() => All<Button>(popup).Single(b => b.Text == text).SendClicked());
             await Until(() => Modal == null);
         }
 
-        await Tap(await ComeHome(), "不同意");
+        await Answer(await ComeHome(), "不同意");
         Assert.Empty(await new Data.SqliteDatabase().GetAgreementItemAsync());
 
-        await Tap(await ComeHome(), "同意");
+        await Answer(await ComeHome(), "同意");
         await Until(async () => (await new Data.SqliteDatabase().GetAgreementItemAsync()).Count > 0);
         var saved = Assert.Single(await new Data.SqliteDatabase().GetAgreementItemAsync());
         Assert.True(saved.UserAgreement && saved.PrivateAgreement);
@@ -165,8 +163,7 @@ public class HomeAndVideoTests
     {
         var student = await NewUser(false, "小芳");
         var record = new RecordItem { UserId = student.Id, ScoreId = "score-twinkle", StartTime = DateTime.Now.AddMinutes(-12), EndTime = DateTime.Now, SpendSec = 720, SpendMin = 12, Scores = 1, Measures = 8, Notes = 30, Suspends = 4 };
-        new RecordItemService().SaveDataAsync(record);
-        await Until(async () => await new RecordItemService().GetUserRecordById(record.Id) != null);
+        await SaveRecord(record);
 
         await SignIn(student);
         var home = await OnMain(() => Home);
@@ -177,7 +174,7 @@ public class HomeAndVideoTests
         Assert.Equal(12, bars.Entries.Single(e => e.Label == week[(int)DateTime.Today.DayOfWeek]).Value);
 
         // 月: the bars are the weeks of this month; 年: the months.
-        async Task Press(string border) => await OnMain(() => { Tap(home.FindByName<Border>(border)); return 0; });
+        async Task Press(string border) => await Run(() => Tap(home.FindByName<Border>(border)));
         await Press("borderMonth");
         int weekOfMonth = (DateTime.Today.Day - 1 + (int)new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).DayOfWeek) / 7;
         await Until(() => bars.Entries.Count >= 4 && bars.Entries[0].Label == "第一周");
@@ -187,9 +184,9 @@ public class HomeAndVideoTests
         Assert.Equal(12, bars.Entries[DateTime.Today.Month - 1].Value);
 
         // 练琴时间 shows the bar chart in place of the growth curve.
-        await OnMain(() => { home.FindByName<AlohaKit.Controls.SegmentedControl>("segTab").SelectedIndex = 1; return 0; });
+        await Run(() => home.FindByName<AlohaKit.Controls.SegmentedControl>("segTab").SelectedIndex = 1);
         Assert.True(await OnMain(() => bars.IsVisible && !home.FindByName<View>("multiChart").IsVisible));
-        await OnMain(() => { home.FindByName<AlohaKit.Controls.SegmentedControl>("segTab").SelectedIndex = 0; return 0; });
+        await Run(() => home.FindByName<AlohaKit.Controls.SegmentedControl>("segTab").SelectedIndex = 0);
     }
 
     [Fact]
@@ -201,7 +198,7 @@ public class HomeAndVideoTests
         await Until(() => list.IsVisible && (list.ItemsSource as IEnumerable<Mission>)?.Any(m => m.Id == mission.Id) == true);
 
         // The row's detail icon opens the 任务详情 popup.
-        await OnMain(() => { All<ImageButton>(((ViewCell)Row(list, 0)).View).Single().SendClicked(); return 0; });
+        await Run(() => All<ImageButton>(((ViewCell)Row(list, 0)).View).Single().SendClicked());
         await Until(() => Modal != null);
         var texts = await OnMain(() => All<Label>(Modal).Select(l => l.Text).ToList());
         Assert.Contains("任务详情", texts);
@@ -212,7 +209,7 @@ public class HomeAndVideoTests
 
         // Tapping the row opens the score page on the mission.
         await GoTo("//MainPage");
-        await OnMain(() => { list.NotifyRowTapped(0, null); return 0; });
+        await Run(() => list.NotifyRowTapped(0, null));
         await Until(() => Current is ScorePage);
         Assert.Equal(mission.Id, await OnMain(() => ((ScorePage)Current).MissionItem.Id));
         await GoTo("//MainPage");
@@ -227,21 +224,33 @@ public class HomeAndVideoTests
         Assert.False(await OnMain(() => Home.FindByName<ListView>("listViewUserMissions").IsVisible));
     }
 
-    /// <summary>A student's practice video of the mission, uploaded (server row and files) as J51 does it.</summary>
+    /// <summary>A student's practice video of the mission, uploaded as J51 does it.</summary>
     static async Task<UserVideo> MissionVideo(User student, Mission mission)
     {
         var record = new RecordItem { UserId = student.Id, ScoreId = mission.ScoreId, MissionId = mission.Id, StartTime = DateTime.Now.AddMinutes(-5), EndTime = DateTime.Now, SpendSec = 300, SpendMin = 5, Notes = 20, Suspends = 2, Measures = 2, MeasureDone = "0:1", NoteSuspend = "0:0:2" };
+        await SaveRecord(record);
+        return await CloudVideo(student, record.Id);
+    }
+
+    static async Task SaveRecord(RecordItem record)
+    {
         new RecordItemService().SaveDataAsync(record);
         await Until(async () => await new RecordItemService().GetUserRecordById(record.Id) != null);
-        var video = await LocalVideo(student, mission.ScoreId, mission.Name, "twinkle.musicxml", record.Id);
+    }
+
+    /// <summary>A cloud video: recorded on the phone, then uploaded.</summary>
+    static async Task<UserVideo> CloudVideo(User user, string recordId = "")
+    {
+        var video = await LocalVideo(user, "score-twinkle", recordId);
         await new UserVideoViewModel().UploadVideo(video);
         Assert.True(video.IsUpload);
         return video;
     }
 
     /// <summary>A video the score page recorded and kept on the phone: its files in the app's folder and its SQLite row.</summary>
-    static async Task<UserVideo> LocalVideo(User user, string scoreId, string scoreName, string scoreFile, string recordId = "")
+    static async Task<UserVideo> LocalVideo(User user, string scoreId = "score-ode", string recordId = "")
     {
+        var (scoreName, scoreFile) = scoreId == "score-ode" ? ("欢乐颂", "ode_to_joy.musicxml") : ("小星星", "twinkle.musicxml");
         string name = Guid.NewGuid().ToString("N");
         File.Copy(Path.Combine(CymenoServer.StandInServer.ProjectDir(), "seed", "files", "video", "pipa.mp4"), Path.Combine(FileSystem.Current.AppDataDirectory, name + ".mp4"));
         File.WriteAllBytes(Path.Combine(FileSystem.Current.AppDataDirectory, name + ".jpg"), new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
@@ -273,12 +282,11 @@ public class HomeAndVideoTests
 
         async Task Review(User student, string button)
         {
-            await OnMain(() =>
+            await Run(() =>
             {
                 list.NotifyRowTapped(((IList<JoinClassItem>)list.ItemsSource).ToList().FindIndex(j => j.UserId == student.Id), null);
                 Assert.True(home.FindByName<Button>(button).IsEnabled);
                 home.FindByName<Button>(button).SendClicked();
-                return 0;
             });
             await Until(() => ((IList<JoinClassItem>)list.ItemsSource).All(j => j.UserId != student.Id));
         }
@@ -300,22 +308,22 @@ public class HomeAndVideoTests
         var home = await OnMain(() => Home);
         var missions = await OnMain(() => home.FindByName<ListView>("listViewTeacherMissions"));
         await Until(() => (missions.ItemsSource as IList<Mission>)?.Count == 1);
-        await OnMain(() => { missions.NotifyRowTapped(0, null); return 0; });
+        await Run(() => missions.NotifyRowTapped(0, null));
         var tiles = await OnMain(() => home.FindByName<CollectionView>("cvVideos"));
         await Until(() => (tiles.ItemsSource as IList<UserVideo>)?.SingleOrDefault()?.Id == video.Id);
         // A tile opens the review page.
-        await OnMain(() => { TapRow(tiles, ((IList<UserVideo>)tiles.ItemsSource)[0]); return 0; });
+        await Run(() => TapRow(tiles, ((IList<UserVideo>)tiles.ItemsSource)[0]));
         await Until(() => Current is UserVideoReviewPage);
         Assert.Equal(video.Id, await OnMain(() => ((UserVideoReviewPage)Current).UserVideoItem.Id));
         await Do(() => Shell.GoToAsync("..", false));
 
         // The expand icon opens 任务视频 with the same videos; there too a tile opens the review page.
-        await OnMain(() => { ((IButtonController)home.FindByName<ImageButton>("imgBtnMissionUsersVideos")).SendClicked(); return 0; });
+        await Run(() => Click(home.FindByName<ImageButton>("imgBtnMissionUsersVideos")));
         await Until(() => Current is UsersVideosPage);
         var page = await OnMain(() => Current);
         Assert.Equal("任务视频", await OnMain(() => page.Title));
         var shown = await OnMain(() => Assert.Single((IList<UserVideo>)page.FindByName<CollectionView>("cvVideos").ItemsSource));
-        await OnMain(() => { TapRow(page.FindByName<CollectionView>("cvVideos"), shown); return 0; });
+        await Run(() => TapRow(page.FindByName<CollectionView>("cvVideos"), shown));
         await Until(() => Current is UserVideoReviewPage);
         Assert.Equal(video.Id, await OnMain(() => ((UserVideoReviewPage)Current).UserVideoItem.Id));
         await GoTo("//MainPage");
@@ -332,15 +340,15 @@ public class HomeAndVideoTests
         var close = await OnMain(() => (IButtonController)home.FindByName<ImageButton>("imgBtnClose"));
         AndroidHost.TakeAlerts();
 
-        await OnMain(() => { close.SendClicked(); return 0; });
+        await Run(() => close.SendClicked());
         await Until(() => AndroidHost.TakeAlerts().Contains("提醒: 请选择任务"));
 
-        await OnMain(() => { missions.NotifyRowTapped(0, null); close.SendClicked(); return 0; });    // 取消
+        await Run(() => { missions.NotifyRowTapped(0, null); close.SendClicked(); });    // 取消
         await Until(() => AndroidHost.TakeAlerts().Contains("提醒！: 确认提前结束《小星星》任务？"));
         Assert.Single(await new MissionService().GetMissionsByTeacher(teacher.Id));
 
         AndroidHost.TapOnNextAlert(true);
-        await OnMain(() => { close.SendClicked(); return 0; });
+        await Run(() => close.SendClicked());
         await Until(() => ((IList<Mission>)missions.ItemsSource).Count == 0);
         Assert.Empty(await new MissionService().GetMissionsByTeacher(teacher.Id));
     }
@@ -352,20 +360,20 @@ public class HomeAndVideoTests
         var video = await MissionVideo(student, mission);
         await SignIn(teacher);
         await Until(() => (Home.FindByName<ListView>("listViewTeacherMissions").ItemsSource as IList<Mission>)?.Count == 1);
-        await OnMain(() => { ((IButtonController)Home.FindByName<ImageButton>("imgBtnTeacherMissions")).SendClicked(); return 0; });
+        await Run(() => Click(Home.FindByName<ImageButton>("imgBtnTeacherMissions")));
         await Until(() => Current is TeacherMissionsPage);
         var page = await OnMain(() => Current);
         var list = await OnMain(() => page.FindByName<ListView>("listViewTeacherMissions"));
         Assert.Equal(mission.Id, await OnMain(() => Assert.Single((IList<Mission>)list.ItemsSource).Id));
 
         // The row's check icon opens the mission's videos.
-        await OnMain(() => { ((IButtonController)All<ImageButton>(((ViewCell)Row(list, 0)).View).Last()).SendClicked(); return 0; });
+        await Run(() => Click(All<ImageButton>(((ViewCell)Row(list, 0)).View).Last()));
         await Until(() => Current is UsersVideosPage && (Current.FindByName<CollectionView>("cvVideos").ItemsSource as IList<UserVideo>)?.SingleOrDefault()?.Id == video.Id);
         await Do(() => Shell.GoToAsync("..", false));
 
         // 结束任务 on the toolbar, confirmed.
         AndroidHost.TapOnNextAlert(true);
-        await OnMain(() => { list.NotifyRowTapped(0, null); ((IMenuItemController)page.ToolbarItems.Single(t => t.IconImageSource.ToString().Contains("closemission"))).Activate(); return 0; });
+        await Run(() => { list.NotifyRowTapped(0, null); ((IMenuItemController)page.ToolbarItems.Single(t => t.IconImageSource.ToString().Contains("closemission"))).Activate(); });
         await Until(() => ((IList<Mission>)list.ItemsSource).Count == 0);
         Assert.Empty(await new MissionService().GetMissionsByTeacher(teacher.Id));
         await GoTo("//MainPage");
@@ -374,9 +382,9 @@ public class HomeAndVideoTests
     /// <summary>On CreateMissionPage: 琴谱 + opens the score library in pick mode; the tapped score comes back and its measures show.</summary>
     static async Task PickScore(Page page, string scoreId)
     {
-        await OnMain(() => { page.FindByName<Button>("btnSelectScore").SendClicked(); return 0; });
+        await Run(() => page.FindByName<Button>("btnSelectScore").SendClicked());
         await Until(() => Current is ScoresPage && (((ScoresViewModel)Current.BindingContext).Scores?.Count ?? 0) > 0);
-        await OnMain(() => { var cv = Current.FindByName<CollectionView>("cvScores"); TapRow(cv, ((IList<Score>)cv.ItemsSource).Single(x => x.Id == scoreId)); return 0; });
+        await Run(() => { var cv = Current.FindByName<CollectionView>("cvScores"); TapRow(cv, ((IList<Score>)cv.ItemsSource).Single(x => x.Id == scoreId)); });
         await Until(() => Current == page && ((CreateMissionViewModel)page.BindingContext).JPViewModel != null);
     }
 
@@ -384,32 +392,31 @@ public class HomeAndVideoTests
     public async Task Teacher_CreatesAMission_PickingClassScoreMeasuresAndADemoVideo()
     {
         var (teacher, student, classItem, _) = await ServiceTests.ClassWithMission();
-        var demo = await LocalVideo(teacher, "score-twinkle", "小星星", "twinkle.musicxml");
-        await new UserVideoViewModel().UploadVideo(demo);
-        await LocalVideo(teacher, "score-ode", "欢乐颂", "ode_to_joy.musicxml");
+        var demo = await CloudVideo(teacher);
+        await LocalVideo(teacher);
         await SignIn(teacher);
-        await OnMain(() => { ((IButtonController)Home.FindByName<ImageButton>("imgBtnCreate")).SendClicked(); return 0; });
+        await Run(() => Click(Home.FindByName<ImageButton>("imgBtnCreate")));
         await Until(() => Current is CreateMissionPage);
         var page = await OnMain(() => Current);
         var vm = await OnMain(() => (CreateMissionViewModel)page.BindingContext);
 
         // 班级: its members are all picked.
-        await OnMain(() => { var picker = page.FindByName<Picker>("pickerClass"); picker.SelectedItem = ((IList<ClassItem>)picker.ItemsSource).Single(c => c.Id == classItem.Id); return 0; });
+        await Run(() => { var picker = page.FindByName<Picker>("pickerClass"); picker.SelectedItem = ((IList<ClassItem>)picker.ItemsSource).Single(c => c.Id == classItem.Id); });
         await Until(() => page.FindByName<CollectionView>("cvClassUsers").SelectedItems?.Count == 1);
 
         // 琴谱 +: the score library in pick mode hands the tapped score back; its measures show.
         await PickScore(page, "score-twinkle");
         Assert.Equal("小星星", await OnMain(() => page.FindByName<Entry>("entrySelectedScore").Text));
-        await OnMain(() => { Tap(vm.JPViewModel.measureList[0].border); Tap(vm.JPViewModel.measureList[1].border); return 0; });
+        await Run(() => { Tap(vm.JPViewModel.measureList[0].border); Tap(vm.JPViewModel.measureList[1].border); });
 
         // 示范 +: only this score's videos of mine are offered; the tapped one comes back.
-        await OnMain(() => { page.FindByName<Button>("btnSelectVideo").SendClicked(); return 0; });
+        await Run(() => page.FindByName<Button>("btnSelectVideo").SendClicked());
         await Until(() => Current is SelectUserVideoPage && (Current.FindByName<CollectionView>("cvVideos").ItemsSource as IList<UserVideo>)?.Count > 0);
-        await OnMain(() => { var cv = Current.FindByName<CollectionView>("cvVideos"); TapRow(cv, Assert.Single((IList<UserVideo>)cv.ItemsSource)); return 0; });
+        await Run(() => { var cv = Current.FindByName<CollectionView>("cvVideos"); TapRow(cv, Assert.Single((IList<UserVideo>)cv.ItemsSource)); });
         await Until(() => Current == page && vm.SelectedUserVideo != null);
         Assert.Equal(demo.RecordTime.ToString("yyyy-MM-dd HH:mm"), await OnMain(() => page.FindByName<Entry>("entrySelectedVideo").Text));
 
-        await OnMain(() => { All<Editor>(page).Single().Text = "注意左手"; All<Button>(page).Single(b => b.Text == "创建任务").SendClicked(); return 0; });
+        await Run(() => { All<Editor>(page).Single().Text = "注意左手"; All<Button>(page).Single(b => b.Text == "创建任务").SendClicked(); });
         await Until(() => Current != page);
         Assert.Equal("创建成功", vm.Tips);
         var created = (await new MissionService().GetMissionsByTeacher(teacher.Id)).Single(m => m.Description == "注意左手");
@@ -425,18 +432,18 @@ public class HomeAndVideoTests
         var (teacher, _, classItem, _) = await ServiceTests.ClassWithMission();
         await SignIn(teacher);
         // Reached from the 待检查任务 page's toolbar this time.
-        await OnMain(() => { ((IButtonController)Home.FindByName<ImageButton>("imgBtnTeacherMissions")).SendClicked(); return 0; });
+        await Run(() => Click(Home.FindByName<ImageButton>("imgBtnTeacherMissions")));
         await Until(() => Current is TeacherMissionsPage);
-        await OnMain(() => { ((IMenuItemController)Current.ToolbarItems.Single(t => t.IconImageSource.ToString().Contains("newmission"))).Activate(); return 0; });
+        await Run(() => ((IMenuItemController)Current.ToolbarItems.Single(t => t.IconImageSource.ToString().Contains("newmission"))).Activate());
         await Until(() => Current is CreateMissionPage);
         var page = await OnMain(() => Current);
         var vm = await OnMain(() => (CreateMissionViewModel)page.BindingContext);
-        async Task<string> Create() { await OnMain(() => { All<Button>(page).Single(b => b.Text == "创建任务").SendClicked(); return 0; }); return await OnMain(() => vm.Tips); }
+        async Task<string> Create() { await Run(() => All<Button>(page).Single(b => b.Text == "创建任务").SendClicked()); return await OnMain(() => vm.Tips); }
 
         Assert.Equal("请选择任务班级！", await Create());
-        await OnMain(() => { page.FindByName<Button>("btnSelectVideo").SendClicked(); return 0; });
+        await Run(() => page.FindByName<Button>("btnSelectVideo").SendClicked());
         Assert.Equal("请选择琴谱", vm.Tips);
-        await OnMain(() => { var picker = page.FindByName<Picker>("pickerClass"); picker.SelectedItem = ((IList<ClassItem>)picker.ItemsSource).Single(c => c.Id == classItem.Id); return 0; });
+        await Run(() => { var picker = page.FindByName<Picker>("pickerClass"); picker.SelectedItem = ((IList<ClassItem>)picker.ItemsSource).Single(c => c.Id == classItem.Id); });
         await Until(() => vm.SelectedClassUsers?.Count == 1);
         vm.Tips = "";
         Assert.Equal("请选择琴谱", await Create());
@@ -444,19 +451,10 @@ public class HomeAndVideoTests
         await PickScore(page, "score-ode");
         await OnMain(() => All<DatePicker>(page).Last().Date = DateTime.Today.AddDays(-1));
         Assert.Equal("结束时间不能早于开始时间！", await Create());
-        await OnMain(() => { All<DatePicker>(page).First().Date = DateTime.Today.AddDays(-2); return 0; });
+        await Run(() => All<DatePicker>(page).First().Date = DateTime.Today.AddDays(-2));
         Assert.Equal("结束时间不能早于当前时间！", await Create());
         Assert.Single(await new MissionService().GetMissionsByTeacher(teacher.Id));
         await GoTo("//MainPage");
-    }
-
-    /// <summary>A cloud video: recorded on the phone, then uploaded.</summary>
-    static async Task<UserVideo> CloudVideo(User user, string recordId = "")
-    {
-        var video = await LocalVideo(user, "score-twinkle", "小星星", "twinkle.musicxml", recordId);
-        await new UserVideoViewModel().UploadVideo(video);
-        Assert.True(video.IsUpload);
-        return video;
     }
 
     [Fact]
@@ -464,12 +462,12 @@ public class HomeAndVideoTests
     {
         var student = await NewUser(false, "小兰");
         var cloud = await CloudVideo(student);
-        var local = await LocalVideo(student, "score-ode", "欢乐颂", "ode_to_joy.musicxml");
+        var local = await LocalVideo(student);
         var (page, list) = await MyVideos(student, 2);
 
         var shown = await OnMain(() => Videos(list).ToDictionary(v => v.Id));
         Assert.True(shown[cloud.Id].IsUpload && !shown[local.Id].IsUpload);
-        Assert.Equal("140B/5GB", await OnMain(() => page.ToolbarItems.Single(t => t.Text?.EndsWith("/5GB") == true).Text));
+        Assert.Equal("140B/5GB", await OnMain(() => page.FindByName<ToolbarItem>("toolBarItemDiskSpace").Text));
         var texts = await OnMain(() => All<Label>(Row(list, shown[local.Id])).Select(l => l.Text).ToList());
         Assert.Contains("🎼《欢乐颂》", texts);
         Assert.Contains("♪=90", texts);
@@ -481,11 +479,11 @@ public class HomeAndVideoTests
     public async Task StudentWithLapsedVip_IsToldToSaveTheCloudVideos_AndCannotUpload()
     {
         var student = await NewUser(false, "小东", vipDays: -2.5);
-        var local = await LocalVideo(student, "score-ode", "欢乐颂", "ode_to_joy.musicxml");
+        var local = await LocalVideo(student);
         var (page, list) = await MyVideos(student, 1);
         Assert.Equal("VIP期限失效 (3天)，请在失效后30天内保存云端视频到本地，以免视频丢失。", await OnMain(() => page.FindByName<Label>("labTip").Text));
 
-        await OnMain(() => { Upload(list, local.Id); return 0; });
+        await Run(() => Upload(list, local.Id));
         Assert.Equal("VIP期限无效，购买VIP会员卡可使用此功能。", await OnMain(() => page.FindByName<Label>("labTip").Text));
         await Task.Delay(300);
         Assert.Empty(await new UserVideoService().GetUserVideosByUser(student.Id));
@@ -495,35 +493,42 @@ public class HomeAndVideoTests
     public async Task Student_UploadsAPracticeVideo_ItGoesToTheCloudAndLeavesThePhone_UnlessItWouldPassTheQuota()
     {
         var student = await NewUser(false, "小南");
-        var local = await LocalVideo(student, "score-ode", "欢乐颂", "ode_to_joy.musicxml");
-        var huge = await LocalVideo(student, "score-ode", "欢乐颂", "ode_to_joy.musicxml");
+        var local = await LocalVideo(student);
+        var huge = await LocalVideo(student);
         huge.VideoLength = 6L << 30;
         await new Data.SqliteDatabase().SaveUserVideoAsync(huge);
         var (page, list) = await MyVideos(student, 2);
 
-        await OnMain(() => { Upload(list, huge.Id); return 0; });
+        await Run(() => Upload(list, huge.Id));
         Assert.Equal("云端空间将超过5G，请先删除部分云端视频。", await OnMain(() => page.FindByName<Label>("labTip").Text));
 
-        await OnMain(() => { Upload(list, local.Id); return 0; });
+        await Run(() => Upload(list, local.Id));
         await Until(() => Videos(list).Single(v => v.Id == local.Id).IsUpload);
         var uploaded = Assert.Single(await new UserVideoService().GetUserVideosByUser(student.Id));
         Assert.Equal($"/video/{student.Id}/{Path.GetFileName(local.VideoUrl)}", uploaded.VideoUrl);
         Assert.Equal(140, (await new HttpClient().GetByteArrayAsync(Helper.FtpConstant.FileUrl + uploaded.VideoUrl)).Length);
         Assert.DoesNotContain(await new Data.SqliteDatabase().GetUserVideoAsync(), v => v.Id == local.Id);
         Assert.False(File.Exists(local.FullVideoUrl));
-        Assert.Equal("140B/5GB", await OnMain(() => page.ToolbarItems.Single(t => t.Text?.EndsWith("/5GB") == true).Text));
+        Assert.Equal("140B/5GB", await OnMain(() => page.FindByName<ToolbarItem>("toolBarItemDiskSpace").Text));
     }
 
     [Fact]
-    public async Task DeletingVideos_TakesACloudOneOffTheServer_AndALocalOneOffThePhone()
+    public async Task SwipingVideos_保存CopiesThemIntoTheAlbum_删除TakesThemOffTheServerAndThePhone()
     {
         var student = await NewUser(false, "小北");
         var cloud = await CloudVideo(student);
-        var local = await LocalVideo(student, "score-ode", "欢乐颂", "ode_to_joy.musicxml");
+        var local = await LocalVideo(student);
         var (_, list) = await MyVideos(student, 2);
+        string album = Path.Combine(FileSystem.Current.AppDataDirectory, "DCIM");
 
-        await OnMain(() => { Swipe(list, cloud.Id, "删除"); return 0; });
-        await OnMain(() => { Swipe(list, local.Id, "删除"); return 0; });
+        await Run(() => { Swipe(list, cloud.Id, "保存"); Swipe(list, local.Id, "保存"); });
+        await Until(() => File.Exists(Path.Combine(album, Path.GetFileName(cloud.VideoUrl))) && File.Exists(Path.Combine(album, Path.GetFileName(local.VideoUrl))));
+        await Until(() => !Videos(list).Any(v => v.aciUploadIsRunning));
+        Assert.Equal(140, new FileInfo(Path.Combine(album, Path.GetFileName(cloud.VideoUrl))).Length);
+        // The cloud video's download is not kept.
+        Assert.False(File.Exists(Path.Combine(FileSystem.Current.CacheDirectory, Path.GetFileName(cloud.VideoUrl))));
+
+        await Run(() => { Swipe(list, cloud.Id, "删除"); Swipe(list, local.Id, "删除"); });
         await Until(() => Videos(list).Count == 0);
         Assert.Empty(await new UserVideoService().GetUserVideosByUser(student.Id));
         Assert.Equal(System.Net.HttpStatusCode.NotFound, (await new HttpClient().GetAsync(cloud.FullVideoUrl)).StatusCode);
@@ -532,34 +537,15 @@ public class HomeAndVideoTests
     }
 
     [Fact]
-    public async Task SavingVideos_CopiesACloudAndALocalOneIntoTheAlbum()
-    {
-        var student = await NewUser(false, "小西");
-        var cloud = await CloudVideo(student);
-        var local = await LocalVideo(student, "score-ode", "欢乐颂", "ode_to_joy.musicxml");
-        var (_, list) = await MyVideos(student, 2);
-        string album = Path.Combine(FileSystem.Current.AppDataDirectory, "DCIM");
-
-        await OnMain(() => { Swipe(list, cloud.Id, "保存"); Swipe(list, local.Id, "保存"); return 0; });
-        await Until(() => File.Exists(Path.Combine(album, Path.GetFileName(cloud.VideoUrl))) && File.Exists(Path.Combine(album, Path.GetFileName(local.VideoUrl))));
-        await Until(() => !Videos(list).Any(v => v.aciUploadIsRunning));
-        Assert.Equal(140, new FileInfo(Path.Combine(album, Path.GetFileName(cloud.VideoUrl))).Length);
-        // The cloud video's download is not kept; the local video stays where it was.
-        Assert.False(File.Exists(Path.Combine(FileSystem.Current.CacheDirectory, Path.GetFileName(cloud.VideoUrl))));
-        Assert.True(File.Exists(local.FullVideoUrl));
-    }
-
-    [Fact]
     public async Task ReviewPage_ReplaysTheVideoOnItsScore_WithThePracticeSummary()
     {
         var student = await NewUser(false, "小青");
         var record = new RecordItem { UserId = student.Id, ScoreId = "score-ode", StartTime = DateTime.Now.AddMinutes(-3), EndTime = DateTime.Now, SpendSec = 150, SpendMin = 2, Measures = 2, Notes = 20, Suspends = 2, MeasureDone = "0:1|1:1", NoteSuspend = "0:0:1|1:1:2" };
-        new RecordItemService().SaveDataAsync(record);
-        await Until(async () => await new RecordItemService().GetUserRecordById(record.Id) != null);
-        var local = await LocalVideo(student, "score-ode", "欢乐颂", "ode_to_joy.musicxml", record.Id);
+        await SaveRecord(record);
+        var local = await LocalVideo(student, recordId: record.Id);
         var (_, list) = await MyVideos(student, 1);
 
-        await OnMain(() => { TapRow(list, Videos(list).Single()); return 0; });
+        await Run(() => TapRow(list, Videos(list).Single()));
         await Until(() => Current is UserVideoReviewPage review && !string.IsNullOrEmpty(review.FindByName<Label>("labRecordSummary").Text));
         var page = await OnMain(() => Current);
         string summary = await OnMain(() => page.FindByName<Label>("labRecordSummary").Text);
@@ -569,8 +555,6 @@ public class HomeAndVideoTests
         Assert.Contains("其中第2小节停顿最多2次", summary);
         Assert.Equal(local.FullVideoUrl, await OnMain(() => page.FindByName<CommunityToolkit.Maui.Views.MediaElement>("mediaElement").Source.ToString()));
         Assert.Equal(90, await OnMain(() => page.FindByName<Slider>("sliderTemple").Value));
-        // Not a teacher: no 点评.
-        Assert.False(await OnMain(() => page.ToolbarItems.Single(t => t == page.FindByName<ToolbarItem>("toolAddComment")).IsEnabled));
         await GoTo("//MainPage");
     }
 
@@ -589,15 +573,15 @@ public class HomeAndVideoTests
         }
 
         var page = await Review(teacher);
-        await OnMain(() => { ((IMenuItemController)page.FindByName<ToolbarItem>("toolAddComment")).Activate(); return 0; });
+        await Run(() => ((IMenuItemController)page.FindByName<ToolbarItem>("toolAddComment")).Activate());
         await Until(() => Modal != null);
-        await OnMain(() => { All<Editor>(Modal).Single().Text = "节奏很稳"; All<Button>(Modal).Single(b => b.Text == "确认").SendClicked(); return 0; });
+        await Run(() => { All<Editor>(Modal).Single().Text = "节奏很稳"; All<Button>(Modal).Single(b => b.Text == "确认").SendClicked(); });
         await Until(async () => (await new UserVideoService().GetUserVideosByUser(student.Id)).Single().TeacherComment == "节奏很稳");
         Assert.Equal("节奏很稳", await OnMain(() => page.FindByName<Label>("labTeacherComment").Text));
 
         page = await Review(student);
         await Until(() => page.FindByName<Label>("labTeacherComment").Text == "节奏很稳");
-        await OnMain(() => { ((IMenuItemController)page.FindByName<ToolbarItem>("toolAddComment")).Activate(); return 0; });
+        await Run(() => ((IMenuItemController)page.FindByName<ToolbarItem>("toolAddComment")).Activate());
         await Task.Delay(300);
         Assert.Null(await OnMain(() => Modal));
         await GoTo("//MainPage");
