@@ -1,0 +1,329 @@
+using System.Reflection;
+using Android.App;
+using CymenoServer;
+using cymeNo.Helper;
+using cymeNo.Models;
+using cymeNo.Services;
+using cymeNo.ViewModels;
+using cymeNo.Views;
+
+namespace cymeNo.Tests;
+
+/// <summary>
+/// The score tab and practice jobs (J25-J34, J36) and the tuner/tools pages (J58, J59), driven through the started app:
+/// the microphone stand-in plays a WAV made here from the notes a page shows.
+/// </summary>
+[Collection("Server")]
+public class PracticeTests
+{
+    readonly Store store;
+
+    public PracticeTests(ServerFixture server) => store = server.Server.Store;
+
+    static Task<T> OnMain<T>(Func<T> work) => StartTests.OnMain(() => Task.FromResult(work()));
+
+    static Task OnMain(Action work) => OnMain(() => { work(); return 0; });
+
+    static async Task Until(Func<bool> done, int seconds = 10)
+    {
+        for (int i = 0; i < seconds * 10; i++)
+        {
+            if (await OnMain(done)) return;
+            await Task.Delay(100);
+        }
+        Assert.Fail($"not reached in {seconds} s");
+    }
+
+    static bool agreed;
+
+    /// <summary>No modal open, the home tab shown (its agreement popup accepted once), then <paramref name="route"/> opened; returns the page shown.</summary>
+    static Task<Page> Open(string route, Dictionary<string, object> query = null)
+    {
+        var window = StartTests.Started;
+        return StartTests.OnMain(async () =>
+        {
+            var shell = (AppShell)window.Page;
+            while (window.Navigation.ModalStack.Count > 0)
+                await window.Navigation.PopModalAsync(false);
+            await shell.GoToAsync("//MainPage");
+            if (!agreed)
+            {
+                // Until 同意 is tapped the home page opens the agreement popup, and the pages' own ".." would close it.
+                await shell.GoToAsync("//MyPage");
+                await shell.GoToAsync("//MainPage");
+                for (int i = 0; i < 30 && window.Navigation.ModalStack.Count == 0; i++)
+                    await Task.Delay(50);
+                ((IVisualTreeElement)window.Navigation.ModalStack.LastOrDefault())?.GetVisualTreeDescendants()
+                    .OfType<Button>().FirstOrDefault(b => b.Text == "同意")?.SendClicked();
+                for (int i = 0; i < 30 && window.Navigation.ModalStack.Count > 0; i++)
+                    await Task.Delay(50);
+                agreed = true;
+            }
+            if (route != null)
+                await shell.GoToAsync(route, query ?? new());
+            return shell.CurrentPage;
+        });
+    }
+
+    static T Field<T>(object page, string name) =>
+        (T)page.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(page);
+
+    static void Click(object button) => ((IButtonController)button).SendClicked();
+
+    static void Tap(View view)
+    {
+        foreach (var g in view.GestureRecognizers.OfType<TapGestureRecognizer>())
+            typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(g, new object[] { view, null });
+    }
+
+    /// <summary>Registers a student and signs in on the login page.</summary>
+    static async Task<User> SignIn(string name)
+    {
+        var user = await ServiceTests.Register(false, name);
+        var login = await Open("loginPage");
+        await OnMain(() =>
+        {
+            login.FindByName<Entry>("entryUserName").Text = user.PhoneNumber;
+            login.FindByName<Entry>("entryPsw").Text = user.Password;
+            Click(((IVisualTreeElement)login).GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == "登录"));
+        });
+        var userViewModel = MauiApplication.Current.Services.GetRequiredService<UserViewModel>();
+        // The login page goes back by itself once signed in.
+        await Until(() => userViewModel.isLogin && userViewModel.localUser.Id == user.Id && Shell.Current.CurrentPage is not LoginPage);
+        return user;
+    }
+
+    static Score Seed(string id) => new ScoreService().GetAllAsync().GetAwaiter().GetResult().Single(s => s.Id == id);
+
+    /// <summary>Opens the score page on a score and waits until the score is shown with its buttons.</summary>
+    static async Task<ScorePage> OpenScore(Dictionary<string, object> query)
+    {
+        var page = (ScorePage)await Open("scorePage", query);
+        await Until(() => Field<Grid>(page, "gridButton").IsVisible, 20);
+        return page;
+    }
+
+    /// <summary>
+    /// A microphone WAV (24 kHz, the practice page's rate, unless given) that plays the notes, each a decaying tone of
+    /// its length in seconds, then a pause; a note 0 is a rest. Note numbers as NoteMIDIConvert counts them (C4 = 48).
+    /// </summary>
+    static string Microphone(IEnumerable<(int note, double sec)> notes, int rate = 24000)
+    {
+        var pcm = new List<short>();
+        foreach (var (note, sec) in notes.Append((0, 2.0)))
+        {
+            double f = 440 * Math.Pow(2, (note - 57) / 12.0);
+            for (int i = 0, n = (int)(sec * rate); i < n; i++)
+                pcm.Add(note == 0 ? (short)0 : (short)(8000 * Math.Exp(-i / (0.5 * rate)) * Math.Sin(2 * Math.PI * f * i / rate)));
+        }
+        string path = Path.Combine(Path.GetTempPath(), $"cymeno-mic-{Guid.NewGuid():N}.wav");
+        using (var w = new BinaryWriter(File.Create(path)))
+        {
+            w.Write("RIFF"u8); w.Write(36 + pcm.Count * 2); w.Write("WAVE"u8);
+            w.Write("fmt "u8); w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(rate); w.Write(rate * 2); w.Write((short)2); w.Write((short)16);
+            w.Write("data"u8); w.Write(pcm.Count * 2);
+            foreach (var s in pcm) w.Write(s);
+        }
+        Environment.SetEnvironmentVariable("CYMENO_MIC_WAV", path);
+        return path;
+    }
+
+    /// <summary>The top note and length in seconds of each note of the measures, played at <paramref name="tempo"/>.</summary>
+    static List<(int note, double sec)> Played(JPScoreViewModel jp, IEnumerable<MeasureItem> measures, int tempo) =>
+        measures.SelectMany(m => m.noteItems).Select(n => (
+            n.notes.Where(x => x.Pitch != null).Select(x => NoteMIDIConvert.NoteInfoToMidi(new NoteInfo(x))).DefaultIfEmpty(0).Max(),
+            (double)n.notes[0].Duration / jp.scoreHeadInfo.scoreDivision * 60.0 / tempo)).ToList();
+
+    /// <summary>The text of the practice summary shown over the score.</summary>
+    static string Summary(ScorePage page) => Field<string>(Field<GraphicsView>(page, "gvPractiseSummary").Drawable, "notice");
+
+    /// <summary>Sets the tempo as the slider does when the user lets go of it.</summary>
+    static void SetTempo(ScorePage page, int tempo)
+    {
+        var slider = Field<Slider>(page, "sliderTemple");
+        slider.Value = tempo;
+        ((ISliderController)slider).SendDragCompleted();
+    }
+
+    [Fact]
+    public async Task J29_OpeningAScore_DownloadsItIntoTheCacheAndShowsItsHeadAndMeasures()
+    {
+        var score = Seed("score-twinkle");
+        File.Delete(Path.Combine(FileSystem.Current.CacheDirectory, score.FileName));
+
+        var page = await OpenScore(new() { { "ScoreItem", score } });
+
+        Assert.True(File.Exists(Path.Combine(FileSystem.Current.CacheDirectory, score.FileName)));
+        await OnMain(() =>
+        {
+            var jp = Field<JPScoreViewModel>(page, "jpView");
+            Assert.Equal("小星星", jp.scoreHeadInfo.scoreTitle);
+            Assert.Equal(100, jp.scoreHeadInfo.scoreTempo);
+            Assert.Equal(4, jp.measureList.Count);
+            Assert.Contains(jp.gvScoreHead, Field<Grid>(page, "gridScoreHead").Children);
+            Assert.Contains(jp.svScoreBody, Field<Grid>(page, "gridScore").Children);
+            Assert.False(Field<ActivityIndicator>(page, "acIndicator").IsVisible);
+        });
+    }
+
+    [Fact]
+    public async Task J30_PractisingTheWholeScore_FollowsThePlayedNotes_ShowsTheSummary_AndSavesTheRecord()
+    {
+        var user = await SignIn("练琴甲");
+        var page = await OpenScore(new() { { "ScoreItem", Seed("score-twinkle") } });
+        try
+        {
+            await OnMain(() =>
+            {
+                var jp = Field<JPScoreViewModel>(page, "jpView");
+                Microphone(Played(jp, jp.measureList, 100));
+                // A little faster than the playing, so the cursor is on each note when it sounds.
+                SetTempo(page, 104);
+                Click(Field<ImageButton>(page, "imgBtnStart"));
+            });
+            var records = () => Field<RecordViewModel>(page, "recordModel");
+            await Until(() => records()?.Scores == 1, 25);
+            await OnMain(() => Click(Field<ImageButton>(page, "imgBtnStart")));
+            await Until(() => Field<GraphicsView>(page, "gvPractiseSummary").IsVisible);
+            Assert.Equal("练习小结\r\n\r\n0分钟、4小节、14音符\r\n\r\n👍一个都没错\r\n\r\n收获14颗音符星⭐\r\n\r\n点击结束", await OnMain(() => Summary(page)));
+        }
+        finally { Environment.SetEnvironmentVariable("CYMENO_MIC_WAV", null); }
+
+        await Until(() => store.Records.Any(r => r.UserId == user.Id));
+        var saved = store.Records.Single(r => r.UserId == user.Id);
+        Assert.Equal("score-twinkle", saved.ScoreId);
+        Assert.Equal(1, saved.Scores);
+        Assert.Equal(14, saved.Notes);
+        Assert.Equal("0:1|1:1|2:1|3:1", saved.MeasureDone);
+    }
+
+    [Fact]
+    public async Task J29_AScoreMissingOnTheFileServer_ShowsTheErrorAndNoPracticeButtons()
+    {
+        AndroidHost.TakeAlerts();
+        var page = await Open("scorePage", new() { { "ScoreItem", new Score { Id = "score-none", Title = "无", FileName = "none.musicxml" } } });
+
+        await Until(() => AndroidHost.TakeAlerts() is var alerts && alerts.Any(a => a.StartsWith("错误")));
+        await OnMain(() =>
+        {
+            Assert.False(Field<ActivityIndicator>(page, "acIndicator").IsVisible);
+            Assert.False(Field<Grid>(page, "gridButton").IsVisible);
+        });
+    }
+
+    [Fact]
+    public async Task J30_PractisingTappedMeasures_WaitsOnAMissedNote_AndTheSummaryNamesItsMeasure()
+    {
+        var user = await SignIn("练琴乙");
+        var page = await OpenScore(new() { { "ScoreItem", Seed("score-twinkle") } });
+        try
+        {
+            await OnMain(() =>
+            {
+                var jp = Field<JPScoreViewModel>(page, "jpView");
+                // Tapping picks measures 1 and 2 (in score order); a second tap on measure 4 takes it out again.
+                foreach (var i in new[] { 1, 0, 3, 3 })
+                    Tap(jp.measureList[i].border);
+                Assert.Equal(new[] { jp.measureList[0], jp.measureList[1] }, Field<List<MeasureItem>>(page, "selectedMeasures"));
+                // The third note comes more than its length late: the cursor waits on it and counts a pause.
+                var notes = Played(jp, jp.measureList.Take(2), 100);
+                notes.Insert(2, (0, 1.5));
+                Microphone(notes);
+                SetTempo(page, 104);
+                Click(Field<ImageButton>(page, "imgBtnStart"));
+            });
+            await Until(() => Field<RecordViewModel>(page, "recordModel")?.Measures == 2, 25);
+            await OnMain(() => Click(Field<ImageButton>(page, "imgBtnStart")));
+            await Until(() => Field<GraphicsView>(page, "gvPractiseSummary").IsVisible);
+            await OnMain(() =>
+            {
+                var jp = Field<JPScoreViewModel>(page, "jpView");
+                Assert.Contains("1小节停顿最多", Summary(page));
+                Assert.Equal("1", jp.measureList[0].noteItems[2].labNote.Text);
+                Assert.Equal("1", jp.measureList[0].labMeasure.Text);
+                Assert.Equal(1, Field<AlohaKit.Controls.LinearGauge>(page, "linearGaugeFollowPractice").Value);
+            });
+        }
+        finally { Environment.SetEnvironmentVariable("CYMENO_MIC_WAV", null); }
+
+        await Until(() => store.Records.Any(r => r.UserId == user.Id));
+        var saved = store.Records.Single(r => r.UserId == user.Id);
+        Assert.Equal(("0:1|1:1", "0:2:1", 7, 0), (saved.MeasureDone, saved.NoteSuspend, saved.Notes, saved.Scores));
+    }
+
+    [Fact]
+    public async Task J31_BlindPractice_ChartsTheNeededAndPlayedScaleDegrees_AndSavesThePlayedNotes()
+    {
+        var user = await SignIn("练琴丙");
+        var page = await OpenScore(new() { { "ScoreItem", Seed("score-twinkle") } });
+        float[] Chart(int odd) => page.MultiSeriesChartCollection.Where((item, i) => i % 2 == odd).Select(item => item.Value).ToArray();
+        try
+        {
+            await OnMain(() =>
+            {
+                Field<Switch>(page, "switchBlindPractice").IsToggled = true;
+                Assert.True(Field<AlohaKit.Controls.MultiBarChart>(page, "multiBarBlindPractic").IsVisible);
+                Assert.False(Field<AlohaKit.Controls.LinearGauge>(page, "linearGaugeFollowPractice").IsVisible);
+                // 1 1 5 5 | 6 6 5 | 4 4 3 3 | 2 2 1
+                Assert.Equal(new float[] { 3, 2, 2, 2, 3, 2, 0 }, Chart(0));
+                Microphone(new[] { (48, 0.6), (52, 0.6), (55, 0.6), (55, 0.6) });
+                Click(Field<ImageButton>(page, "imgBtnStart"));
+                Assert.False(Field<Switch>(page, "switchBlindPractice").IsEnabled);
+            });
+            await Until(() => Field<RecordViewModel>(page, "recordModel")?.Notes == 4, 15);
+            await OnMain(() => Click(Field<ImageButton>(page, "imgBtnStart")));
+            await Until(() => Field<GraphicsView>(page, "gvPractiseSummary").IsVisible);
+            await OnMain(() =>
+            {
+                Assert.Equal(new float[] { 1, 0, 1, 0, 2, 0, 0 }, Chart(1));
+                Assert.Equal("练习小结\r\n\r\n0分钟、4音符\r\n\r\n收获4颗音符星⭐\r\n\r\n点击结束", Summary(page));
+                // Tapping the summary closes it and clears the played values.
+                Tap(Field<GraphicsView>(page, "gvPractiseSummary"));
+                Assert.Equal(new float[7], Chart(1));
+            });
+        }
+        finally { Environment.SetEnvironmentVariable("CYMENO_MIC_WAV", null); }
+
+        await Until(() => store.Records.Any(r => r.UserId == user.Id));
+        Assert.Equal("48:1|52:1|55:2", store.Records.Single(r => r.UserId == user.Id).NoteDone);
+    }
+
+    [Fact]
+    public async Task J32_AMissionsMeasures_OpenSelectedWithTheirProgress_AndPractisingThemCompletesIt()
+    {
+        var user = await SignIn("练琴丁");
+        var teacher = await ServiceTests.Register(true, "钱老师");
+        var classItem = await new ClassService().CreateClass(new ClassItem { Name = "钢琴二班", Description = "", CreateTime = DateTime.Now, TeacherId = teacher.Id, TeacherName = teacher.Name, TeacherImageUrl = "" });
+        var mission = await new MissionService().CreateMission(new Mission { Name = "小星星", Description = "", TeacherId = teacher.Id, ClassId = classItem.Id, ScoreId = "score-twinkle", ScoreFileName = "twinkle.musicxml", Tempo = 104, NeedUsers = user.Id, NeedMeasures = "0:2", NeedScores = 0, NeedNotes = "", CreateTime = DateTime.Now, EndTime = DateTime.Now.AddDays(7) });
+        // Played once of the two times asked.
+        new RecordItemService().SaveDataAsync(new RecordItem { UserId = user.Id, ScoreId = "score-twinkle", MissionId = mission.Id, StartTime = DateTime.Now, EndTime = DateTime.Now, MeasureDone = "0:1" });
+        await Until(() => store.Records.Any(r => r.UserId == user.Id));
+        var userViewModel = MauiApplication.Current.Services.GetRequiredService<UserViewModel>();
+
+        await Open(null);
+        await OnMain(() => new ClassesViewModel(userViewModel).LabDoMissionCommand.Execute(mission));
+        await Until(() => Shell.Current.CurrentPage is ScorePage page && Field<Grid>(page, "gridButton").IsVisible, 20);
+        var page = await OnMain(() => (ScorePage)Shell.Current.CurrentPage);
+        try
+        {
+            await OnMain(() =>
+            {
+                var jp = Field<JPScoreViewModel>(page, "jpView");
+                Assert.Equal(104, jp.scoreHeadInfo.scoreTempo);
+                Assert.Equal(("50%", "1/2", "1"), (Field<Label>(page, "labMissionPercent").Text, Field<Label>(page, "labScorePercent").Text, jp.measureList[0].labMeasure.Text));
+                // The mission's measures can't be changed by tapping.
+                Tap(jp.measureList[1].border);
+                Assert.Equal(new[] { jp.measureList[0] }, Field<List<MeasureItem>>(page, "selectedMeasures"));
+                Microphone(Played(jp, jp.measureList.Take(1), 100));
+                Click(Field<ImageButton>(page, "imgBtnStart"));
+            });
+            await Until(() => Field<Label>(page, "labMissionPercent").Text == "100%", 20);
+            await OnMain(() => Click(Field<ImageButton>(page, "imgBtnStart")));
+            Assert.Equal("2/2", await OnMain(() => Field<Label>(page, "labScorePercent").Text));
+        }
+        finally { Environment.SetEnvironmentVariable("CYMENO_MIC_WAV", null); }
+
+        await Until(() => store.Records.Count(r => r.UserId == user.Id) == 2);
+        Assert.Equal((mission.Id, "0:1"), store.Records.Where(r => r.UserId == user.Id).Select(r => (r.MissionId, r.MeasureDone)).Last());
+    }
+}
