@@ -76,10 +76,21 @@ public class PracticeTests
             typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(g, new object[] { view, null });
     }
 
-    /// <summary>Registers a student and signs in on the login page.</summary>
-    static async Task<User> SignIn(string name)
+    /// <summary>Taps a list row as the list shows it: its item template made for <paramref name="item"/>, whose command the tap runs.</summary>
+    static void TapRow(ItemsView list, object item)
     {
-        var user = await ServiceTests.Register(false, name);
+        var row = (View)list.ItemTemplate.CreateContent();
+        row.BindingContext = item;
+        var tap = ((IVisualTreeElement)row).GetVisualTreeDescendants().OfType<View>()
+            .SelectMany(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Where(g => g.Command != null).Select(g => (v, g))).Single();
+        typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tap.g, new object[] { tap.v, null });
+    }
+
+    /// <summary>Registers a student and signs in on the login page.</summary>
+    static async Task<User> SignIn(string name) => await SignIn(await ServiceTests.Register(false, name));
+
+    static async Task<User> SignIn(User user)
+    {
         var login = await Open("loginPage");
         await OnMain(() =>
         {
@@ -128,11 +139,20 @@ public class PracticeTests
         return path;
     }
 
-    /// <summary>The top note and length in seconds of each note of the measures, played at <paramref name="tempo"/>.</summary>
-    static List<(int note, double sec)> Played(JPScoreViewModel jp, IEnumerable<MeasureItem> measures, int tempo) =>
-        measures.SelectMany(m => m.noteItems).Select(n => (
+    /// <summary>
+    /// The top note and length in seconds of each note of the measures at the page's tempo. The cursor starts with the
+    /// first note heard and then keeps the tempo, so that note is held half a beat longer: the others then sound in the
+    /// middle of their time.
+    /// </summary>
+    static List<(int note, double sec)> Played(JPScoreViewModel jp, IEnumerable<MeasureItem> measures)
+    {
+        double beat = 60.0 / jp.scoreHeadInfo.scoreTempo;
+        var notes = measures.SelectMany(m => m.noteItems).Select(n => (
             n.notes.Where(x => x.Pitch != null).Select(x => NoteMIDIConvert.NoteInfoToMidi(new NoteInfo(x))).DefaultIfEmpty(0).Max(),
-            (double)n.notes[0].Duration / jp.scoreHeadInfo.scoreDivision * 60.0 / tempo)).ToList();
+            (double)n.notes[0].Duration / jp.scoreHeadInfo.scoreDivision * beat)).ToList();
+        notes[0] = (notes[0].Item1, notes[0].Item2 + beat / 2);
+        return notes;
+    }
 
     /// <summary>The text of the practice summary shown over the score.</summary>
     static string Summary(ScorePage page) => Field<string>(Field<GraphicsView>(page, "gvPractiseSummary").Drawable, "notice");
@@ -176,9 +196,7 @@ public class PracticeTests
             await OnMain(() =>
             {
                 var jp = Field<JPScoreViewModel>(page, "jpView");
-                Microphone(Played(jp, jp.measureList, 100));
-                // A little faster than the playing, so the cursor is on each note when it sounds.
-                SetTempo(page, 104);
+                Microphone(Played(jp, jp.measureList));
                 Click(Field<ImageButton>(page, "imgBtnStart"));
             });
             var records = () => Field<RecordViewModel>(page, "recordModel");
@@ -225,11 +243,12 @@ public class PracticeTests
                 foreach (var i in new[] { 1, 0, 3, 3 })
                     Tap(jp.measureList[i].border);
                 Assert.Equal(new[] { jp.measureList[0], jp.measureList[1] }, Field<List<MeasureItem>>(page, "selectedMeasures"));
-                // The third note comes more than its length late: the cursor waits on it and counts a pause.
-                var notes = Played(jp, jp.measureList.Take(2), 100);
+                // The third note comes more than its length late: the cursor waits on it and counts a pause, and
+                // goes on as soon as it is heard, so it is held only half a beat.
+                var notes = Played(jp, jp.measureList.Take(2));
+                notes[2] = (notes[2].note, 0.3);
                 notes.Insert(2, (0, 1.5));
                 Microphone(notes);
-                SetTempo(page, 104);
                 Click(Field<ImageButton>(page, "imgBtnStart"));
             });
             await Until(() => Field<RecordViewModel>(page, "recordModel")?.Measures == 2, 25);
@@ -294,7 +313,7 @@ public class PracticeTests
         var user = await SignIn("练琴丁");
         var teacher = await ServiceTests.Register(true, "钱老师");
         var classItem = await new ClassService().CreateClass(new ClassItem { Name = "钢琴二班", Description = "", CreateTime = DateTime.Now, TeacherId = teacher.Id, TeacherName = teacher.Name, TeacherImageUrl = "" });
-        var mission = await new MissionService().CreateMission(new Mission { Name = "小星星", Description = "", TeacherId = teacher.Id, ClassId = classItem.Id, ScoreId = "score-twinkle", ScoreFileName = "twinkle.musicxml", Tempo = 104, NeedUsers = user.Id, NeedMeasures = "0:2", NeedScores = 0, NeedNotes = "", CreateTime = DateTime.Now, EndTime = DateTime.Now.AddDays(7) });
+        var mission = await new MissionService().CreateMission(new Mission { Name = "小星星", Description = "", TeacherId = teacher.Id, ClassId = classItem.Id, ScoreId = "score-twinkle", ScoreFileName = "twinkle.musicxml", Tempo = 90, NeedUsers = user.Id, NeedMeasures = "0:2", NeedScores = 0, NeedNotes = "", CreateTime = DateTime.Now, EndTime = DateTime.Now.AddDays(7) });
         // Played once of the two times asked.
         new RecordItemService().SaveDataAsync(new RecordItem { UserId = user.Id, ScoreId = "score-twinkle", MissionId = mission.Id, StartTime = DateTime.Now, EndTime = DateTime.Now, MeasureDone = "0:1" });
         await Until(() => store.Records.Any(r => r.UserId == user.Id));
@@ -309,12 +328,12 @@ public class PracticeTests
             await OnMain(() =>
             {
                 var jp = Field<JPScoreViewModel>(page, "jpView");
-                Assert.Equal(104, jp.scoreHeadInfo.scoreTempo);
+                Assert.Equal(90, jp.scoreHeadInfo.scoreTempo);
                 Assert.Equal(("50%", "1/2", "1"), (Field<Label>(page, "labMissionPercent").Text, Field<Label>(page, "labScorePercent").Text, jp.measureList[0].labMeasure.Text));
                 // The mission's measures can't be changed by tapping.
                 Tap(jp.measureList[1].border);
                 Assert.Equal(new[] { jp.measureList[0] }, Field<List<MeasureItem>>(page, "selectedMeasures"));
-                Microphone(Played(jp, jp.measureList.Take(1), 100));
+                Microphone(Played(jp, jp.measureList.Take(1)));
                 Click(Field<ImageButton>(page, "imgBtnStart"));
             });
             await Until(() => Field<Label>(page, "labMissionPercent").Text == "100%", 20);
@@ -325,5 +344,226 @@ public class PracticeTests
 
         await Until(() => store.Records.Count(r => r.UserId == user.Id) == 2);
         Assert.Equal((mission.Id, "0:1"), store.Records.Where(r => r.UserId == user.Id).Select(r => (r.MissionId, r.MeasureDone)).Last());
+    }
+
+    [Fact]
+    public async Task J25_ABookFoundBySearch_ListsItsScores_AndTappingOneOpensIt()
+    {
+        var books = (BooksPage)await Open("//BooksPage");
+        var covers = books.FindByName<CollectionView>("cvBooks");
+        await Until(() => covers.ItemsSource is IEnumerable<Book> shown && shown.Any() && Field<ScoresViewModel>(books, "scoresViewModel").Scores != null);
+        await OnMain(() =>
+        {
+            books.FindByName<SearchBar>("searchBar").Text = "基础";
+            var book = Assert.Single((IEnumerable<Book>)covers.ItemsSource);
+            covers.SelectedItem = book;
+        });
+        await Until(() => Shell.Current.CurrentPage is BookScoresPage);
+        var bookScores = await OnMain(() => (BookScoresPage)Shell.Current.CurrentPage);
+        await OnMain(() =>
+        {
+            books.FindByName<SearchBar>("searchBar").Text = "";
+            Assert.Null(covers.SelectedItem);
+            Assert.Equal("基础练习", bookScores.FindByName<Label>("labBookName").Text);
+            var list = bookScores.FindByName<CollectionView>("cvScores");
+            var scores = (IEnumerable<Score>)list.ItemsSource;
+            Assert.Equal(new[] { "反复练习", "和弦练习" }, scores.Select(x => x.Title).Order());
+            TapRow(list, scores.Single(x => x.Title == "和弦练习"));
+        });
+        await Until(() => Shell.Current.CurrentPage is ScorePage page && page.ScoreItem.Id == "score-chords");
+    }
+
+    [Fact]
+    public async Task J26_PickingAScoreForAnotherPage_SearchesTheLibrary_AndTheTappedScoreGoesBack()
+    {
+        var pick = await Open("teacherPickVideoPage");
+        await OnMain(() => Click(pick.FindByName<Button>("btnSelectScore")));
+        await Until(() => Shell.Current.CurrentPage is ScoresPage page && page.FindByName<CollectionView>("cvScores").ItemsSource is IEnumerable<Score> s && s.Any());
+        await OnMain(() =>
+        {
+            var library = (ScoresPage)Shell.Current.CurrentPage;
+            Assert.True(Shell.GetNavBarIsVisible(library));
+            library.FindByName<SearchBar>("searchBar").Text = "欢乐";
+            var list = library.FindByName<CollectionView>("cvScores");
+            TapRow(list, Assert.Single((IEnumerable<Score>)list.ItemsSource));
+        });
+        await Until(() => Shell.Current.CurrentPage == pick);
+        Assert.Equal("欢乐颂", await OnMain(() => pick.FindByName<Entry>("entrySelectedScore").Text));
+    }
+
+    [Fact]
+    public async Task J27_SignedIn_TheFavouritesTabListsTheSavedScores()
+    {
+        var student = await ServiceTests.Register(false, "收藏者");
+        new PrivateScoreService().SetPrivate(student.Id, "score-ode", true);
+        await Until(() => store.PrivateScores.Any(p => p.UserId == student.Id));
+        await SignIn(student);
+
+        var favourites = await Open("//PrivateScoresPage");
+        var list = favourites.FindByName<CollectionView>("cvScores");
+        await Until(() => list.ItemsSource is IEnumerable<Score> s && s.Select(x => x.Id).SequenceEqual(new[] { "score-ode" }));
+        await OnMain(() => TapRow(list, ((IEnumerable<Score>)list.ItemsSource).Single()));
+        await Until(() => Shell.Current.CurrentPage is ScorePage page && page.ScoreItem.Id == "score-ode");
+    }
+
+    [Fact]
+    public async Task J28_TheHeartOnAScore_SavesItAsAFavourite_AndASecondTapRemovesIt()
+    {
+        var user = await SignIn("收藏乙");
+        var page = await OpenScore(new() { { "ScoreItem", Seed("score-repeat") } });
+        bool Saved() => store.PrivateScores.Any(p => p.UserId == user.Id && p.ScoreId == "score-repeat");
+
+        await OnMain(() => Click(Field<ImageButton>(page, "imgBtnPrivate")));
+        await Until(Saved);
+        Assert.Equal("File: scyes.png", await OnMain(() => Field<ImageButton>(page, "imgBtnPrivate").Source.ToString()));
+
+        await OnMain(() => Click(Field<ImageButton>(page, "imgBtnPrivate")));
+        await Until(() => !Saved());
+        Assert.Equal("File: scno.png", await OnMain(() => Field<ImageButton>(page, "imgBtnPrivate").Source.ToString()));
+    }
+
+    [Fact]
+    public async Task J33_TheMetronomeClicksAtTheTempo_TheSliderRedrawsTheHead_AndStartingPractiseStopsIt()
+    {
+        var page = await OpenScore(new() { { "ScoreItem", Seed("score-twinkle") } });
+        var metronome = Field<System.Timers.Timer>(page, "timerTempo");
+        var click = () => Field<Plugin.Maui.Audio.IAudioPlayer>(page, "audioPlayerDa");
+
+        await OnMain(() => Click(Field<ImageButton>(page, "imgBtnTempo")));
+        Assert.Equal((true, 600.0), (metronome.Enabled, metronome.Interval));
+        await Until(() => click().CurrentPosition > 0, 3);
+
+        await OnMain(() =>
+        {
+            var jp = Field<JPScoreViewModel>(page, "jpView");
+            var head = jp.gvScoreHead;
+            SetTempo(page, 120);
+            Assert.Equal(120, jp.scoreHeadInfo.scoreTempo);
+            Assert.NotSame(head, jp.gvScoreHead);
+            Assert.Contains(jp.gvScoreHead, Field<Grid>(page, "gridScoreHead").Children);
+            Assert.Equal((500.0, 62.0), (metronome.Interval, Field<System.Timers.Timer>(page, "timer").Interval));
+            Click(Field<ImageButton>(page, "imgBtnStart"));
+        });
+        await Until(() => !metronome.Enabled);
+        // Stopped once the count-down is over.
+        await Until(() => Field<bool>(page, "bIsWaveIn"));
+        await OnMain(() => Click(Field<ImageButton>(page, "imgBtnStart")));
+        await Until(() => Field<GraphicsView>(page, "gvPractiseSummary").IsVisible);
+    }
+
+    [Fact]
+    public async Task J34_WithTheCameraOnAndAutoRecordTicked_APractiseIsFilmed_AndTheVideoIsSavedOnThePhone()
+    {
+        var user = await SignIn("录像者");
+        var page = await OpenScore(new() { { "ScoreItem", Seed("score-twinkle") } });
+        await OnMain(() => Click(Field<ImageButton>(page, "imgBtnCamera")));
+        await Until(() => Field<View>(page, "AutoCameraRecord").IsVisible);
+        await OnMain(() =>
+        {
+            Assert.True(Field<View>(page, "cameraView").IsVisible);
+            Tap(Field<Label>(page, "labCameraRecord"));
+            Assert.True(Field<CheckBox>(page, "chkboxCameraRecord").IsChecked);
+            Click(Field<ImageButton>(page, "imgBtnStart"));
+        });
+        await Until(() => Field<bool>(page, "bIsWaveIn"));
+        var recordId = await OnMain(() =>
+        {
+            Assert.True(Field<Image>(page, "imgcamerarecording").IsVisible);
+            Assert.False(Field<ImageButton>(page, "imgBtnCamera").IsEnabled);
+            Click(Field<ImageButton>(page, "imgBtnStart"));
+            return Field<RecordViewModel>(page, "recordModel").recordItem.Id;
+        });
+        await Until(() => Field<GraphicsView>(page, "gvPractiseSummary").IsVisible);
+        Assert.False(await OnMain(() => Field<View>(page, "cameraView").IsVisible));
+
+        UserVideo video = null;
+        for (int i = 0; i < 50 && video == null; i++, await Task.Delay(100))
+            video = (await new Data.SqliteDatabase().GetUserVideoAsync()).SingleOrDefault(v => v.UserId == user.Id);
+        Assert.Equal(("score-twinkle", recordId), (video.ScoreId, video.RecordItemId));
+        Assert.True(new FileInfo(video.FullVideoUrl).Length > 0);
+        Assert.True(File.Exists(video.FullVideoSnapUrl));
+    }
+
+    [Fact]
+    public async Task J36_AVideoLinkedToTheScore_PlaysBesideIt_AndAMeasuresButtonJumpsToWhenItWasPlayed()
+    {
+        var start = new DateTime(2024, 5, 1, 10, 0, 0);
+        var video = new UserVideo { IsUpload = true, VideoUrl = "/video/pipa.mp4", RecordTime = start, MeasuresPosition = $"0@{start.AddSeconds(2):yyyy-MM-dd HH:mm:ss.fff}|1@{start.AddSeconds(7):yyyy-MM-dd HH:mm:ss.fff}" };
+        var page = await OpenScore(new() { { "ScoreItem", Seed("score-twinkle") }, { "UserVideoItem", video } });
+        var player = await OnMain(() => Field<CommunityToolkit.Maui.Views.MediaElement>(page, "mediaElement"));
+
+        await OnMain(() => Click(Field<ImageButton>(page, "imgBtnVideo")));
+        await Until(() => player.IsVisible && player.CurrentState == CommunityToolkit.Maui.Core.Primitives.MediaElementState.Playing);
+        var jumps = await OnMain(() =>
+        {
+            var jp = Field<JPScoreViewModel>(page, "jpView");
+            return jp.measureList.Take(2).Select(m => m.gridNotes.Children.OfType<Grid>().SelectMany(g => g.Children).OfType<ImageButton>().Single()).ToList();
+        });
+        await OnMain(() => Click(jumps[1]));
+        await Until(() => player.Position >= TimeSpan.FromSeconds(7) && player.Position < TimeSpan.FromSeconds(8));
+
+        // Closing the video takes the buttons off the measures.
+        await OnMain(() => Click(Field<ImageButton>(page, "imgBtnVideo")));
+        await Until(() => !player.IsVisible);
+        await OnMain(() => Assert.DoesNotContain((IView)jumps[0].Parent, Field<JPScoreViewModel>(page, "jpView").measureList[0].gridNotes.Children));
+    }
+
+    /// <summary>The note label of a tuner dial ("A4|440Hz").</summary>
+    static string Dial(ContentView clock) => Field<Label>(clock.Content, "labNote").Text;
+
+    [Fact]
+    public async Task J58_TheTunerFromMyPage_ShowsThePlayedNote_AndTellsWhetherThePickedStringIsInTune()
+    {
+        await SignIn("调音者");
+        var my = await Open("//MyPage");
+        // A4 plucked again and again on the microphone (the tuner listens at 44.1 kHz).
+        Microphone(Enumerable.Repeat((57, 1.0), 12), 44100);
+        try
+        {
+            await OnMain(() =>
+            {
+                var cell = ((IVisualTreeElement)my).GetVisualTreeDescendants().OfType<TableView>().Single()
+                    .Root.SelectMany(section => section).OfType<TextCell>().Single(c => c.Text == "调音器");
+                typeof(Cell).GetMethod("OnTapped", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(cell, null);
+            });
+            await Until(() => Shell.Current.CurrentPage is TunerPage);
+            var tuner = await OnMain(() => (TunerPage)Shell.Current.CurrentPage);
+            var clock = await OnMain(() => tuner.FindByName<ContentView>("clockView"));
+            await Until(() => Dial(clock) == "A4|440Hz");
+
+            // 小提琴: its A string is heard and is in tune.
+            var instruments = await OnMain(() => tuner.FindByName<HorizontalStackLayout>("instrumentStackLayout"));
+            await Until(() => instruments.Children.Count == 4);
+            await OnMain(() => Click(((IVisualTreeElement)instruments).GetVisualTreeDescendants().OfType<ImageButton>().Last()));
+            await Until(() => tuner.FindByName<Label>("labSuggest").Text == "正好");
+            Assert.Equal("A弦调到 A4（440Hz）", await OnMain(() => tuner.FindByName<Label>("labTip").Text));
+
+            // Tuning the D string only: the A heard is too high for it.
+            await OnMain(() => Tap(((IVisualTreeElement)tuner.FindByName<VerticalStackLayout>("vstTimeLabel")).GetVisualTreeDescendants().OfType<Label>().Single(l => l.Text == "D弦 D4")));
+            await Until(() => tuner.FindByName<Label>("labSuggest").Text.StartsWith("音高了"));
+        }
+        finally { Environment.SetEnvironmentVariable("CYMENO_MIC_WAV", null); }
+    }
+
+    [Fact]
+    public async Task J59_TheToolsPage_ShowsAHeldNoteOnItsDial_AndAnInstrumentButtonPlaysItsDemoVideo()
+    {
+        Microphone(new[] { (55, 4.0) });
+        try
+        {
+            var tools = await Open("toolsPage");
+            var clock = await OnMain(() => tools.FindByName<ContentView>("clockView"));
+            await Until(() => Dial(clock) == "G4|391.99Hz");
+
+            var player = await OnMain(() =>
+            {
+                Click(((IVisualTreeElement)tools).GetVisualTreeDescendants().OfType<ImageButton>().First(b => b.StyleId == "erhu"));
+                return tools.FindByName<CommunityToolkit.Maui.Views.MediaElement>("mediaElement");
+            });
+            await Until(() => player.IsVisible && player.CurrentState == CommunityToolkit.Maui.Core.Primitives.MediaElementState.Playing);
+            Assert.Equal(FtpConstant.FileUrl + "/video/pipa.mp4", await OnMain(() => player.Source.ToString()));
+            await Until(() => tools.FindByName<Slider>("sliderVideo").Maximum == 30);
+        }
+        finally { Environment.SetEnvironmentVariable("CYMENO_MIC_WAV", null); }
     }
 }
