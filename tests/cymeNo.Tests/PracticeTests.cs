@@ -76,6 +76,13 @@ public class PracticeTests
             typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(g, new object[] { view, null });
     }
 
+    static void TapCell(Page page, string text)
+    {
+        var cell = ((IVisualTreeElement)page).GetVisualTreeDescendants().OfType<TableView>().Single()
+            .Root.SelectMany(section => section).OfType<TextCell>().Single(c => c.Text.StartsWith(text));
+        typeof(Cell).GetMethod("OnTapped", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(cell, null);
+    }
+
     /// <summary>Taps a list row as the list shows it: its item template made for <paramref name="item"/>, whose command the tap runs.</summary>
     static void TapRow(ItemsView list, object item)
     {
@@ -118,7 +125,7 @@ public class PracticeTests
     /// A microphone WAV (24 kHz, the practice page's rate, unless given) that plays the notes, each a decaying tone of
     /// its length in seconds, then a pause; a note 0 is a rest. Note numbers as NoteMIDIConvert counts them (C4 = 48).
     /// </summary>
-    static string Microphone(IEnumerable<(int note, double sec)> notes, int rate = 24000)
+    static void Microphone(IEnumerable<(int note, double sec)> notes, int rate = 24000)
     {
         var pcm = new List<short>();
         foreach (var (note, sec) in notes.Append((0, 2.0)))
@@ -136,7 +143,6 @@ public class PracticeTests
             foreach (var s in pcm) w.Write(s);
         }
         Environment.SetEnvironmentVariable("CYMENO_MIC_WAV", path);
-        return path;
     }
 
     /// <summary>
@@ -392,7 +398,7 @@ public class PracticeTests
     }
 
     [Fact]
-    public async Task J27_SignedIn_TheFavouritesTabListsTheSavedScores()
+    public async Task J27_SignedIn_TheFavouritesTabListsTheSavedScores_AndSigningOutEmptiesIt()
     {
         var student = await ServiceTests.Register(false, "收藏者");
         new PrivateScoreService().SetPrivate(student.Id, "score-ode", true);
@@ -404,6 +410,13 @@ public class PracticeTests
         await Until(() => list.ItemsSource is IEnumerable<Score> s && s.Select(x => x.Id).SequenceEqual(new[] { "score-ode" }));
         await OnMain(() => TapRow(list, ((IEnumerable<Score>)list.ItemsSource).Single()));
         await Until(() => Shell.Current.CurrentPage is ScorePage page && page.ScoreItem.Id == "score-ode");
+
+        // 我的 → 设置 → 退出登录
+        var my = await Open("//MyPage");
+        await OnMain(() => TapCell(my, "设置"));
+        await Until(() => Shell.Current.CurrentPage is SettingPage);
+        await OnMain(() => TapCell(Shell.Current.CurrentPage, "退出登录"));
+        await Until(() => list.ItemsSource == null);
     }
 
     [Fact]
@@ -520,12 +533,7 @@ public class PracticeTests
         Microphone(Enumerable.Repeat((57, 1.0), 12), 44100);
         try
         {
-            await OnMain(() =>
-            {
-                var cell = ((IVisualTreeElement)my).GetVisualTreeDescendants().OfType<TableView>().Single()
-                    .Root.SelectMany(section => section).OfType<TextCell>().Single(c => c.Text == "调音器");
-                typeof(Cell).GetMethod("OnTapped", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(cell, null);
-            });
+            await OnMain(() => TapCell(my, "调音器"));
             await Until(() => Shell.Current.CurrentPage is TunerPage);
             var tuner = await OnMain(() => (TunerPage)Shell.Current.CurrentPage);
             var clock = await OnMain(() => tuner.FindByName<ContentView>("clockView"));
