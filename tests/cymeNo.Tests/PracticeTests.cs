@@ -111,6 +111,16 @@ public class PracticeTests
         return user;
     }
 
+    /// <summary>我的 → 设置 → 退出登录</summary>
+    static async Task SignOut()
+    {
+        var my = await Open("//MyPage");
+        await OnMain(() => TapCell(my, "设置"));
+        await Until(() => Shell.Current.CurrentPage is SettingPage);
+        await OnMain(() => TapCell(Shell.Current.CurrentPage, "退出登录"));
+        await Until(() => !MauiApplication.Current.Services.GetRequiredService<UserViewModel>().isLogin);
+    }
+
     static Score Seed(string id) => new ScoreService().GetAllAsync().GetAwaiter().GetResult().Single(s => s.Id == id);
 
     /// <summary>Opens the score page on a score and waits until the score is shown with its buttons.</summary>
@@ -411,11 +421,7 @@ public class PracticeTests
         await OnMain(() => TapRow(list, ((IEnumerable<Score>)list.ItemsSource).Single()));
         await Until(() => Shell.Current.CurrentPage is ScorePage page && page.ScoreItem.Id == "score-ode");
 
-        // 我的 → 设置 → 退出登录
-        var my = await Open("//MyPage");
-        await OnMain(() => TapCell(my, "设置"));
-        await Until(() => Shell.Current.CurrentPage is SettingPage);
-        await OnMain(() => TapCell(Shell.Current.CurrentPage, "退出登录"));
+        await SignOut();
         await Until(() => list.ItemsSource == null);
     }
 
@@ -525,10 +531,17 @@ public class PracticeTests
     static string Dial(ContentView clock) => Field<Label>(clock.Content, "labNote").Text;
 
     [Fact]
-    public async Task J58_TheTunerFromMyPage_ShowsThePlayedNote_AndTellsWhetherThePickedStringIsInTune()
+    public async Task J58_TheTunerFromMyPage_OnlySignedIn_ShowsThePlayedNote_AndTellsWhetherThePickedStringIsInTune()
     {
-        await SignIn("调音者");
+        // Signed out, the 调音器 cell does nothing.
+        var user = await SignIn("调音者");
+        await SignOut();
         var my = await Open("//MyPage");
+        await OnMain(() => TapCell(my, "调音器"));
+        await Task.Delay(500);
+        Assert.Same(my, await OnMain(() => Shell.Current.CurrentPage));
+        await SignIn(user);
+        my = await Open("//MyPage");
         // A4 plucked again and again on the microphone (the tuner listens at 44.1 kHz).
         Microphone(Enumerable.Repeat((57, 1.0), 12), 44100);
         try
