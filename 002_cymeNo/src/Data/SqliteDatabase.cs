@@ -71,9 +71,15 @@ namespace cymeNo.Data
             return await Database.Table<User>().ToListAsync();
         }
 
+        // The local save and the uploaded mark of one record run at once: one at a time, or both insert it.
+        static readonly SemaphoreSlim recordItemLock = new(1, 1);
+
         public async Task<int> SaveRecordItemAsync(RecordItem item)
         {
             await Init();
+            await recordItemLock.WaitAsync();
+            try
+            {
            // The row is updated by primary key, and inserted only when no row was updated; the
            // result is the affected row count.
            var item1 =  await Database.UpdateAsync(item);
@@ -82,6 +88,8 @@ namespace cymeNo.Data
                 item1 = await Database.InsertAsync(item);
             }
             return item1;
+            }
+            finally { recordItemLock.Release(); }
         }
 
         public async Task<int> SaveUserItemAsync(User item)
