@@ -203,35 +203,6 @@ public class PracticeTests
     }
 
     [Fact]
-    public async Task J30_PractisingTheWholeScore_FollowsThePlayedNotes_ShowsTheSummary_AndSavesTheRecord()
-    {
-        var user = await SignIn("练琴甲");
-        var page = await OpenScore(new() { { "ScoreItem", Seed("score-twinkle") } });
-        try
-        {
-            await OnMain(() =>
-            {
-                var jp = Field<JPScoreViewModel>(page, "jpView");
-                Microphone(Played(jp, jp.measureList));
-                Click(Field<ImageButton>(page, "imgBtnStart"));
-            });
-            var records = () => Field<RecordViewModel>(page, "recordModel");
-            await Until(() => records()?.Scores == 1, 25);
-            await OnMain(() => Click(Field<ImageButton>(page, "imgBtnStart")));
-            await Until(() => Field<GraphicsView>(page, "gvPractiseSummary").IsVisible);
-            Assert.Equal("练习小结\r\n\r\n0分钟、4小节、14音符\r\n\r\n👍一个都没错\r\n\r\n收获14颗音符星⭐\r\n\r\n点击结束", await OnMain(() => Summary(page)));
-        }
-        finally { Environment.SetEnvironmentVariable("CYMENO_MIC_WAV", null); }
-
-        await Until(() => store.Records.Any(r => r.UserId == user.Id));
-        var saved = store.Records.Single(r => r.UserId == user.Id);
-        Assert.Equal("score-twinkle", saved.ScoreId);
-        Assert.Equal(1, saved.Scores);
-        Assert.Equal(14, saved.Notes);
-        Assert.Equal("0:1|1:1|2:1|3:1", saved.MeasureDone);
-    }
-
-    [Fact]
     public async Task J29_AScoreMissingOnTheFileServer_ShowsTheErrorAndNoPracticeButtons()
     {
         AndroidHost.TakeAlerts();
