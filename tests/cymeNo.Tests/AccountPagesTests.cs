@@ -4,6 +4,7 @@ using Com.Tencent.MM.Opensdk.Modelbase;
 using cymeNo.Models;
 using cymeNo.ViewModels;
 using cymeNo.Views;
+using static cymeNo.Tests.TestApp;
 
 namespace cymeNo.Tests;
 
@@ -23,16 +24,6 @@ public class AccountPagesTests
 
     static Task Do(Action work) => StartTests.OnMain(() => { work(); return Task.FromResult(0); });
     static Task<T> Read<T>(Func<T> work) => StartTests.OnMain(() => Task.FromResult(work()));
-
-    static async Task Until(Func<bool> done, string what)
-    {
-        for (int i = 0; i < 100; i++)
-        {
-            if (await Read(done)) return;
-            await Task.Delay(50);
-        }
-        Assert.Fail("not reached in 5 s: " + what);
-    }
 
     static bool agreed;
 
@@ -70,9 +61,6 @@ public class AccountPagesTests
         return await Read(() => (T)Shell.CurrentPage);
     }
 
-    static T Get<T>(object page, string name) =>
-        (T)page.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(page);
-
     static Button ButtonOf(Page page, string text) =>
         ((IVisualTreeElement)page).GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == text);
 
@@ -93,7 +81,7 @@ public class AccountPagesTests
         typeof(Cell).GetMethod("OnTapped", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(cell, null);
     }
 
-    static string TipOf(Page page) => Get<Label>(page, "labTip").Text;
+    static string TipOf(Page page) => Field<Label>(page, "labTip").Text;
 
     /// <summary>我的 → 登录/注册 → LoginPage (the button shows only when signed out: 设置 → 退出登录 first).</summary>
     static async Task<LoginPage> OpenLogin()
@@ -105,7 +93,7 @@ public class AccountPagesTests
             await Until(() => !Users.isLogin && Shell.CurrentPage is MyPage, "signed out");
         }
         var my = await Tab<MyPage>("MyPage");
-        await Do(() => Get<Button>(my, "btnLogin").SendClicked());
+        await Do(() => Field<Button>(my, "btnLogin").SendClicked());
         return await Shown<LoginPage>();
     }
 
@@ -115,8 +103,8 @@ public class AccountPagesTests
         var login = await OpenLogin();
         await Do(() =>
         {
-            Get<Entry>(login, "entryUserName").Text = user.PhoneNumber;
-            Get<Entry>(login, "entryPsw").Text = user.Password;
+            Field<Entry>(login, "entryUserName").Text = user.PhoneNumber;
+            Field<Entry>(login, "entryPsw").Text = user.Password;
             ButtonOf(login, "登录").SendClicked();
         });
         var my = await Shown<MyPage>();
@@ -152,9 +140,9 @@ public class AccountPagesTests
         // A restart: a new user view model and the home page built as the first tab is.
         var restarted = new UserViewModel();
         var home = await Read(() => new MainPage(restarted));
-        await Until(() => restarted.isLogin && Get<Grid>(home, "gridTeacher").IsVisible, "teacher home after auto sign-in");
+        await Until(() => restarted.isLogin && Field<Grid>(home, "gridTeacher").IsVisible, "teacher home after auto sign-in");
         Assert.Equal(teacher.Id, restarted.localUser.Id);
-        Assert.False(await Read(() => Get<Grid>(home, "gridUser").IsVisible));
+        Assert.False(await Read(() => Field<Grid>(home, "gridUser").IsVisible));
 
         // The password changed elsewhere: the stored one is refused, the home page stays signed out.
         await new Services.UserService().ModifyPswByPhone(new User { PhoneNumber = teacher.PhoneNumber, Password = "other999" });
@@ -163,7 +151,7 @@ public class AccountPagesTests
         await Until(() => stale.errInfo != null, "auto sign-in answered");
         Assert.False(stale.isLogin);
         Assert.Equal("密码错误", stale.errInfo);
-        Assert.True(await Read(() => Get<Grid>(home, "gridUser").IsVisible && !Get<Grid>(home, "gridTeacher").IsVisible));
+        Assert.True(await Read(() => Field<Grid>(home, "gridUser").IsVisible && !Field<Grid>(home, "gridTeacher").IsVisible));
     }
 
     [Fact]
@@ -173,22 +161,22 @@ public class AccountPagesTests
         await WithOutbox(async outbox =>
         {
             var login = await OpenLogin();
-            await Do(() => Tap(Get<Label>(login, "labRegister")));
+            await Do(() => Tap(Field<Label>(login, "labRegister")));
             var page = await Shown<RegisterPage>();
             AndroidHost.TakeAlerts();
 
             // The teacher switch asks first; answering 不是 turns it back.
-            await Do(() => Get<Switch>(page, "switchIsTeacher").IsToggled = true);
-            await Until(() => !Get<Switch>(page, "switchIsTeacher").IsToggled, "switch turned back");
+            await Do(() => Field<Switch>(page, "switchIsTeacher").IsToggled = true);
+            await Until(() => !Field<Switch>(page, "switchIsTeacher").IsToggled, "switch turned back");
             Assert.Equal("提醒！: 确认是否为老师，一旦注册完成不可更改。", Assert.Single(AndroidHost.TakeAlerts()));
 
             await Do(() =>
             {
-                Get<Entry>(page, "entryPhone").Text = phone;
-                Tap(Get<Label>(page, "labSendSms"));
+                Field<Entry>(page, "entryPhone").Text = phone;
+                Tap(Field<Label>(page, "labSendSms"));
             });
             string code = SentCode(outbox, phone, "1985919");
-            Assert.False(await Read(() => Get<Label>(page, "labSendSms").IsEnabled));
+            Assert.False(await Read(() => Field<Label>(page, "labSendSms").IsEnabled));
 
             async Task<string> Submit(Action fill)
             {
@@ -197,20 +185,20 @@ public class AccountPagesTests
             }
             Assert.Equal("确认密码不统一", await Submit(() =>
             {
-                Get<Entry>(page, "entryPsw").Text = "pw2024";
-                Get<Entry>(page, "entryConfirmPsw").Text = "pw2025";
+                Field<Entry>(page, "entryPsw").Text = "pw2024";
+                Field<Entry>(page, "entryConfirmPsw").Text = "pw2025";
             }));
             Assert.Equal("验证码不正确", await Submit(() =>
             {
-                Get<Entry>(page, "entryConfirmPsw").Text = "pw2024";
-                Get<Entry>(page, "entryCode").Text = code == "0000" ? "1111" : "0000";
+                Field<Entry>(page, "entryConfirmPsw").Text = "pw2024";
+                Field<Entry>(page, "entryCode").Text = code == "0000" ? "1111" : "0000";
             }));
             Assert.Equal("请先同意用户协议和隐私协议", await Submit(() =>
             {
-                Get<Entry>(page, "entryCode").Text = code;
-                Get<Entry>(page, "entryNickName").Text = "小吴";
+                Field<Entry>(page, "entryCode").Text = code;
+                Field<Entry>(page, "entryNickName").Text = "小吴";
             }));
-            await Do(() => { Get<CheckBox>(page, "chkAgreement").IsChecked = true; ButtonOf(page, "立即注册").SendClicked(); });
+            await Do(() => { Field<CheckBox>(page, "chkAgreement").IsChecked = true; ButtonOf(page, "立即注册").SendClicked(); });
             await Shown<LoginPage>();
             Assert.Equal("注册成功", await Read(() => TipOf(page)));
         });
@@ -230,25 +218,25 @@ public class AccountPagesTests
         var login = await OpenLogin();
         await Do(() =>
         {
-            Get<Entry>(login, "entryUserName").Text = "小林";
-            Get<Entry>(login, "entryPsw").Text = "wrong-pw";
+            Field<Entry>(login, "entryUserName").Text = "小林";
+            Field<Entry>(login, "entryPsw").Text = "wrong-pw";
             ButtonOf(login, "登录").SendClicked();
         });
         Assert.Equal("请正确输入手机号码或邮箱!", await Read(() => TipOf(login)));
-        await Do(() => { Get<Entry>(login, "entryUserName").Text = student.PhoneNumber; ButtonOf(login, "登录").SendClicked(); });
+        await Do(() => { Field<Entry>(login, "entryUserName").Text = student.PhoneNumber; ButtonOf(login, "登录").SendClicked(); });
         await Until(() => TipOf(login) == "密码错误", "refusal shown");
         Assert.Same(login, await Read(() => Shell.CurrentPage));
 
-        await Do(() => { Get<Entry>(login, "entryPsw").Text = student.Password; ButtonOf(login, "登录").SendClicked(); });
+        await Do(() => { Field<Entry>(login, "entryPsw").Text = student.Password; ButtonOf(login, "登录").SendClicked(); });
         var my = await Shown<MyPage>();
         Assert.Equal(student.Id, Users.localUser.Id);
-        Assert.Equal(("小林", false), await Read(() => (Get<Label>(my, "labNickName").Text, Get<Button>(my, "btnLogin").IsVisible)));
+        Assert.Equal(("小林", false), await Read(() => (Field<Label>(my, "labNickName").Text, Field<Button>(my, "btnLogin").IsVisible)));
 
         // The "login" message put the home page and the classes tab in the student's state.
         var home = await Tab<MainPage>("MainPage");
-        Assert.True(await Read(() => Get<Grid>(home, "gridUser").IsVisible && !Get<Grid>(home, "gridTeacher").IsVisible));
+        Assert.True(await Read(() => Field<Grid>(home, "gridUser").IsVisible && !Field<Grid>(home, "gridTeacher").IsVisible));
         var classes = await Tab<ClassesPage>("ClassesPage");
-        Assert.True(await Read(() => Get<ImageButton>(classes, "imgBtnJoinClass").IsVisible && !Get<ImageButton>(classes, "imgBtnAddClass").IsVisible));
+        Assert.True(await Read(() => Field<ImageButton>(classes, "imgBtnJoinClass").IsVisible && !Field<ImageButton>(classes, "imgBtnAddClass").IsVisible));
     }
 
     [Fact]
@@ -258,9 +246,9 @@ public class AccountPagesTests
         await WithOutbox(async outbox =>
         {
             var login = await OpenLogin();
-            await Do(() => Tap(Get<Label>(login, "labFindPsw")));
+            await Do(() => Tap(Field<Label>(login, "labFindPsw")));
             var page = await Shown<FindPswPage>();
-            await Do(() => { Get<Entry>(page, "entryPhone").Text = student.PhoneNumber; Tap(Get<Label>(page, "labSendSms")); });
+            await Do(() => { Field<Entry>(page, "entryPhone").Text = student.PhoneNumber; Tap(Field<Label>(page, "labSendSms")); });
             string code = SentCode(outbox, student.PhoneNumber, "2007585");
 
             async Task<string> Submit(Action fill)
@@ -271,13 +259,13 @@ public class AccountPagesTests
             // The code holds only for the phone it was sent to.
             Assert.Equal("验证码不正确", await Submit(() =>
             {
-                Get<Entry>(page, "entryPhone").Text = NewPhone();
-                Get<Entry>(page, "entryCode").Text = code;
-                Get<Entry>(page, "entryPsw").Text = "new2024";
-                Get<Entry>(page, "entryConfirmPsw").Text = "new2025";
+                Field<Entry>(page, "entryPhone").Text = NewPhone();
+                Field<Entry>(page, "entryCode").Text = code;
+                Field<Entry>(page, "entryPsw").Text = "new2024";
+                Field<Entry>(page, "entryConfirmPsw").Text = "new2025";
             }));
-            Assert.Equal("确认密码不统一", await Submit(() => Get<Entry>(page, "entryPhone").Text = student.PhoneNumber));
-            await Do(() => { Get<Entry>(page, "entryConfirmPsw").Text = "new2024"; ButtonOf(page, "修改密码").SendClicked(); });
+            Assert.Equal("确认密码不统一", await Submit(() => Field<Entry>(page, "entryPhone").Text = student.PhoneNumber));
+            await Do(() => { Field<Entry>(page, "entryConfirmPsw").Text = "new2024"; ButtonOf(page, "修改密码").SendClicked(); });
             await Shown<LoginPage>();
             Assert.Equal("修改成功", await Read(() => TipOf(page)));
         });
@@ -292,16 +280,16 @@ public class AccountPagesTests
     {
         async Task<(string title, string url)> Follow(Page from, string label)
         {
-            await Do(() => Tap(Get<Label>(from, label)));
+            await Do(() => Tap(Field<Label>(from, label)));
             var shown = await Shown<UserAgreementPage>();
-            var result = await Read(() => (shown.Title, ((UrlWebViewSource)Get<WebView>(shown, "webViewAgreement").Source).Url));
+            var result = await Read(() => (shown.Title, ((UrlWebViewSource)Field<WebView>(shown, "webViewAgreement").Source).Url));
             await StartTests.OnMain(async () => { await Shell.GoToAsync(".."); return 0; });
             return result;
         }
         string web = Helper.FtpConstant.WebUrl;
 
         var login = await OpenLogin();
-        await Do(() => Tap(Get<Label>(login, "labRegister")));
+        await Do(() => Tap(Field<Label>(login, "labRegister")));
         var register = await Shown<RegisterPage>();
         Assert.Equal(("用户协议", web + "/agreement/user.html"), await Follow(register, "labUserAgreement"));
         Assert.Equal(("隐私协议", web + "/agreement/private.html"), await Follow(register, "labPrivateAgreement"));
@@ -319,18 +307,18 @@ public class AccountPagesTests
         var settings = await OpenSettings();
         await Do(() => TapCell(settings, "修改信息"));
         var page = await Shown<ModifyUserPage>();
-        Assert.Equal(student.PhoneNumber, await Read(() => Get<Entry>(page, "entryPhone").Text));
+        Assert.Equal(student.PhoneNumber, await Read(() => Field<Entry>(page, "entryPhone").Text));
 
-        await Do(() => { Get<Entry>(page, "entryNickName").Text = " "; ButtonOf(page, "修改").SendClicked(); });
+        await Do(() => { Field<Entry>(page, "entryNickName").Text = " "; ButtonOf(page, "修改").SendClicked(); });
         Assert.Equal("请输入姓名", await Read(() => TipOf(page)));
-        await Do(() => { Get<Entry>(page, "entryNickName").Text = "冯小小"; ButtonOf(page, "修改").SendClicked(); });
+        await Do(() => { Field<Entry>(page, "entryNickName").Text = "冯小小"; ButtonOf(page, "修改").SendClicked(); });
         await Shown<SettingPage>();
 
         var check = new UserViewModel();
         await check.Login(student.PhoneNumber, student.Password);
         Assert.Equal("冯小小", check.localUser.Name);
         var my = await Tab<MyPage>("MyPage");
-        Assert.Equal("冯小小", await Read(() => Get<Label>(my, "labNickName").Text));
+        Assert.Equal("冯小小", await Read(() => Field<Label>(my, "labNickName").Text));
     }
 
     [Fact]
@@ -346,9 +334,9 @@ public class AccountPagesTests
         {
             await Do(() =>
             {
-                Get<Entry>(page, "entryOldPsw").Text = old;
-                Get<Entry>(page, "entryPsw").Text = psw;
-                Get<Entry>(page, "entryConfirmPsw").Text = confirm;
+                Field<Entry>(page, "entryOldPsw").Text = old;
+                Field<Entry>(page, "entryPsw").Text = psw;
+                Field<Entry>(page, "entryConfirmPsw").Text = confirm;
                 ButtonOf(page, "修改").SendClicked();
             });
             return await Read(() => TipOf(page));
@@ -373,12 +361,12 @@ public class AccountPagesTests
         Assert.False(Users.isLogin);
 
         var home = await Tab<MainPage>("MainPage");
-        Assert.True(await Read(() => Get<Grid>(home, "gridUser").IsVisible && !Get<Grid>(home, "gridTeacher").IsVisible));
+        Assert.True(await Read(() => Field<Grid>(home, "gridUser").IsVisible && !Field<Grid>(home, "gridTeacher").IsVisible));
         var my = await Tab<MyPage>("MyPage");
-        Assert.True(await Read(() => Get<Button>(my, "btnLogin").IsVisible && !Get<CollectionView>(my, "cvVipCards").IsVisible));
+        Assert.True(await Read(() => Field<Button>(my, "btnLogin").IsVisible && !Field<CollectionView>(my, "cvVipCards").IsVisible));
 
         // Signed out, 操作说明 / 设置 and a VIP card open nothing.
-        var cards = Get<CollectionView>(my, "cvVipCards");
+        var cards = Field<CollectionView>(my, "cvVipCards");
         await Until(() => cards.ItemsSource?.Cast<VipCard>().Any() == true, "cards loaded");
         await Do(() =>
         {
@@ -415,12 +403,12 @@ public class AccountPagesTests
         await SignIn(await ServiceTests.Register(false, "小卫"));
         var settings = await OpenSettings();
         // The server's android version (seed 1.0) differs from the installed 1.0.0.
-        Assert.Equal("版本信息(新版本发布)", await Read(() => Get<TextCell>(settings, "textCellVerInfo").Text));
+        Assert.Equal("版本信息(新版本发布)", await Read(() => Field<TextCell>(settings, "textCellVerInfo").Text));
         await Do(() => TapCell(settings, "版本信息"));
         var page = await Shown<VersionPage>();
-        await Until(() => Get<Label>(page, "labCurVersion").Text != "", "server version shown");
+        await Until(() => Field<Label>(page, "labCurVersion").Text != "", "server version shown");
         Assert.Equal(("Ver: 1.0.0", "Ver: 1.0", "2024年01月01日", true),
-            await Read(() => (Get<Label>(page, "labAppVersion").Text, Get<Label>(page, "labCurVersion").Text, Get<Label>(page, "labCurVerPubTime").Text, Get<Label>(page, "labUpdate").IsVisible)));
+            await Read(() => (Field<Label>(page, "labAppVersion").Text, Field<Label>(page, "labCurVersion").Text, Field<Label>(page, "labCurVerPubTime").Text, Field<Label>(page, "labUpdate").IsVisible)));
     }
 
     [Fact]
@@ -431,7 +419,7 @@ public class AccountPagesTests
             var my = await SignIn(await ServiceTests.Register(isTeacher, "蒋" + file));
             await Do(() => TapCell(my, "操作说明"));
             var page = await Shown<UserManualPage>();
-            Assert.Equal($"{Helper.FtpConstant.WebUrl}/manual/{file}.html", await Read(() => ((UrlWebViewSource)Get<WebView>(page, "webViewManual").Source).Url));
+            Assert.Equal($"{Helper.FtpConstant.WebUrl}/manual/{file}.html", await Read(() => ((UrlWebViewSource)Field<WebView>(page, "webViewManual").Source).Url));
         }
     }
 
@@ -443,21 +431,21 @@ public class AccountPagesTests
         for (int i = 0; i < 50 && (await new Services.RecordItemService().GetUserStars(student.Id))?.Notes != 3; i++)
             await Task.Delay(100);
         var my = await SignIn(student);
-        var cards = Get<CollectionView>(my, "cvVipCards");
-        await Until(() => Get<Label>(my, "labStars").Text == "3" && cards.ItemsSource?.Cast<VipCard>().Count() == 4, "stars and cards");
+        var cards = Field<CollectionView>(my, "cvVipCards");
+        await Until(() => Field<Label>(my, "labStars").Text == "3" && cards.ItemsSource?.Cast<VipCard>().Count() == 4, "stars and cards");
         Assert.Equal(("VIP有效期还剩29天", "有效期至：" + student.VipTime.ToString("yyyy年MM月dd日"), Colors.Goldenrod),
-            await Read(() => (Get<Label>(my, "labVipValidDays").Text, Get<Label>(my, "labVipEndDay").Text, Get<Border>(my, "borderVipCard").BackgroundColor)));
+            await Read(() => (Field<Label>(my, "labVipValidDays").Text, Field<Label>(my, "labVipEndDay").Text, Field<Border>(my, "borderVipCard").BackgroundColor)));
         Assert.Equal(new[] { "体验卡 1", "月卡 19.9", "季卡 49.9", "年卡 168" }, await Read(() => cards.ItemsSource.Cast<VipCard>().Select(c => c.Name + " " + c.sPrice).ToArray()));
 
         // A lapsed student: the blue card marked 已失效.
         var lapsed = new User { PhoneNumber = NewPhone(), Password = "pw123456", Name = "小韩", RegisterTime = DateTime.Now.AddDays(-40), VipTime = DateTime.Now.AddDays(-10) };
         Assert.Equal("注册成功", await new UserViewModel().Register(lapsed));
         my = await SignIn(lapsed);
-        Assert.Equal(("VIP有效期还剩0天（已失效）", Colors.LightBlue), await Read(() => (Get<Label>(my, "labVipValidDays").Text, Get<Border>(my, "borderVipCard").BackgroundColor)));
+        Assert.Equal(("VIP有效期还剩0天（已失效）", Colors.LightBlue), await Read(() => (Field<Label>(my, "labVipValidDays").Text, Field<Border>(my, "borderVipCard").BackgroundColor)));
 
         // A teacher: no end date and no cards.
         my = await SignIn(await ServiceTests.Register(true, "杨老师"));
-        Assert.Equal(("有效期至：无限期", false), await Read(() => (Get<Label>(my, "labVipEndDay").Text, Get<Grid>(my, "gridVIPCard").IsVisible)));
+        Assert.Equal(("有效期至：无限期", false), await Read(() => (Field<Label>(my, "labVipEndDay").Text, Field<Grid>(my, "gridVIPCard").IsVisible)));
     }
 
     class PayResp : BaseResp { }
@@ -465,12 +453,12 @@ public class AccountPagesTests
     /// <summary>Selects the card on MyPage, taps 立即支付 and waits for the order the server created.</summary>
     static async Task<BuyVipCardPage> Pay(MyPage my, string cardId)
     {
-        var cards = Get<CollectionView>(my, "cvVipCards");
+        var cards = Field<CollectionView>(my, "cvVipCards");
         await Until(() => cards.ItemsSource?.Cast<VipCard>().Any() == true, "cards loaded");
         await Do(() => cards.SelectedItem = cards.ItemsSource.Cast<VipCard>().Single(c => c.Id == cardId));
         var page = await Shown<BuyVipCardPage>();
-        await Do(() => Get<Button>(page, "btnPayNow").SendClicked());
-        await Until(() => !string.IsNullOrEmpty(Get<CymeNoCreateOrderRequest>(page, "orderRequest")?.PayId), "order created");
+        await Do(() => Field<Button>(page, "btnPayNow").SendClicked());
+        await Until(() => !string.IsNullOrEmpty(Field<CymeNoCreateOrderRequest>(page, "orderRequest")?.PayId), "order created");
         return page;
     }
 
@@ -488,7 +476,7 @@ public class AccountPagesTests
         var page = await Pay(my, "vip-month");
         await Until(() => TipOf(page) == "调取微信失败", "pay request refused");
         Assert.Equal(("月卡", "19.9元", "1、购买月卡将增加VIP有效期30天。"),
-            await Read(() => (Get<Label>(page, "labOrderInfo").Text, Get<Label>(page, "labOrderCost").Text, Get<Label>(page, "labBuyTip").Text)));
+            await Read(() => (Field<Label>(page, "labOrderInfo").Text, Field<Label>(page, "labOrderCost").Text, Field<Label>(page, "labBuyTip").Text)));
 
         // A success answer that comes anyway grants nothing: the page no longer waits for a payment.
         await WeChatAnswers(0);

@@ -4,6 +4,7 @@ using cymeNo.Models;
 using cymeNo.Services;
 using cymeNo.ViewModels;
 using cymeNo.Views;
+using static cymeNo.Tests.TestApp;
 
 namespace cymeNo.Tests;
 
@@ -22,21 +23,6 @@ public class ClassesPagesTests
     static Task<T> OnMain<T>(Func<T> work) => StartTests.OnMain(() => Task.FromResult(work()));
     static Task OnMain(Func<Task> work) => StartTests.OnMain(async () => { await work(); return 0; });
     static Task OnMain(Action work) => StartTests.OnMain(() => { work(); return Task.FromResult(0); });
-
-    /// <summary>Waits (off the main thread) until done, read on the main thread, holds.</summary>
-    static async Task Until(Func<bool> done, string what)
-    {
-        for (int i = 0; i < 100; i++)
-        {
-            if (await OnMain(done)) return;
-            await Task.Delay(50);
-        }
-        Assert.Fail($"not reached in 5 s: {what} (at {await OnMain(() => Shell.CurrentState.Location)})");
-    }
-
-    /// <summary>A private control of a page built in code (ClassesPage's layout keeps them in fields).</summary>
-    static T Field<T>(object page, string name) =>
-        (T)page.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(page);
 
     static void Click(IButtonController button) => button.SendClicked();
 

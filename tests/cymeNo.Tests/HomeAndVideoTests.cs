@@ -4,6 +4,7 @@ using cymeNo.Models;
 using cymeNo.Services;
 using cymeNo.ViewModels;
 using cymeNo.Views;
+using static cymeNo.Tests.TestApp;
 
 namespace cymeNo.Tests;
 
@@ -29,19 +30,6 @@ public class HomeAndVideoTests
     static Task<T> OnMain<T>(Func<T> work) => StartTests.OnMain(() => Task.FromResult(work()));
     static Task Run(Action work) => OnMain(() => { work(); return 0; });
     static Task Do(Func<Task> work) => StartTests.OnMain(async () => { await work(); return 0; });
-
-    static async Task Until(Func<Task<bool>> done)
-    {
-        for (int i = 0; i < 100; i++)
-        {
-            if (await done()) return;
-            await Task.Delay(50);
-        }
-        Assert.Fail("not reached in 5 s");
-    }
-
-    /// <summary>Waits for what the page shows (read on the main thread).</summary>
-    static Task Until(Func<bool> done) => Until(() => OnMain(done));
 
     /// <summary>Closes what other tests left open and goes to a tab.</summary>
     static Task GoTo(string route) => Do(async () =>

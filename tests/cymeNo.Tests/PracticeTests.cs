@@ -6,6 +6,7 @@ using cymeNo.Models;
 using cymeNo.Services;
 using cymeNo.ViewModels;
 using cymeNo.Views;
+using static cymeNo.Tests.TestApp;
 
 namespace cymeNo.Tests;
 
@@ -23,16 +24,6 @@ public class PracticeTests
     static Task<T> OnMain<T>(Func<T> work) => StartTests.OnMain(() => Task.FromResult(work()));
 
     static Task OnMain(Action work) => OnMain(() => { work(); return 0; });
-
-    static async Task Until(Func<bool> done, int seconds = 10)
-    {
-        for (int i = 0; i < seconds * 10; i++)
-        {
-            if (await OnMain(done)) return;
-            await Task.Delay(100);
-        }
-        Assert.Fail($"not reached in {seconds} s");
-    }
 
     static bool agreed;
 
@@ -64,9 +55,6 @@ public class PracticeTests
             return shell.CurrentPage;
         });
     }
-
-    static T Field<T>(object page, string name) =>
-        (T)page.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(page);
 
     static void Click(object button) => ((IButtonController)button).SendClicked();
 
@@ -127,7 +115,7 @@ public class PracticeTests
     static async Task<ScorePage> OpenScore(Dictionary<string, object> query)
     {
         var page = (ScorePage)await Open("scorePage", query);
-        await Until(() => Field<Grid>(page, "gridButton").IsVisible, 20);
+        await Until(() => Field<Grid>(page, "gridButton").IsVisible, seconds: 20);
         return page;
     }
 
@@ -238,7 +226,7 @@ public class PracticeTests
                 Microphone(notes);
                 Click(Field<ImageButton>(page, "imgBtnStart"));
             });
-            await Until(() => Field<RecordViewModel>(page, "recordModel")?.Measures == 2, 25);
+            await Until(() => Field<RecordViewModel>(page, "recordModel")?.Measures == 2, seconds: 25);
             await OnMain(() => Click(Field<ImageButton>(page, "imgBtnStart")));
             await Until(() => Field<GraphicsView>(page, "gvPractiseSummary").IsVisible);
             await OnMain(() =>
@@ -276,7 +264,7 @@ public class PracticeTests
                 Click(Field<ImageButton>(page, "imgBtnStart"));
                 Assert.False(Field<Switch>(page, "switchBlindPractice").IsEnabled);
             });
-            await Until(() => Field<RecordViewModel>(page, "recordModel")?.Notes == 4, 15);
+            await Until(() => Field<RecordViewModel>(page, "recordModel")?.Notes == 4, seconds: 15);
             await OnMain(() => Click(Field<ImageButton>(page, "imgBtnStart")));
             await Until(() => Field<GraphicsView>(page, "gvPractiseSummary").IsVisible);
             await OnMain(() =>
@@ -308,7 +296,7 @@ public class PracticeTests
 
         await Open(null);
         await OnMain(() => new ClassesViewModel(userViewModel).LabDoMissionCommand.Execute(mission));
-        await Until(() => Shell.Current.CurrentPage is ScorePage page && Field<Grid>(page, "gridButton").IsVisible, 20);
+        await Until(() => Shell.Current.CurrentPage is ScorePage page && Field<Grid>(page, "gridButton").IsVisible, seconds: 20);
         var page = await OnMain(() => (ScorePage)Shell.Current.CurrentPage);
         try
         {
@@ -323,7 +311,7 @@ public class PracticeTests
                 Microphone(Played(jp, jp.measureList.Take(1)));
                 Click(Field<ImageButton>(page, "imgBtnStart"));
             });
-            await Until(() => Field<Label>(page, "labMissionPercent").Text == "100%", 20);
+            await Until(() => Field<Label>(page, "labMissionPercent").Text == "100%", seconds: 20);
             await OnMain(() => Click(Field<ImageButton>(page, "imgBtnStart")));
             Assert.Equal("2/2", await OnMain(() => Field<Label>(page, "labScorePercent").Text));
         }
@@ -421,7 +409,7 @@ public class PracticeTests
 
         await OnMain(() => Click(Field<ImageButton>(page, "imgBtnTempo")));
         Assert.Equal((true, 600.0), (metronome.Enabled, metronome.Interval));
-        await Until(() => click().CurrentPosition > 0, 3);
+        await Until(() => click().CurrentPosition > 0, seconds: 3);
 
         await OnMain(() =>
         {

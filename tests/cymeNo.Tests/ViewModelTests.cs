@@ -3,6 +3,7 @@ using Android.App;
 using cymeNo.Models;
 using cymeNo.Services;
 using cymeNo.ViewModels;
+using static cymeNo.Tests.TestApp;
 
 namespace cymeNo.Tests;
 
@@ -16,18 +17,6 @@ public class ViewModelTests
     {
         AndroidHost.Start();
     }
-
-    static async Task Until(Func<Task<bool>> done)
-    {
-        for (int i = 0; i < 100; i++)
-        {
-            if (await done()) return;
-            await Task.Delay(50);
-        }
-        Assert.Fail("not reached in 5 s");
-    }
-
-    static Task Until(Func<bool> done) => Until(() => Task.FromResult(done()));
 
     static async Task<UserViewModel> Register(string name, bool isTeacher)
     {
