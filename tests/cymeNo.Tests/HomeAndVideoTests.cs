@@ -495,8 +495,8 @@ public class HomeAndVideoTests
         var uploaded = Assert.Single(await new UserVideoService().GetUserVideosByUser(student.Id));
         Assert.Equal($"/video/{student.Id}/{Path.GetFileName(local.VideoUrl)}", uploaded.VideoUrl);
         Assert.Equal(140, (await new HttpClient().GetByteArrayAsync(Helper.FtpConstant.FileUrl + uploaded.VideoUrl)).Length);
-        Assert.DoesNotContain(await new Data.SqliteDatabase().GetUserVideoAsync(), v => v.Id == local.Id);
-        Assert.False(File.Exists(local.FullVideoUrl));
+        // The phone's copy goes once the upload is done.
+        await Until(async () => !(await new Data.SqliteDatabase().GetUserVideoAsync()).Any(v => v.Id == local.Id) && !File.Exists(local.FullVideoUrl), "local copy removed");
         Assert.Equal("140B/5GB", await OnMain(() => page.FindByName<ToolbarItem>("toolBarItemDiskSpace").Text));
     }
 
@@ -520,8 +520,8 @@ public class HomeAndVideoTests
         await Until(() => Videos(list).Count == 0);
         Assert.Empty(await new UserVideoService().GetUserVideosByUser(student.Id));
         Assert.Equal(System.Net.HttpStatusCode.NotFound, (await new HttpClient().GetAsync(cloud.FullVideoUrl)).StatusCode);
-        Assert.DoesNotContain(await new Data.SqliteDatabase().GetUserVideoAsync(), v => v.Id == local.Id);
-        Assert.False(File.Exists(local.FullVideoUrl));
+        // The phone's copy goes once the upload is done.
+        await Until(async () => !(await new Data.SqliteDatabase().GetUserVideoAsync()).Any(v => v.Id == local.Id) && !File.Exists(local.FullVideoUrl), "local copy removed");
     }
 
     [Fact]
