@@ -83,7 +83,7 @@ public class MissionRow
     public string ClassName { get; set; } = "";
     public string ScoreFileName { get; set; } = "";
 
-    /// <summary>Set by CloseMission: the mission leaves the teacher's list.</summary>
+    /// <summary>Set by CloseMission: the mission leaves the teacher's and its members' lists.</summary>
     [JsonIgnore] public bool Closed { get; set; }
 }
 

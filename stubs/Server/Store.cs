@@ -214,7 +214,7 @@ public class Store
             case "mission/getusermissions":
                 {
                     string userId = Json.Str(obj, "id", "userId");
-                    return Ok(MissionList(m => IsMember(m.ClassId, userId) && NeedsUser(m, userId)));
+                    return Ok(MissionList(m => IsMember(m.ClassId, userId) && NeedsUser(m, userId) && !m.Closed));
                 }
             case "mission/createmission": return CreateMission(body);
             case "mission/closemission": return CloseMission(obj);

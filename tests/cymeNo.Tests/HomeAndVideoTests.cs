@@ -180,13 +180,19 @@ public class HomeAndVideoTests
     [Fact]
     public async Task Student_TapsAPendingMission_ScorePageOpensWithIt_AndItsDetailPopupTellsIt()
     {
-        var (_, student, _, mission) = await ServiceTests.ClassWithMission();
+        var (teacher, student, classItem, mission) = await ServiceTests.ClassWithMission();
+        // A second mission with the teacher's demo video, played at bar 1 two seconds in.
+        var demo = await LocalVideo(teacher, "score-twinkle");
+        demo.MeasuresPosition = $"0@{demo.RecordTime.AddSeconds(2):yyyy-MM-dd HH:mm:ss.fff}";
+        await new UserVideoViewModel().UploadVideo(demo);
+        var withDemo = await new MissionService().CreateMission(new Mission { Name = "小星星", TeacherId = teacher.Id, ClassId = classItem.Id, ScoreId = "score-twinkle", Tempo = 100, NeedUsers = student.Id, NeedMeasures = "0:1", NeedScores = 0, NeedNotes = "", CreateTime = DateTime.Now, EndTime = DateTime.Now.AddDays(7), TeacherVideoId = demo.Id });
         await SignIn(student);
         var list = await OnMain(() => Home.FindByName<ListView>("listViewUserMissions"));
-        await Until(() => list.IsVisible && (list.ItemsSource as IEnumerable<Mission>)?.Any(m => m.Id == mission.Id) == true);
+        await Until(() => list.IsVisible && (list.ItemsSource as IEnumerable<Mission>)?.Count() == 2);
+        int Index(Mission m) => ((IList<Mission>)list.ItemsSource).Select(x => x.Id).ToList().IndexOf(m.Id);
 
         // The row's detail icon opens the 任务详情 popup.
-        await Run(() => All<ImageButton>(((ViewCell)Row(list, 0)).View).Single().SendClicked());
+        await Run(() => All<ImageButton>(((ViewCell)Row(list, Index(mission))).View).Single().SendClicked());
         await Until(() => Modal != null);
         var texts = await OnMain(() => All<Label>(Modal).Select(l => l.Text).ToList());
         Assert.Contains("任务详情", texts);
@@ -197,9 +203,16 @@ public class HomeAndVideoTests
 
         // Tapping the row opens the score page on the mission.
         await GoTo("//MainPage");
-        await Run(() => list.NotifyRowTapped(0, null));
+        await Run(() => list.NotifyRowTapped(Index(mission), null));
         await Until(() => Current is ScorePage);
-        Assert.Equal(mission.Id, await OnMain(() => ((ScorePage)Current).MissionItem.Id));
+        Assert.Equal((mission.Id, false), await OnMain(() => (((ScorePage)Current).MissionItem.Id, Field<ImageButton>(Current, "imgBtnVideo").IsVisible)));
+
+        // The one with a demo video brings it: the video button shows, with a jump for bar 1.
+        await GoTo("//MainPage");
+        await Run(() => list.NotifyRowTapped(Index(withDemo), null));
+        await Until(() => Current is ScorePage page && page.MissionItem.Id == withDemo.Id);
+        Assert.Equal((demo.Id, true), await OnMain(() => (((ScorePage)Current).UserVideoItem?.Id, Field<ImageButton>(Current, "imgBtnVideo").IsVisible)));
+        Assert.Equal(new[] { 0 }, await OnMain(() => Field<Dictionary<int, Grid>>(Current, "dicVideoForward").Keys.ToArray()));
         await GoTo("//MainPage");
     }
 
@@ -320,7 +333,7 @@ public class HomeAndVideoTests
     [Fact]
     public async Task Teacher_EndsAMissionEarly_OnlyAfterPickingItAndConfirming()
     {
-        var (teacher, _, _, mission) = await ServiceTests.ClassWithMission();
+        var (teacher, student, _, mission) = await ServiceTests.ClassWithMission();
         await SignIn(teacher);
         var home = await OnMain(() => Home);
         var missions = await OnMain(() => home.FindByName<ListView>("listViewTeacherMissions"));
@@ -339,6 +352,8 @@ public class HomeAndVideoTests
         await Run(() => close.SendClicked());
         await Until(() => ((IList<Mission>)missions.ItemsSource).Count == 0);
         Assert.Empty(await new MissionService().GetMissionsByTeacher(teacher.Id));
+        // Nor is it on the member's 待完成任务 any more.
+        Assert.Empty(await new MissionService().GetUserMissions(student.Id));
     }
 
     [Fact]
@@ -395,7 +410,9 @@ public class HomeAndVideoTests
         // 琴谱 +: the score library in pick mode hands the tapped score back; its measures show.
         await PickScore(page, "score-twinkle");
         Assert.Equal("小星星", await OnMain(() => page.FindByName<Entry>("entrySelectedScore").Text));
-        await Run(() => { Tap(vm.JPViewModel.measureList[0].border); Tap(vm.JPViewModel.measureList[1].border); });
+        // A tapped bar takes the 次数 of that moment; tapped again it is dropped.
+        var measures = await OnMain(() => vm.JPViewModel.measureList);
+        await Run(() => { vm.PracticeTimes = 3; Tap(measures[0].border); Tap(measures[2].border); vm.PracticeTimes = 2; Tap(measures[1].border); Tap(measures[2].border); });
 
         // 示范 +: only this score's videos of mine are offered; the tapped one comes back.
         await Run(() => page.FindByName<Button>("btnSelectVideo").SendClicked());
@@ -409,7 +426,7 @@ public class HomeAndVideoTests
         Assert.Equal("创建成功", vm.Tips);
         var created = (await new MissionService().GetMissionsByTeacher(teacher.Id)).Single(m => m.Description == "注意左手");
         Assert.Equal(("小星星", "score-twinkle", student.Id, demo.Id, 0), (created.Name, created.ScoreId, created.NeedUsers, created.TeacherVideoId, created.NeedScores));
-        Assert.Equal($"0:{vm.JPViewModel.measureList[0].labMeasure.Text}|1:{vm.JPViewModel.measureList[1].labMeasure.Text}", created.NeedMeasures);
+        Assert.Equal(("0:3|1:2", ""), (created.NeedMeasures, measures[2].labMeasure.Text));
         Assert.Equal(vm.JPViewModel.scoreHeadInfo.scoreTempo, created.Tempo);
         await GoTo("//MainPage");
     }

@@ -106,4 +106,26 @@ public class ViewModelTests
         Assert.Equal(mission.Id, studentHome.userMissions[0].Id);
         Assert.Equal("1/2", studentHome.userMissions[0].MissionTimes);
     }
+
+    [Fact]
+    public async Task MissionProgress_IsTheLowestOverAllItsBars_ABarNotPlayedCountingAsZero()
+    {
+        var (teacher, student, classItem, _) = await ServiceTests.ClassWithMission();
+        var mission = await new MissionService().CreateMission(new Mission { Name = "小星星", TeacherId = teacher.Id, ClassId = classItem.Id, ScoreId = "score-twinkle", Tempo = 100, NeedUsers = student.Id, NeedMeasures = "2:1|3:1", NeedScores = 0, NeedNotes = "", CreateTime = DateTime.Now.AddMinutes(-1), EndTime = DateTime.Now.AddDays(7) });
+        var record = new RecordItem { UserId = student.Id, ScoreId = "score-twinkle", MissionId = mission.Id, StartTime = DateTime.Now, EndTime = DateTime.Now, MeasureDone = "3:1" };
+        new RecordItemService().SaveDataAsync(record);
+        await Until(() => record.IsUploaded);
+
+        // Bar 4 was played, bar 3 never: on the member's home page and on the teacher's class tab.
+        var home = new MainViewModel(new UserViewModel { localUser = student, isLogin = true });
+        await home.GetUserMissions();
+        var shown = home.userMissions.Single(m => m.Id == mission.Id);
+        Assert.Equal(("0%", "0/1"), (shown.MissionPercent, shown.MissionTimes));
+
+        var classes = new ClassesViewModel(new UserViewModel { localUser = teacher, isLogin = true });
+        await classes.GetClassUser(classItem.Id);
+        classes.LoadClassUserMissionProgress(mission);
+        await Until(() => classes.ClassUsers[0].MissionTimes != null);
+        Assert.Equal(("0%", "0/1"), (classes.ClassUsers[0].Percent, classes.ClassUsers[0].MissionTimes));
+    }
 }

@@ -209,7 +209,8 @@ public class Mission:INotifyPropertyChanged
                         }
                         else
                         {
-                            double dMin = 0;
+                            // The lowest over all needed measures; one not played yet counts as 0.
+                            double dMin = double.MaxValue;
                             foreach (var item in DicNeedMeasures)
                             {
                                 // Measures absent from DicRemainMeasures are skipped and do not
@@ -220,7 +221,7 @@ public class Mission:INotifyPropertyChanged
                                     // MissionTimes "3/4".
                                     double dItem = (double)(item.Value - DicRemainMeasures[item.Key])
                                             / (double)item.Value;
-                                    if (dMin == 0)
+                                    if (dMin == double.MaxValue)
                                     {
                                         dMin = dItem;
                                         MissionTimes = (item.Value - DicRemainMeasures[item.Key]).ToString() + '/' + item.Value.ToString();
@@ -265,7 +266,7 @@ public class Mission:INotifyPropertyChanged
                         iNote = NeedScores;
                     }
 
-                    double dMin = 0;
+                    double dMin = double.MaxValue;
                     double dItem = 0;
                     foreach (var item in DicNeedNotes.Keys)
                     {
@@ -273,7 +274,7 @@ public class Mission:INotifyPropertyChanged
                         {
                             dItem = (double)DicDoneNotes[item]
                                 / (double)DicNeedNotes[item];
-                            if (dMin == 0)
+                            if (dMin == double.MaxValue)
                             {
                                 dMin = dItem;
                                 // Example: 2 done of 4 needed with iNote 3 gives 0.5, and

@@ -32,6 +32,17 @@ namespace cymeNo.Services
         }
 
         /// <summary>
+        /// A mission's demo video: the one of its teacher's uploaded videos that TeacherVideoId
+        /// names, or null when it has none.
+        /// </summary>
+        public async Task<UserVideo> GetMissionTeacherVideo(Mission mission)
+        {
+            if (string.IsNullOrEmpty(mission.TeacherVideoId)) return null;
+            List<UserVideo> videos = await GetUserVideosByUser(mission.TeacherId);
+            return videos?.FirstOrDefault(v => v.Id == mission.TeacherVideoId);
+        }
+
+        /// <summary>
         /// The mission id travels in id.
         /// </summary>
         public async Task<List<UserVideo>> GetUserVideosByMission(string missionid)

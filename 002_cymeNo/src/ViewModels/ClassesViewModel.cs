@@ -283,15 +283,16 @@ namespace cymeNo.ViewModels
                         }
                     }
 
-                    // Pupils without records show "0/" plus the first needed count. While Progress
-                    // is 0, the next ratio is taken as it is; after that, only a lower ratio
-                    // replaces it. Example: need A:4 and B:2, done A:2 and B:2 gives 0.5 and 1.0,
+                    // Pupils without records show "0/" plus the first needed count. Otherwise the
+                    // lowest ratio over all needed measures is taken, one not played counting as 0.
+                    // Example: need A:4 and B:2, done A:2 and B:2 gives 0.5 and 1.0,
                     // so Progress is 0.5 and the text is "2/4".
                     foreach (User user in ClassUsers)
                     {
                         user.MissionTimes = "0/" + DicNeedMeasures[DicNeedMeasures.Keys.First()];
                         if (DicUsersMeasuresDone.ContainsKey(user.Id))
                         {
+                            bool bFirst = true;
                             foreach (var doneMeasures in DicUsersMeasuresDone[user.Id])
                             {
                                 if (DicNeedMeasures.ContainsKey(doneMeasures.Key))
@@ -299,8 +300,9 @@ namespace cymeNo.ViewModels
                                     // This is double division, so a needed count of 0 gives
                                     // Infinity or NaN rather than an exception.
                                     double Progress = (double)doneMeasures.Value / (double)DicNeedMeasures[doneMeasures.Key];
-                                    if (user.Progress == 0)
+                                    if (bFirst)
                                     {
+                                        bFirst = false;
                                         user.Progress = Progress;
                                         user.MissionTimes = doneMeasures.Value + "/" + DicNeedMeasures[doneMeasures.Key];
                                     }
@@ -607,6 +609,10 @@ namespace cymeNo.ViewModels
             {
                 { "MissionItem", obj }
             };
+            // The mission's demo video goes to the score page with it.
+            UserVideo video = await new UserVideoService().GetMissionTeacherVideo(obj);
+            if (video != null)
+                param.Add("UserVideoItem", video);
 
             // The busy indicator stays on for as long as the navigation is awaited.
             IsActInd = true;

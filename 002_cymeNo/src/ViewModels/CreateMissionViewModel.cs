@@ -299,7 +299,8 @@ namespace cymeNo.ViewModels
 
             // A bar counts as selected only when its border background equals measureBorderColor
             // exactly, so the colour used to mark a selection must match it. Each entry is
-            // index:label, joined by "|", e.g. "3:4|4:5".
+            // index:count, the count written on the bar's label when it was selected, joined by
+            // "|", e.g. "3:4|4:5".
             foreach (var measure in JPViewModel.measureList)
             {
                 if (measure.border.BackgroundColor.Equals(measureBorderColor))

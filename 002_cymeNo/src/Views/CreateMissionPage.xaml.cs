@@ -126,13 +126,15 @@ public partial class CreateMissionPage : ContentPage
                 return;
             }
             gridScore.Add(jpView.scoreGrid);
-            // 点击小节选中或取消练习小节
+            // 点击小节选中或取消练习小节，选中的小节上写明当时的练习次数
             foreach (var measure in jpView.measureList)
             {
                 TapGestureRecognizer tap = new TapGestureRecognizer();
                 tap.Tapped += (s, a) =>
                 {
-                    measure.border.BackgroundColor = measure.border.BackgroundColor.Equals(measureBorderColor) ? measureNormalColor : measureBorderColor;
+                    bool selected = !measure.border.BackgroundColor.Equals(measureBorderColor);
+                    measure.border.BackgroundColor = selected ? measureBorderColor : measureNormalColor;
+                    measure.labMeasure.Text = selected ? viewModel.PracticeTimes.ToString() : "";
                 };
                 measure.border.GestureRecognizers.Add(tap);
             }

@@ -76,6 +76,11 @@ namespace cymeNo.Views
             actInd.IsVisible = true;
             actInd.IsRunning = true;
 
+            // 任务的示范视频随任务带到琴谱页
+            UserVideo video = await new UserVideoService().GetMissionTeacherVideo(item);
+            if (video != null)
+                parameters.Add("UserVideoItem", video);
+
             await Shell.Current.GoToAsync("scorePage", true, parameters);
 
             actInd.IsVisible = false;
