@@ -359,6 +359,10 @@ public class AccountPagesTests
         await Do(() => TapCell(settings, "退出登录"));
         await Until(() => Shell.CurrentPage is MyPage, "back on 我的");
         Assert.False(Users.isLogin);
+        // The next start stays signed out.
+        var restarted = new UserViewModel();
+        await restarted.AutoLogin();
+        Assert.False(restarted.isLogin);
 
         var home = await Tab<MainPage>("MainPage");
         Assert.True(await Read(() => Field<Grid>(home, "gridUser").IsVisible && !Field<Grid>(home, "gridTeacher").IsVisible));
@@ -441,6 +445,7 @@ public class AccountPagesTests
         var lapsed = new User { PhoneNumber = NewPhone(), Password = "pw123456", Name = "小韩", RegisterTime = DateTime.Now.AddDays(-40), VipTime = DateTime.Now.AddDays(-10) };
         Assert.Equal("注册成功", await new UserViewModel().Register(lapsed));
         my = await SignIn(lapsed);
+        await Until(() => Field<Label>(my, "labStars").Text == "0", "their own stars, none");
         Assert.Equal(("VIP有效期还剩0天（已失效）", Colors.LightBlue), await Read(() => (Field<Label>(my, "labVipValidDays").Text, Field<Border>(my, "borderVipCard").BackgroundColor)));
 
         // A teacher: no end date and no cards.

@@ -548,9 +548,12 @@ public class HomeAndVideoTests
         var record = new RecordItem { UserId = student.Id, ScoreId = "score-ode", StartTime = DateTime.Now.AddMinutes(-3), EndTime = DateTime.Now, SpendSec = 150, SpendMin = 2, Measures = 2, Notes = 20, Suspends = 2, MeasureDone = "0:1|1:1", NoteSuspend = "0:0:1|1:1:2" };
         await SaveRecord(record);
         var local = await LocalVideo(student, recordId: record.Id);
-        var (_, list) = await MyVideos(student, 1);
+        var clean = new RecordItem { UserId = student.Id, ScoreId = "score-ode", StartTime = DateTime.Now.AddMinutes(-2), EndTime = DateTime.Now, SpendSec = 60, SpendMin = 1, Measures = 2, Notes = 7, Suspends = 0, MeasureDone = "0:1|1:1", NoteSuspend = "" };
+        await SaveRecord(clean);
+        var cleanVideo = await LocalVideo(student, recordId: clean.Id);
+        var (_, list) = await MyVideos(student, 2);
 
-        await Run(() => TapRow(list, Videos(list).Single()));
+        await Run(() => TapRow(list, Videos(list).Single(v => v.Id == local.Id)));
         await Until(() => Current is UserVideoReviewPage review && !string.IsNullOrEmpty(review.FindByName<Label>("labRecordSummary").Text));
         var page = await OnMain(() => Current);
         string summary = await OnMain(() => page.FindByName<Label>("labRecordSummary").Text);
@@ -560,6 +563,15 @@ public class HomeAndVideoTests
         Assert.Contains("其中第2小节停顿最多2次", summary);
         Assert.Equal(local.FullVideoUrl, await OnMain(() => page.FindByName<CommunityToolkit.Maui.Views.MediaElement>("mediaElement").Source.ToString()));
         Assert.Equal(90, await OnMain(() => page.FindByName<Slider>("sliderTemple").Value));
+
+        // A clean practice: 0 pauses and 100%, no measure named, its played measures marked.
+        await Do(() => Shell.GoToAsync("..", false));
+        await Run(() => TapRow(list, Videos(list).Single(v => v.Id == cleanVideo.Id)));
+        await Until(() => Current is UserVideoReviewPage review && review != page && !string.IsNullOrEmpty(review.FindByName<Label>("labRecordSummary").Text));
+        summary = await OnMain(() => Current.FindByName<Label>("labRecordSummary").Text);
+        Assert.Contains("练习停顿：0次\n练习准确率：100%", summary);
+        Assert.DoesNotContain("停顿最多", summary);
+        Assert.Equal("1", await OnMain(() => Field<JPScoreViewModel>(Current, "jpView").measureList[1].labMeasure.Text));
         await GoTo("//MainPage");
     }
 

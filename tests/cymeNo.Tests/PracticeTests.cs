@@ -280,6 +280,14 @@ public class PracticeTests
 
         await Until(() => store.Records.Any(r => r.UserId == user.Id));
         Assert.Equal("48:1|52:1|55:2", store.Records.Single(r => r.UserId == user.Id).NoteDone);
+
+        // 欢乐颂 (1=G) counts the degrees its notes are printed as.
+        page = await OpenScore(new() { { "ScoreItem", Seed("score-ode") } });
+        await OnMain(() =>
+        {
+            Field<Switch>(page, "switchBlindPractice").IsToggled = true;
+            Assert.Equal(new float[] { 3, 4, 5, 2, 2, 0, 1 }, Chart(0));
+        });
     }
 
     [Fact]

@@ -100,6 +100,11 @@ namespace cymeNo.Data
             await Database.DeleteAllAsync<User>();
             return await Database.InsertAsync(item);
         }
+        public async Task<int> DeleteUserItemAsync(User item)
+        {
+            await Init();
+            return await Database.DeleteAsync(item);
+        }
         public async Task<int> SaveUserVideoAsync(UserVideo item)
         {
             await Init();

@@ -144,8 +144,9 @@ namespace cymeNo.Helper
         }
 
         /// <summary>
-        /// Subtracts the key's offset from midi before spelling it, so key "D" with 62 gives 60, C.
-        /// An unrecognised key keeps offset 0, like C.
+        /// Subtracts the key's offset, its tonic in semitones above C in the octave the score's
+        /// drawn notes use (B and bC -1, bB -2), from midi before spelling it, so key "D" with 62
+        /// gives 60, C. An unrecognised key keeps offset 0, like C.
         /// </summary>
         public static NoteInfo GetJPCKeyNote(int midi, string key)
         {
@@ -164,19 +165,19 @@ namespace cymeNo.Helper
             }
             else if (key == "F")
             {
-                step = -1;
+                step = 5;
             }
             else if (key == "G")
             {
-                step = 1;
+                step = 7;
             }
             else if (key == "A")
             {
-                step = 3;
+                step = 9;
             }
             else if (key == "B")
             {
-                step = 5;
+                step = -1;
             }
             else if (key == "#F")
             {
@@ -184,27 +185,27 @@ namespace cymeNo.Helper
             }
             else if (key == "#C")
             {
-                step = 7;
+                step = 1;
             }
             else if (key == "bC")
             {
-                step = -7;
+                step = -1;
             }
             else if (key == "bG")
             {
-                step = -6;
+                step = 6;
             }
             else if (key == "bD")
             {
-                step = -5;
+                step = 1;
             }
             else if (key == "bA")
             {
-                step = -4;
+                step = 8;
             }
             else if (key == "bE")
             {
-                step = -3;
+                step = 3;
             }
             else if (key == "bB")
             {

@@ -193,7 +193,7 @@ public partial class MyPage : ContentPage
     {
 		RecordItemService recordItemService = new RecordItemService();
 		RecordItem recordItem = await recordItemService.GetUserStars(userViewModel.localUser.Id);
-		if (recordItem == null || recordItem.Notes==0)
+		if (recordItem == null)
 			return;
 		labStars.Text = recordItem.Notes.ToString();
     }

@@ -1,4 +1,5 @@
 using CommunityToolkit.Maui.Alerts;
+using cymeNo.Data;
 using cymeNo.Models;
 using cymeNo.ViewModels;
 using System.Text.Json;
@@ -115,8 +116,10 @@ public partial class SettingPage : ContentPage
     }
 
     [Obsolete]
-    private void viewCellLogOut_Tapped(object sender, EventArgs e)
+    private async void viewCellLogOut_Tapped(object sender, EventArgs e)
     {
+        // 删除本地保存的账号，下次启动不再自动登录
+        await new SqliteDatabase().DeleteUserItemAsync(viewModel.localUser);
         viewModel.isLogin = false;
         MessagingCenter.Send(this, "logout");
         // Pops two levels of Shell navigation; this assumes the page sits two levels above the

@@ -272,14 +272,8 @@ public partial class UserVideoReviewPage : ContentPage
             }
             string measuredone = recordItem.MeasureDone;
             string notesuspend = recordItem.NoteSuspend;
-            // Both strings must be non-empty to draw the practice state. An empty one leaves the
-            // summary blank.
-            if (measuredone == "" || notesuspend == "")
-            {
-                return;
-            }
-            // 练习完成小节图标和背景颜色，练习暂停小节图标和背景颜色
-            foreach (string sd in measuredone.Split('|'))
+            // 练习完成小节图标和背景颜色，练习暂停小节图标和背景颜色; an empty string draws nothing.
+            foreach (string sd in measuredone.Split('|', StringSplitOptions.RemoveEmptyEntries))
             {
                 var fsd = sd.Split(":");
                 jpView.measureList[Convert.ToInt32(fsd[0])].labMeasure.Text = fsd[1];
@@ -287,7 +281,7 @@ public partial class UserVideoReviewPage : ContentPage
 
             // NoteSuspend entries are "measure:note:count". Pauses are added up per measure to
             // find the worst measures.
-            var fns = notesuspend.Split("|");
+            var fns = notesuspend.Split("|", StringSplitOptions.RemoveEmptyEntries);
             // 每个小节停顿数
             var msd = new Dictionary<int, int>();
             foreach (string ns in fns)
@@ -305,7 +299,7 @@ public partial class UserVideoReviewPage : ContentPage
                 }
             }
             // 最大停顿数
-            int mm = msd.Values.Max();
+            int mm = msd.Count > 0 ? msd.Values.Max() : 0;
             // 最大停顿数对应的小节
             string mmms = "";
             foreach (var k in msd)
@@ -333,7 +327,9 @@ public partial class UserVideoReviewPage : ContentPage
             // notes with 5 suspends gives 90.0.
             var accurate = Math.Round((double)(recordItem.Notes - recordItem.Suspends) / (double)recordItem.Notes * 100, 1);
             labRecordSummary.Text += "\n练习准确率：" + accurate.ToString() + "%";
-            labRecordSummary.Text += "\n其中第" + mmms + "小节停顿最多" + mm.ToString() + "次";
+            // With no pauses no measure is named.
+            if (mmms != "")
+                labRecordSummary.Text += "\n其中第" + mmms + "小节停顿最多" + mm.ToString() + "次";
         }
         catch (Exception) { }
     }
