@@ -37,6 +37,7 @@ namespace Android.App
                 SetEssential(typeof(Launcher), share);
                 DevicePermissions.Install(manifest);
                 DeviceDialogs.Install();
+                DevicePhoto.Install();
             }
         }
 

@@ -140,16 +140,36 @@ namespace Android.App
         public LayoutDirection RequestedLayoutDirection => LayoutDirection.LeftToRight;
     }
 
-    /// <summary>The device's pickers and camera: nobody is at the screen, so each one comes back cancelled.</summary>
+    /// <summary>
+    /// The device's pickers and camera: nobody is at the screen, so each one comes back cancelled, except
+    /// that a photo picked or taken is the image file CYMENO_PHOTO names, when it is set.
+    /// </summary>
     sealed class DeviceMediaPicker : IMediaPicker
     {
         public bool IsCaptureSupported => true;
-        public Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null) => Task.FromResult<FileResult>(null);
+        public Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null) => Task.FromResult(Photo());
         public Task<List<FileResult>> PickPhotosAsync(MediaPickerOptions options = null) => Task.FromResult(new List<FileResult>());
-        public Task<FileResult> CapturePhotoAsync(MediaPickerOptions options = null) => Task.FromResult<FileResult>(null);
+        public Task<FileResult> CapturePhotoAsync(MediaPickerOptions options = null) => Task.FromResult(Photo());
         public Task<FileResult> PickVideoAsync(MediaPickerOptions options = null) => Task.FromResult<FileResult>(null);
         public Task<List<FileResult>> PickVideosAsync(MediaPickerOptions options = null) => Task.FromResult(new List<FileResult>());
         public Task<FileResult> CaptureVideoAsync(MediaPickerOptions options = null) => Task.FromResult<FileResult>(null);
+
+        static FileResult Photo()
+        {
+            string path = Environment.GetEnvironmentVariable("CYMENO_PHOTO");
+            if (string.IsNullOrEmpty(path))
+                return null;
+            string type = Path.GetExtension(path).ToLowerInvariant() switch
+            {
+                ".jpg" or ".jpeg" => "image/jpeg",
+                ".png" => "image/png",
+                ".gif" => "image/gif",
+                ".bmp" => "image/bmp",
+                ".webp" => "image/webp",
+                _ => "application/octet-stream",
+            };
+            return new FileResult(Path.GetFullPath(path), type);
+        }
     }
 
     sealed class DeviceClipboard : IClipboard

@@ -322,6 +322,37 @@ public class AccountPagesTests
     }
 
     [Fact]
+    public async Task J8_MyPage_ChangesTheAvatar_ToATakenPhoto_AndRefusesAFileOfAnotherType()
+    {
+        var student = await ServiceTests.Register(false, "小陈");
+        var my = await SignIn(student);
+        string photo = Path.Combine(CymenoServer.StandInServer.ProjectDir(), "seed", "files", "image", "cover", "book-1.png");
+        try
+        {
+            // Not an image: the picker's choice is refused.
+            Environment.SetEnvironmentVariable("CYMENO_PHOTO", Path.Combine(CymenoServer.StandInServer.ProjectDir(), "seed", "files", "apk", "cymeNo-1.0.1.apk"));
+            AndroidHost.TakeAlerts();
+            await Do(() => { Tap(Field<Image>(my, "imgHeadPic")); Field<Button>(my, "btnPickPhoto").SendClicked(); });
+            await Until(() => AndroidHost.TakeAlerts().Contains("图片类型错误: 请选择新的图片"), "type refused");
+
+            // A photo taken with the camera, confirmed: uploaded as a 200×200 picture and the user's image.
+            Environment.SetEnvironmentVariable("CYMENO_PHOTO", photo);
+            await Do(() => Field<Button>(my, "btnTakePhoto").SendClicked());
+            await Until(() => ((FileImageSource)Field<Image>(my, "imgHeadPicFull").Source)?.File == photo, "preview");
+            await Do(() => Field<Button>(my, "btnConfirmPhoto").SendClicked());
+            await Until(() => Users.localUser.ImageUrl?.StartsWith("/image/headpic/") == true && !Field<Grid>(my, "gridHeadPicFull").IsVisible, "uploaded");
+        }
+        finally { Environment.SetEnvironmentVariable("CYMENO_PHOTO", null); }
+
+        var check = new UserViewModel();
+        await check.Login(student.PhoneNumber, student.Password);
+        Assert.Equal(Users.localUser.ImageUrl, check.localUser.ImageUrl);
+        var uploaded = await new HttpClient().GetByteArrayAsync(check.localUser.FullPathImageUrl);
+        Assert.Equal((200, 200), (SkiaSharp.SKBitmap.Decode(uploaded).Width, SkiaSharp.SKBitmap.Decode(uploaded).Height));
+        Assert.EndsWith(Path.GetFileName(check.localUser.ImageUrl), await Read(() => ((FileImageSource)Field<Image>(my, "imgHeadPic").Source).File));
+    }
+
+    [Fact]
     public async Task J9_ModifyPSWPage_ChecksTheOldAndConfirmedPasswords_AndChangesIt()
     {
         var student = await ServiceTests.Register(false, "小陈");
@@ -406,13 +437,19 @@ public class AccountPagesTests
     {
         await SignIn(await ServiceTests.Register(false, "小卫"));
         var settings = await OpenSettings();
-        // The server's android version (seed 1.0) differs from the installed 1.0.0.
+        // The server's android version (seed 1.0.1) differs from the installed 1.0.0.
         Assert.Equal("版本信息(新版本发布)", await Read(() => Field<TextCell>(settings, "textCellVerInfo").Text));
         await Do(() => TapCell(settings, "版本信息"));
         var page = await Shown<VersionPage>();
         await Until(() => Field<Label>(page, "labCurVersion").Text != "", "server version shown");
-        Assert.Equal(("Ver: 1.0.0", "Ver: 1.0", "2024年01月01日", true),
+        Assert.Equal(("Ver: 1.0.0", "Ver: 1.0.1", "2024年06月01日", true),
             await Read(() => (Field<Label>(page, "labAppVersion").Text, Field<Label>(page, "labCurVersion").Text, Field<Label>(page, "labCurVerPubTime").Text, Field<Label>(page, "labUpdate").IsVisible)));
+
+        // 立即更新 downloads the apk it names.
+        string apk = Path.Combine(FileSystem.Current.CacheDirectory, "cymeNo-1.0.1.apk");
+        File.Delete(apk);
+        await Do(() => Tap(Field<Label>(page, "labUpdate")));
+        await Until(() => File.Exists(apk) && new FileInfo(apk).Length == new FileInfo(Path.Combine(CymenoServer.StandInServer.ProjectDir(), "seed", "files", "apk", "cymeNo-1.0.1.apk")).Length, "apk downloaded");
     }
 
     [Fact]

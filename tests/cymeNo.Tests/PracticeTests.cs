@@ -529,6 +529,16 @@ public class PracticeTests
             // Tuning the D string only: the A heard is too high for it.
             await OnMain(() => Tap(((IVisualTreeElement)tuner.FindByName<VerticalStackLayout>("vstTimeLabel")).GetVisualTreeDescendants().OfType<Label>().Single(l => l.Text == "D弦 D4")));
             await Until(() => tuner.FindByName<Label>("labSuggest").Text.StartsWith("音高了"));
+
+            // 琵琶 has a demo video: 演示视频 shows and plays it.
+            var video = await OnMain(() => tuner.FindByName<Label>("labVideo"));
+            Assert.False(await OnMain(() => video.IsVisible));
+            await OnMain(() => Click(((IVisualTreeElement)instruments).GetVisualTreeDescendants().OfType<ImageButton>().ElementAt(2)));
+            await Until(() => video.IsVisible);
+            await OnMain(() => Tap(video));
+            var player = await OnMain(() => tuner.FindByName<CommunityToolkit.Maui.Views.MediaElement>("mediaElement"));
+            await Until(() => player.CurrentState == CommunityToolkit.Maui.Core.Primitives.MediaElementState.Playing);
+            Assert.Equal(FtpConstant.FileUrl + "/video/pipa.mp4", await OnMain(() => player.Source.ToString()));
         }
         finally { Environment.SetEnvironmentVariable("CYMENO_MIC_WAV", null); }
     }
