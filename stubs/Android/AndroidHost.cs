@@ -38,6 +38,7 @@ namespace Android.App
                 DevicePermissions.Install(manifest);
                 DeviceDialogs.Install();
                 DevicePhoto.Install();
+                DeviceViews.Install();
             }
         }
 
