@@ -348,7 +348,8 @@ public class AccountPagesTests
         await check.Login(student.PhoneNumber, student.Password);
         Assert.Equal(Users.localUser.ImageUrl, check.localUser.ImageUrl);
         var uploaded = await new HttpClient().GetByteArrayAsync(check.localUser.FullPathImageUrl);
-        Assert.Equal((200, 200), (SkiaSharp.SKBitmap.Decode(uploaded).Width, SkiaSharp.SKBitmap.Decode(uploaded).Height));
+        using var picture = SkiaSharp.SKBitmap.Decode(uploaded);
+        Assert.Equal((200, 200), (picture.Width, picture.Height));
         Assert.EndsWith(Path.GetFileName(check.localUser.ImageUrl), await Read(() => ((FileImageSource)Field<Image>(my, "imgHeadPic").Source).File));
     }
 

@@ -537,6 +537,70 @@ namespace cymeNo.ViewModels
         }
 
         /// <summary>
+        /// Fills what MissionProgress reads from the user's records of this mission: remaining
+        /// measures, remaining scores, or notes done. The home page's missions are filled the same way.
+        /// </summary>
+        internal static void LoadMissionDone(Mission obj, IEnumerable<RecordItem> records)
+        {
+            if (obj.NeedNotes == "")
+            {
+                if (obj.NeedScores == 0)
+                {
+                    // Copies the needed counts so that subtracting does not change
+                    // DicNeedMeasures. Example: need A:4, done A:1 then A:2, leaves A:1.
+                    obj.DicRemainMeasures = new Dictionary<string, int>(obj.DicNeedMeasures);
+
+                    foreach (RecordItem record in records)
+                    {
+                        if (obj.Id == record.MissionId)
+                        {
+                            foreach (string measure in record.MeasureDone.Split('|'))
+                            {
+                                string[] strs = measure.Split(':');
+                                if (obj.DicRemainMeasures.ContainsKey(strs[0]))
+                                    obj.DicRemainMeasures[strs[0]] = obj.DicRemainMeasures[strs[0]] - Convert.ToInt32(strs[1]);
+                            }
+                        }
+                    }
+                }
+                else
+                {
+                    obj.RemainScores = obj.NeedScores;
+                    foreach (RecordItem record in records)
+                    {
+                        if (obj.Id == record.MissionId)
+                        {
+                            obj.RemainScores = obj.RemainScores - record.Scores;
+                        }
+                    }
+                }
+            }
+            else
+            {
+                // Starts from an empty dictionary, so only this user's records for this
+                // mission add up.
+                obj.DicDoneNotes = new Dictionary<int, int>();
+                foreach (RecordItem record in records)
+                {
+                    if (obj.Id == record.MissionId)
+                    {
+                        foreach (string DicNoteString in record.NoteDone.Split('|'))
+                        {
+                            if (DicNoteString != "")
+                            {
+                                string[] strs = DicNoteString.Split(':');
+                                if (obj.DicDoneNotes.ContainsKey(int.Parse(strs[0])))
+                                    obj.DicDoneNotes[int.Parse(strs[0])] = obj.DicDoneNotes[int.Parse(strs[0])] + Convert.ToInt32(strs[1]);
+                                else
+                                    obj.DicDoneNotes.Add(int.Parse(strs[0]), Convert.ToInt32(strs[1]));
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// Works out what the current user still has to do on this mission before opening the score
         /// page. Remaining counts go below 0 once the user has done more than needed. If the
         /// request fails, the mission is passed on with whatever remaining fields it already holds.
@@ -547,62 +611,7 @@ namespace cymeNo.ViewModels
             List<RecordItem> records = await recordService.GetUserMissionRecords(user.localUser.Id, obj.Id);
             if (records != null && recordService.responseInfo.IsSuccess)
             {
-                if (obj.NeedNotes == "")
-                {
-                    if (obj.NeedScores == 0)
-                    {
-                        // Copies the needed counts so that subtracting does not change
-                        // DicNeedMeasures. Example: need A:4, done A:1 then A:2, leaves A:1.
-                        obj.DicRemainMeasures = new Dictionary<string, int>(obj.DicNeedMeasures);
-
-                        foreach (RecordItem record in records)
-                        {
-                            if (obj.Id == record.MissionId)
-                            {
-                                foreach (string measure in record.MeasureDone.Split('|'))
-                                {
-                                    string[] strs = measure.Split(':');
-                                    if (obj.DicRemainMeasures.ContainsKey(strs[0]))
-                                        obj.DicRemainMeasures[strs[0]] = obj.DicRemainMeasures[strs[0]] - Convert.ToInt32(strs[1]);
-                                }
-                            }
-                        }
-                    }
-                    else
-                    {
-                        obj.RemainScores = obj.NeedScores;
-                        foreach (RecordItem record in records)
-                        {
-                            if (obj.Id == record.MissionId)
-                            {
-                                obj.RemainScores = obj.RemainScores - record.Scores;
-                            }
-                        }
-                    }
-                }
-                else
-                {
-                    // Starts from an empty dictionary, so only this user's records for this
-                    // mission add up.
-                    obj.DicDoneNotes = new Dictionary<int, int>();
-                    foreach (RecordItem record in records)
-                    {
-                        if (obj.Id == record.MissionId)
-                        {
-                            foreach (string DicNoteString in record.NoteDone.Split('|'))
-                            {
-                                if (DicNoteString != "")
-                                {
-                                    string[] strs = DicNoteString.Split(':');
-                                    if (obj.DicDoneNotes.ContainsKey(int.Parse(strs[0])))
-                                        obj.DicDoneNotes[int.Parse(strs[0])] = obj.DicDoneNotes[int.Parse(strs[0])] + Convert.ToInt32(strs[1]);
-                                    else
-                                        obj.DicDoneNotes.Add(int.Parse(strs[0]), Convert.ToInt32(strs[1]));
-                                }
-                            }
-                        }
-                    }
-                }
+                LoadMissionDone(obj, records);
             }
 
             var param = new Dictionary<string, object>

@@ -83,48 +83,12 @@ namespace cymeNo.ViewModels
             var records = await recordService.GetUserMissionsRecords(user.localUser.Id);
             if (records != null && recordService.responseInfo.IsSuccess)
             {
-                foreach (Mission mission in datas)
-                    LoadMissionDone(mission, records.Where(r => r.MissionId == mission.Id));
+                // A bars mission whose bars can't be read keeps no progress.
+                foreach (Mission mission in datas.Where(m => m.NeedNotes != "" || m.NeedScores != 0 || m.DicNeedMeasures != null))
+                    ClassesViewModel.LoadMissionDone(mission, records);
             }
             userMissions = new ObservableCollection<Mission>(datas);
             OnPropertyChanged("userMissions");
-        }
-
-        /// <summary>
-        /// Fills what MissionProgress reads, the same way ClassesViewModel does before a mission is
-        /// opened: remaining measures, remaining scores, or notes done.
-        /// </summary>
-        void LoadMissionDone(Mission mission, IEnumerable<RecordItem> records)
-        {
-            if (mission.NeedNotes == "")
-            {
-                if (mission.NeedScores == 0)
-                {
-                    if (mission.DicNeedMeasures == null) return;
-                    mission.DicRemainMeasures = new Dictionary<string, int>(mission.DicNeedMeasures);
-                    foreach (RecordItem record in records)
-                        foreach (string measure in record.MeasureDone.Split('|'))
-                        {
-                            string[] strs = measure.Split(':');
-                            if (mission.DicRemainMeasures.ContainsKey(strs[0]))
-                                mission.DicRemainMeasures[strs[0]] -= Convert.ToInt32(strs[1]);
-                        }
-                }
-                else
-                    mission.RemainScores = mission.NeedScores - records.Sum(r => r.Scores);
-            }
-            else
-            {
-                mission.DicDoneNotes = new Dictionary<int, int>();
-                foreach (RecordItem record in records)
-                    foreach (string note in record.NoteDone.Split('|'))
-                    {
-                        if (note == "") continue;
-                        string[] strs = note.Split(':');
-                        int key = int.Parse(strs[0]);
-                        mission.DicDoneNotes[key] = mission.DicDoneNotes.GetValueOrDefault(key) + Convert.ToInt32(strs[1]);
-                    }
-            }
         }
 
         // 学生：week、month 或 year 的练琴统计
