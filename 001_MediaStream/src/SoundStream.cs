@@ -70,8 +70,11 @@ namespace MediaStream {
 					if (audioRecord.State == State.Initialized) {
 						audioRecord.StartRecording();
 						isRecord = true;
-						// A thread can be started only once, so a later start on the same instance
-						// reuses the thread created in Init.
+						// A thread can be started only once: the one created in Init is started here,
+						// and a later start on the same instance, after a stop, needs a new one.
+						if (threadReadData.ThreadState == System.Threading.ThreadState.Stopped) {
+							threadReadData = new System.Threading.Thread(ReadData);
+						}
 						if (threadReadData.ThreadState == System.Threading.ThreadState.Unstarted) {
 							threadReadData.Start();
 						}
@@ -104,8 +107,12 @@ namespace MediaStream {
 		}
 
 		public void Dispose() {
-			// The read thread is not joined, so the record object can be disposed while a Read is
-			// still running.
+			// Recording stops and the read thread is let finish its last Read, so the record object
+			// is not disposed under it (unless Dispose is called from that thread, by a listener).
+			StopWaveIn();
+			if (threadReadData != null && threadReadData.IsAlive && threadReadData != System.Threading.Thread.CurrentThread) {
+				threadReadData.Join();
+			}
 			threadReadData = null;
 			audioRecord?.Dispose();
 			audioRecord = null;
@@ -116,15 +123,15 @@ namespace MediaStream {
 		}
 		// Playback routine using byte array
 		[Obsolete]
-		public void PlayByteArrayAsync(byte[] pcmData) {
-			// The sample count covers every channel, while the sizes below assume 16-bit samples
-			// or multiply by the channel count again.
+		public async void PlayByteArrayAsync(byte[] pcmData) {
+			// The sample count covers every channel, so the sizes below take it once, in samples
+			// of BitsPerSample.
 			int numberSamples = pcmData.Length / ((int)this.BitsPerSample / 8);
 			MemoryStream ms = new MemoryStream();
 			BinaryWriter bw = new BinaryWriter(ms, System.Text.Encoding.ASCII);
 			// RIFF header
 			bw.Write(new[] { 'R', 'I', 'F', 'F' });
-			bw.Write(36 + 2 * numberSamples);
+			bw.Write(36 + numberSamples * this.BitsPerSample / 8);
 			bw.Write(new[] { 'W', 'A', 'V', 'E' });
 			// Wav format
 			bw.Write(new[] { 'f', 'm', 't', ' ' });
@@ -137,35 +144,43 @@ namespace MediaStream {
 			bw.Write((short)this.BitsPerSample);
 			// Wav chunk
 			bw.Write(new[] { 'd', 'a', 't', 'a' });
-			bw.Write(numberSamples * this.ChannelCount * this.BitsPerSample / 8);
+			bw.Write(numberSamples * this.BitsPerSample / 8);
 			bw.Write(pcmData, 0, pcmData.Length);
 			ms.Seek(0, SeekOrigin.Begin);
 			// Output
 			ms.Position = 0;
 			byte[] buffer = new byte[ms.Length];
-			// GetBuffer returns the stream's backing array, which can be longer than the data
-			// written, and that whole array is handed to playback.
-			buffer = ms.GetBuffer();
-			int minBuffer = AudioTrack.GetMinBufferSize(this.SampleRate, Android.Media.ChannelOut.Mono, Android.Media.Encoding.Pcm16bit);
-			// Playback is always mono 16-bit, whatever channel count and bit depth Init set.
-			AudioTrack newAudio = new AudioTrack(Android.Media.Stream.Music, this.SampleRate, Android.Media.ChannelOut.Mono, Android.Media.Encoding.Pcm16bit, buffer.Length, AudioTrackMode.Static);
-			newAudio.WriteAsync(buffer, 0, buffer.Length);
+			// Just the bytes written: the header, then the data.
+			buffer = ms.ToArray();
+			// Playback takes the channel count and bit depth Init set, mapped as Init maps them.
+			ChannelOut eChannels = this.ChannelCount == 2 ? ChannelOut.Stereo : ChannelOut.Mono;
+			Android.Media.Encoding eBitsEncoding = this.BitsPerSample == 32 ? Android.Media.Encoding.Pcm32bit : Android.Media.Encoding.Pcm16bit;
+			int minBuffer = AudioTrack.GetMinBufferSize(this.SampleRate, eChannels, eBitsEncoding);
+			// AudioTrack plays raw PCM, so it is given the data after the WAV header.
+			int header = buffer.Length - pcmData.Length;
+			AudioTrack newAudio = new AudioTrack(Android.Media.Stream.Music, this.SampleRate, eChannels, eBitsEncoding, pcmData.Length, AudioTrackMode.Static);
+			await newAudio.WriteAsync(buffer, header, pcmData.Length);
 			newAudio.Play();
+			// Play returns at once: the track is stopped and released once its sound has played.
+			await Task.Delay(TimeSpan.FromSeconds((double)pcmData.Length / (this.SampleRate * this.ChannelCount * this.BitsPerSample / 8)));
 			newAudio.Stop();
 			newAudio.Release();
 		}
 		// Playback routine using Stream
 		[Obsolete]
-		public void PlayStreamAsync(System.IO.Stream stream) {
+		public async void PlayStreamAsync(System.IO.Stream stream) {
 			stream.Position = 0;
 			MemoryStream ms = new MemoryStream();
 			stream.CopyTo(ms);
 			byte[] buffer = new byte[ms.Length];
-			buffer = ms.GetBuffer();
-			int minBuffer = AudioTrack.GetMinBufferSize(this.SampleRate, Android.Media.ChannelOut.Mono, Android.Media.Encoding.Pcm16bit);
-			AudioTrack newAudio = new AudioTrack(Android.Media.Stream.Music, this.SampleRate, Android.Media.ChannelOut.Mono, Android.Media.Encoding.Pcm16bit, buffer.Length, AudioTrackMode.Static);
-			newAudio.WriteAsync(buffer, 0, buffer.Length);
+			buffer = ms.ToArray();
+			ChannelOut eChannels = this.ChannelCount == 2 ? ChannelOut.Stereo : ChannelOut.Mono;
+			Android.Media.Encoding eBitsEncoding = this.BitsPerSample == 32 ? Android.Media.Encoding.Pcm32bit : Android.Media.Encoding.Pcm16bit;
+			int minBuffer = AudioTrack.GetMinBufferSize(this.SampleRate, eChannels, eBitsEncoding);
+			AudioTrack newAudio = new AudioTrack(Android.Media.Stream.Music, this.SampleRate, eChannels, eBitsEncoding, buffer.Length, AudioTrackMode.Static);
+			await newAudio.WriteAsync(buffer, 0, buffer.Length);
 			newAudio.Play();
+			await Task.Delay(TimeSpan.FromSeconds((double)buffer.Length / (this.SampleRate * this.ChannelCount * this.BitsPerSample / 8)));
 			newAudio.Stop();
 			newAudio.Release();
 		}

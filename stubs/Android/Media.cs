@@ -1,7 +1,8 @@
 // Stand-in for Android's Android.Media audio classes (this machine has no Android device).
 // The microphone (AudioRecord) reads 16-bit PCM from the WAV file named by the setting CYMENO_MIC_WAV,
 // paced in real time, and gives silence when it is unset; the speaker (AudioTrack) takes what is
-// written and plays for the time its length gives.
+// written and plays it in the background from Play until Stop or the end of the sound, keeping what
+// was heard for tests (AudioTrack.Heard).
 namespace Android.Media
 {
     public enum Encoding { Default = 1, Pcm16bit = 2, Pcm8bit = 3, PcmFloat = 4, Pcm32bit = 22 }
@@ -124,27 +125,53 @@ namespace Android.Media
 
     public class AudioTrack
     {
-        readonly int sampleRate;
-        int length;
+        /// <summary>What the speaker played, a sound per Stop: the bytes heard and their channels and bytes per sample.</summary>
+        public static readonly System.Collections.Concurrent.ConcurrentQueue<(byte[] Pcm, int Channels, int BytesPerSample)> Heard = new();
+
+        readonly int channels;
+        readonly int bytesPerSample;
+        readonly int bytesPerSecond;
+        readonly MemoryStream written = new();
+        DateTime started;
+        bool playing;
 
         public AudioTrack(Stream streamType, int sampleRateInHz, ChannelOut channelConfig, Encoding audioFormat, int bufferSizeInBytes, AudioTrackMode mode)
         {
-            sampleRate = sampleRateInHz;
+            channels = channelConfig == ChannelOut.Stereo ? 2 : 1;
+            bytesPerSample = audioFormat == Encoding.Pcm32bit ? 4 : audioFormat == Encoding.Pcm8bit ? 1 : 2;
+            bytesPerSecond = sampleRateInHz * channels * bytesPerSample;
         }
 
         public static int GetMinBufferSize(int sampleRateInHz, ChannelOut channelConfig, Encoding audioFormat) => sampleRateInHz / 10 * 2;
 
         public Task<int> WriteAsync(byte[] audioData, int offsetInBytes, int sizeInBytes)
         {
-            length += sizeInBytes;
+            written.Write(audioData, offsetInBytes, sizeInBytes);
             return Task.FromResult(sizeInBytes);
         }
 
-        /// <summary>Plays what was written: the call lasts as long as the 16-bit mono sound would.</summary>
-        public void Play() => Thread.Sleep(TimeSpan.FromSeconds((double)length / (sampleRate * 2)));
+        /// <summary>Starts playing what was written and returns at once, as on the phone.</summary>
+        public void Play()
+        {
+            started = DateTime.UtcNow;
+            playing = true;
+        }
 
-        public void Stop() { }
+        /// <summary>Stops playing: what was heard is what the time since Play covered, up to the whole sound.</summary>
+        public void Stop()
+        {
+            if (!playing)
+                return;
+            playing = false;
+            long frame = channels * bytesPerSample;
+            long heard = Math.Min(written.Length, (long)((DateTime.UtcNow - started).TotalSeconds * bytesPerSecond) / frame * frame);
+            Heard.Enqueue((written.ToArray()[..(int)heard], channels, bytesPerSample));
+        }
 
-        public void Release() => length = 0;
+        public void Release()
+        {
+            Stop();
+            written.SetLength(0);
+        }
     }
 }

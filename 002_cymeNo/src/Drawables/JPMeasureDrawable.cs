@@ -189,10 +189,10 @@ internal class JPMeasureDrawable : IDrawable
                 }
                 else if (bl.Ending.Type == StartStopDiscontinue.Discontinue)
                 {
-                    //结束横线
+                    //上边，不连结束横线
                     canvas.StrokeSize = 1;
                     canvas.StrokeColor = color;
-                    canvas.DrawLine(dirtyRect.Width - 2, y1, dirtyRect.Width - 2, y2);
+                    canvas.DrawLine(2, y1, dirtyRect.Width - 2, y1);
                 }
             }
         }

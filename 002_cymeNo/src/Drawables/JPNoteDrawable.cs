@@ -132,8 +132,8 @@ class JPNoteDrawable : IDrawable
 
             float w;
             float x;
-            //全音符
-            if (note.Type.Value == NoteTypeValue.Whole)
+            //全音符（没有type的音符按一拍绘制）
+            if (note.Type is not null && note.Type.Value == NoteTypeValue.Whole)
             {
                 if (note.Dot is not null && note.Dot.Count > 0)
                 {
@@ -163,7 +163,7 @@ class JPNoteDrawable : IDrawable
                 }
                 X = w / 2;
             }
-            else if (note.Type.Value == NoteTypeValue.Half)
+            else if (note.Type is not null && note.Type.Value == NoteTypeValue.Half)
             {
                 if (note.Dot is not null && note.Dot.Count > 0)
                 {

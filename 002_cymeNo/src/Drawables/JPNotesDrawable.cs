@@ -128,15 +128,14 @@ class JPNotesDrawable : IDrawable
                 canvas.FontColor = color;
                 canvas.FontSize = fontsize;
                 canvas.Font = this.font;
-                // Note.Type is dereferenced without a null check in this branch, so a pitched note
-                // is expected to carry a type.
                 noteInfo = GetJPCKeyNote(note, key);
                 string data = GetJPCKeyStep(noteInfo.Step);
                 string alter = noteInfo.Alter;
                 float w;
                 // Whole notes take 4 slots, the first the digit and the rest "-" extenders, or 6
-                // slots when dotted; half notes take 2 slots, or 3 when dotted.
-                if (note.Type.Value == NoteTypeValue.Whole)
+                // slots when dotted; half notes take 2 slots, or 3 when dotted. Other notes, and
+                // one without a type, take one slot.
+                if (note.Type != null && note.Type.Value == NoteTypeValue.Whole)
                 {
                     if (note.Dot != null && note.Dot.Count > 0)
                     {
@@ -164,7 +163,7 @@ class JPNotesDrawable : IDrawable
                     }
                     x_circle = w / 2;
                 }
-                else if (note.Type.Value == NoteTypeValue.Half)
+                else if (note.Type != null && note.Type.Value == NoteTypeValue.Half)
                 {
                     if (note.Dot != null && note.Dot.Count > 0)
                     {

@@ -49,8 +49,9 @@ namespace cymeNo.ViewModels
 
         /// <summary>
         /// async void means callers cannot await this, so the collections may be null or stale
-        /// right after it returns. If the class has no attached videos, only a teacher gets the
-        /// "not added" list. If the teacher has no videos, neither collection is touched.
+        /// right after it returns. If the class has no attached videos, the "added" list is
+        /// emptied and only a teacher gets the "not added" list. Otherwise, if the teacher has no
+        /// videos, neither collection is touched.
         /// </summary>
         public async void LoadClassTeacherVideos(string classid, string teacherid)
         {
@@ -58,6 +59,9 @@ namespace cymeNo.ViewModels
 
             if(classTeachersVideoList == null || classTeachersVideoList.Count == 0)
             {
+                // Nothing is attached to this class: no video of a class shown before stays listed.
+                teacherVideosAdded = new();
+                OnPropertyChanged("teacherVideosAdded");
                 if (IsTeacher)
                 {
                     teacherVideoList = await userVideoService.GetUserVideosByUser(teacherid);

@@ -386,17 +386,16 @@ namespace cymeNo.ViewModels
                         }
                     }
 
-                    // While latestProgress is 0, a note's ratio is taken as it is; otherwise only
-                    // a lower ratio replaces it. A needed note with no records counts as 0. The
-                    // text shows the ratio scaled to the target and floored. Example: need 4, done
-                    // 2, target 6 gives 0.5 and "3/6".
-                    double latestProgress = 0, Progress = 0;
+                    // The lowest ratio over all needed notes is taken; a needed note with no
+                    // records counts as 0. The text shows the ratio scaled to the target and
+                    // floored. Example: need 4, done 2, target 6 gives 0.5 and "3/6".
+                    double latestProgress = double.MaxValue, Progress = 0;
                     foreach(int NoteIndex in selectedMission.DicNeedNotes.Keys)
                     {
                         if (DicDoneNotes.ContainsKey(NoteIndex))
                         {
                             Progress = (double)DicDoneNotes[NoteIndex] / (double)selectedMission.DicNeedNotes[NoteIndex];
-                            if (latestProgress == 0)
+                            if (latestProgress == double.MaxValue)
                             {
                                 latestProgress = Progress;
                                 user1.MissionTimes = $"{Math.Floor(Progress * MissionTimes)}/{MissionTimes}";

@@ -71,15 +71,25 @@ namespace cymeNo.ViewModels
                         return;
                     }
                     string sRet = LoadMusicXML(scorefile);
-                    if (sRet == "")
+                    // As in LoadScore, the views are built and ScoreLoaded is raised on the main
+                    // thread, where a score that can't be laid out reports its error too.
+                    MainThread.BeginInvokeOnMainThread(() =>
                     {
-                        // This path builds views on the worker thread, unlike LoadScore, which
-                        // hands view building to the main thread.
-                        scoreHeadInfo = LoadScoreHeadInfo();
-                        measureList = AddMeasureList(Score); //加载乐谱，生成每小节对象列表                      
-                        PrintScore(); //打印乐谱
-                    }
-                    OnScoreLoaded(this, sRet);
+                        try
+                        {
+                            if (sRet == "")
+                            {
+                                scoreHeadInfo = LoadScoreHeadInfo();
+                                measureList = AddMeasureList(Score); //加载乐谱，生成每小节对象列表
+                                PrintScore(); //打印乐谱
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            sRet = ex.Message;
+                        }
+                        OnScoreLoaded(this, sRet);
+                    });
                 }
                 catch (Exception ex)
                 {
@@ -110,14 +120,22 @@ namespace cymeNo.ViewModels
                     string sRet = LoadMusicXML(fullpath);
                   
                     // Building the view tree has to happen on the main thread; only the file
-                    // download and XML parsing run on the worker.
+                    // download and XML parsing run on the worker. The callback runs outside the
+                    // try below, so it reports a score that can't be laid out itself.
                     MainThread.BeginInvokeOnMainThread(() =>
                     {
-                        if (sRet == "")
+                        try
                         {
-                            scoreHeadInfo = LoadScoreHeadInfo();
-                            measureList = AddMeasureList(Score); //加载乐谱，生成每小节对象列表
-                            PrintScore(); //打印乐谱
+                            if (sRet == "")
+                            {
+                                scoreHeadInfo = LoadScoreHeadInfo();
+                                measureList = AddMeasureList(Score); //加载乐谱，生成每小节对象列表
+                                PrintScore(); //打印乐谱
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            sRet = ex.Message;
                         }
                         OnScoreLoaded(this, sRet);
                     });
@@ -154,7 +172,7 @@ namespace cymeNo.ViewModels
                 // DTD parsing is allowed because MusicXML files often carry a DOCTYPE; a null
                 // resolver stops external entities and the DTD from being fetched.
                 XmlReaderSettings settings = new XmlReaderSettings() { DtdProcessing = DtdProcessing.Parse, XmlResolver = null };
-                XmlReader reader = XmlReader.Create(path, settings);
+                using XmlReader reader = XmlReader.Create(path, settings);
                 Score = serializer.Deserialize(reader) as MusicXmlSchema.ScorePartwise;
                 // An empty string means success; any other value is the exception message, which
                 // callers forward to ScoreLoaded.
@@ -356,8 +374,8 @@ namespace cymeNo.ViewModels
 
                         int ptime = 0; //该音符的相对时值
                         // Only voice 1 (or notes without a voice) are laid out; other voices
-                        // create a NoteItem that is never added to noteItems, so a following chord
-                        // note attaches to the last voice-1 note.
+                        // create a NoteItem that is never added to noteItems, and their chord
+                        // notes are skipped below.
                         if (n.Voice == null || n.Voice == "1")
                         {
                             if (n.Type != null)
@@ -429,7 +447,7 @@ namespace cymeNo.ViewModels
                             stars += ptime;
                         }
                     }
-                    else
+                    else if (n.Voice == null || n.Voice == "1")
                     {
                         // A chord note joins the previous non-chord note. A measure that begins
                         // with a chord note has no previous NoteItem and throws here.
@@ -513,7 +531,7 @@ namespace cymeNo.ViewModels
                 {
                     if (d.Sound != null && d.Sound.TempoSpecified)
                     {
-                        scoreHeadInfo.scoreTempo = Convert.ToInt32(Convert.ToInt32(d.Sound.Tempo.ToString()));
+                        scoreHeadInfo.scoreTempo = Convert.ToInt32(d.Sound.Tempo);
                     }
                 }
             }

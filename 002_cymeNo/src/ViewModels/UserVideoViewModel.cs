@@ -293,9 +293,9 @@ namespace cymeNo.ViewModels
         }
         /// <summary>
         /// For uploaded videos, the server record is deleted only when both FTP deletes succeed;
-        /// the remote usage is then reduced by VideoLength. For local videos, the database row is
-        /// removed before the files. Any exception is swallowed, which leaves the item in
-        /// userVideos.
+        /// the remote usage is then reduced by VideoLength, and otherwise the item stays in
+        /// userVideos. For local videos, the database row is removed before the files. Any
+        /// exception is swallowed, which leaves the item in userVideos.
         /// </summary>
         private async void DeleteVideo(UserVideo obj)
         {
@@ -317,8 +317,12 @@ namespace cymeNo.ViewModels
                     if (sret == "")
                     {
                         await userVideoService.DeleteUserVideo(obj);
+                        iRemoteVideoSpace = iRemoteVideoSpace - obj.VideoLength;
                     }
-                    iRemoteVideoSpace = iRemoteVideoSpace - obj.VideoLength;
+                    else
+                    {
+                        return;
+                    }
                 }
                 else
                 {
@@ -648,6 +652,8 @@ namespace cymeNo.ViewModels
             }
             catch (Exception)
             {
+                obj.aciUploadIsRunning = false;
+                obj.imgBtnUploadIsVisiable = true;
             }            
         }
         /// <summary>

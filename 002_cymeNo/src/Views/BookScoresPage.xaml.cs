@@ -41,10 +41,10 @@ public partial class BookScoresPage : ContentPage
     {
         InitializeComponent();
     }
-    private void imgPreviewTapGes_Tapped(object sender, TappedEventArgs e)
+    private async void imgPreviewTapGes_Tapped(object sender, TappedEventArgs e)
     {
         this.imgPreview.Scale = 1;
-        this.imgPreview.ScaleTo(0, 200);
+        await this.imgPreview.ScaleTo(0, 200);
         this.imgPreview.IsVisible = false;
     }
 

@@ -88,9 +88,13 @@ public partial class BooksPage : ContentPage
         {
             return;
         }
-        // Navigation is skipped until scores have loaded.
+        // Navigation is skipped until scores have loaded; the selection is cleared all the same,
+        // so the book can be tapped again.
         if (scoresViewModel == null || scoresViewModel.Scores == null)
+        {
+            cvBooks.SelectedItem = null;
             return;
+        }
         scoresViewModel.SearchBookId(books.Id);
         Dictionary<string, object> pairs = new()
         {

@@ -55,7 +55,8 @@ public partial class ClassRecordsPage : ContentPage
     private void TapGestureRecognizer_Tapped(object? sender, EventArgs e)
     {
         Border border = sender as Border;
-        if (border == null)
+        // As on navigation, with no class selected there is nothing to load.
+        if (border == null || classesViewModel?.selectedClassItem == null)
         { return; }
         // Clear every tab first so exactly one stays highlighted after the branch below.
         borderDay.BackgroundColor = Colors.WhiteSmoke;

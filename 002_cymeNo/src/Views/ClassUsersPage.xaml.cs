@@ -85,11 +85,11 @@ public partial class ClassUsersPage : ContentPage
         }
     }
 
-    private void imgPreviewTapGes_Tapped(object sender, TappedEventArgs e)
+    private async void imgPreviewTapGes_Tapped(object sender, TappedEventArgs e)
     {
         imgPreview.Scale = 1;
-        imgPreview.ScaleTo(0, 200);
-        // Hidden at once, so the shrink animation is not seen.
+        // Hidden once the shrink animation has been seen.
+        await imgPreview.ScaleTo(0, 200);
         imgPreview.IsVisible = false;
     }
 }

@@ -401,12 +401,11 @@ public partial class ClassesPage : ContentPage
         }
     }
 
-    private void imgPreviewTapGes_Tapped(object sender, TappedEventArgs e)
+    private async void imgPreviewTapGes_Tapped(object sender, TappedEventArgs e)
     {
-        // Resets to full size before shrinking; visibility is turned off right away, so the shrink
-        // animation may not be seen.
+        // Resets to full size before shrinking; visibility is turned off once the shrink is seen.
         imgPreview.Scale = 1;
-        imgPreview.ScaleTo(0, 200);
+        await imgPreview.ScaleTo(0, 200);
         imgPreview.IsVisible = false;
     }
 

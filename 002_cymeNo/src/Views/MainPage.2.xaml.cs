@@ -110,10 +110,17 @@ namespace cymeNo.Views
             }
 
 
+            DateTime oldTime = jc.ReviewTime;
             jc.ReviewStatus = "同意";
             jc.ReviewTime = DateTime.Now;
 
-            await mainViewModel.joinClassService.ReviewJoinClass(jc);
+            // A review the server refuses leaves the request waiting in the list.
+            if (await mainViewModel.joinClassService.ReviewJoinClass(jc) == null)
+            {
+                jc.ReviewStatus = "等待审核";
+                jc.ReviewTime = oldTime;
+                return;
+            }
 
             mainViewModel.TeacherJoinClassItems.Remove(jc);
         }
@@ -133,10 +140,17 @@ namespace cymeNo.Views
             }
 
 
+            DateTime oldTime = jc.ReviewTime;
             jc.ReviewStatus = "拒绝";
             jc.ReviewTime = DateTime.Now;
 
-            await mainViewModel.joinClassService.ReviewJoinClass(jc);
+            // A review the server refuses leaves the request waiting in the list.
+            if (await mainViewModel.joinClassService.ReviewJoinClass(jc) == null)
+            {
+                jc.ReviewStatus = "等待审核";
+                jc.ReviewTime = oldTime;
+                return;
+            }
 
             mainViewModel.TeacherJoinClassItems.Remove(jc);
         }
@@ -168,10 +182,10 @@ namespace cymeNo.Views
 
         }
 
-        private void imgPreviewTapGes_Tapped(object sender, TappedEventArgs e)
+        private async void imgPreviewTapGes_Tapped(object sender, TappedEventArgs e)
         {
             imgPreview.Scale = 1;
-            imgPreview.ScaleTo(0, 200);
+            await imgPreview.ScaleTo(0, 200);
             imgPreview.IsVisible = false;
         }
 
@@ -254,8 +268,9 @@ namespace cymeNo.Views
             var confirm = await this.DisplayAlert("提醒！","确认提前结束《"+ mainViewModel.SelectedTeacherMission.Name + "》任务？", "确认", "取消");
 
             if (confirm) {
-                await mainViewModel.missionService.CloseMission(mainViewModel.SelectedTeacherMission);
-                mainViewModel.TeacherMissions.Remove(mainViewModel.SelectedTeacherMission);
+                // A mission the server did not close stays in the list.
+                if (await mainViewModel.missionService.CloseMission(mainViewModel.SelectedTeacherMission) != null)
+                    mainViewModel.TeacherMissions.Remove(mainViewModel.SelectedTeacherMission);
             }
 
         }

@@ -45,12 +45,18 @@ public partial class ModifyPSWPage : ContentPage
             return;
         }
         User user = userViewModel.localUser;
+        string oldPassword = user.Password;
         user.Password = entryPsw.Text;
         labTip.Text=await userViewModel.ModifyUser(user);
         if (labTip.Text == "修改成功")
         {
             await Shell.Current.GoToAsync("..", true);
             
+        }
+        else
+        {
+            // Not saved on the server: the old password still holds.
+            user.Password = oldPassword;
         }
 
     }

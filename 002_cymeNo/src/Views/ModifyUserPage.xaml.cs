@@ -49,11 +49,17 @@ public partial class ModifyUserPage : ContentPage
         }
 
         User user = userViewModel.localUser;
+        string oldName = user.Name;
         user.Name = entryNickName.Text;
         labTip.Text = await userViewModel.ModifyUser(user);
         if (labTip.Text == "修改成功")
         {
             await Shell.Current.GoToAsync("..", true);
+        }
+        else
+        {
+            // Not saved on the server: the account keeps its name.
+            user.Name = oldName;
         }
     }
 
@@ -78,9 +84,9 @@ public partial class ModifyUserPage : ContentPage
 
     async Task<string> CompressPhoto(FileResult result)
     {
-        Stream stream = await result.OpenReadAsync();
+        using Stream stream = await result.OpenReadAsync();
         Microsoft.Maui.Graphics.IImage image;
-        string ext = Path.GetExtension(result.FullPath);
+        string ext = ".png"; // Save below writes PNG, whatever the picked file was
         string filename = Guid.NewGuid().ToString() + ext;
         string path = Path.Combine(FileSystem.Current.CacheDirectory, filename);
         image = Microsoft.Maui.Graphics.Platform.PlatformImage.FromStream(stream);
@@ -98,7 +104,7 @@ public partial class ModifyUserPage : ContentPage
                 }
             }
         }
-        return path;
+        return image != null ? path : "";
     }
     async Task<FileResult> TakePhoto()
     {
@@ -212,7 +218,8 @@ public partial class ModifyUserPage : ContentPage
 
     private async void btnTakePhoto_Clicked(object sender, EventArgs e)
     {
-        await RequestCameraPermissions();
+        if (!await RequestCameraPermissions())
+            return;
         pickedPhoto = await TakePhoto();
         if (pickedPhoto != null)
             imgHeadPicFull.Source = ImageSource.FromFile(pickedPhoto.FullPath);
@@ -240,10 +247,9 @@ public partial class ModifyUserPage : ContentPage
                 imgHeadPic.Source = ImageSource.FromFile(headpic);
                 //db更新users表中登陆者的image属性
                 userViewModel.localUser.ImageUrl = "/image/headpic/" + Path.GetFileName(headpic);
-                await userViewModel.ModifyUser(userViewModel.localUser);
-
-                //删除原照片
-                if (!string.IsNullOrEmpty(oldpath) && !string.IsNullOrEmpty(oldfilename))
+                //删除原照片，只在新照片已存入账号之后
+                if (await userViewModel.ModifyUser(userViewModel.localUser) == "修改成功"
+                    && !string.IsNullOrEmpty(oldpath) && !string.IsNullOrEmpty(oldfilename))
                 {
                     FtpDeleteFile(oldpath, oldfilename);
                 }

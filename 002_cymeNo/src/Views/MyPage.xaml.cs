@@ -261,9 +261,9 @@ public partial class MyPage : ContentPage
     private async Task<string> CompressPhoto(FileResult result)
     {
         //压缩文件
-        var stream = await result.OpenReadAsync();
-        var image = Microsoft.Maui.Graphics.Platform.PlatformImage.FromStream(stream);
-        var ext = Path.GetExtension(result.FullPath);
+        using var stream = await result.OpenReadAsync();
+        using var image = Microsoft.Maui.Graphics.Platform.PlatformImage.FromStream(stream);
+        var ext = ".png"; // Save below writes PNG, whatever the picked file was
         var filename = Guid.NewGuid().ToString() + ext;
         var localPath = Path.Combine(FileSystem.Current.CacheDirectory, filename);
         if (image != null)
@@ -277,7 +277,7 @@ public partial class MyPage : ContentPage
             byte[] imageData = memoryStream.ToArray();
             fileStream.Write(imageData, 0, imageData.Length);
         }
-        return localPath;
+        return image != null ? localPath : "";
     }
     public async Task<bool> RequestCameraPermissions()
     {
@@ -407,8 +407,9 @@ public partial class MyPage : ContentPage
                 oldfilename = Path.GetFileName(oldimageurl);
                 imgHeadPic.Source = ImageSource.FromFile(localPath);
                 userViewModel.localUser.ImageUrl = "/image/headpic/" + Path.GetFileName(localPath);
-                await userViewModel.ModifyUser(userViewModel.localUser);
-                if (!string.IsNullOrEmpty(oldpath) && !string.IsNullOrEmpty(oldfilename))
+                // The old picture goes only once the new one is saved on the account.
+                if (await userViewModel.ModifyUser(userViewModel.localUser) == "修改成功"
+                    && !string.IsNullOrEmpty(oldpath) && !string.IsNullOrEmpty(oldfilename))
                 {FtpDeleteFile(oldpath, oldfilename);}
             }
         }

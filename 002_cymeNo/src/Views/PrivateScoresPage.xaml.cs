@@ -81,10 +81,10 @@ public partial class PrivateScoresPage : ContentPage
         }
     }
 
-    private void imgPreviewTapGes_Tapped(object sender, TappedEventArgs e)
+    private async void imgPreviewTapGes_Tapped(object sender, TappedEventArgs e)
     {
         imgPreview.Scale = 1;
-        imgPreview.ScaleTo(0, 200);
+        await imgPreview.ScaleTo(0, 200);
         imgPreview.IsVisible = false;
     }
 }

@@ -14,6 +14,7 @@ public partial class RegisterPage : ContentPage
     FileResult pickedPhoto;
     System.Timers.Timer timerCountDown;
     string confirmCode;
+    string confirmPhone; //验证码发送到的手机号码
 
     string ImageUrl = "";
 
@@ -71,6 +72,7 @@ public partial class RegisterPage : ContentPage
         }
         //产生验证码并发送短信
         confirmCode = GetConfirmCode();
+        confirmPhone = entryPhone.Text;
 
         TencentSmsService.SendRegisterSms(new string[] { confirmCode, (countDownNum / 60).ToString() }, entryPhone.Text);
 
@@ -167,7 +169,8 @@ public partial class RegisterPage : ContentPage
             labTip.Text = "请输入验证码";
             return;
         }
-        if (entryCode.Text != confirmCode)
+        // The code holds only for the phone number it was sent to.
+        if (entryCode.Text != confirmCode || entryPhone.Text != confirmPhone)
         {
             labTip.Text = "验证码不正确";
             return;
@@ -184,11 +187,16 @@ public partial class RegisterPage : ContentPage
         }
         string ext = "";
 
+        // ImageUrl stays the local file, so a registration refused by the server uploads it again.
+        string imageUrl = ImageUrl;
         if (ImageUrl != "") { 
-            if (FtpUploadImage(ImageUrl) == "")
+            string err = FtpUploadImage(ImageUrl);
+            if (err != "")
             {
-                ImageUrl = "/image/headpic/" + Path.GetFileName(ImageUrl);
+                labTip.Text = err;
+                return;
             }
+            imageUrl = "/image/headpic/" + Path.GetFileName(ImageUrl);
         }
 
         
@@ -196,7 +204,7 @@ public partial class RegisterPage : ContentPage
         user.PhoneNumber = entryPhone.Text;
         user.Password = entryPsw.Text;
         user.Name = entryNickName.Text;
-        user.ImageUrl = ImageUrl;
+        user.ImageUrl = imageUrl;
         user.IsTeacher = switchIsTeacher.IsToggled;
         user.Sex = ext;
         user.RegisterTime = DateTime.Now;
@@ -245,9 +253,9 @@ public partial class RegisterPage : ContentPage
     }
     private async Task<string> CompressPhoto(FileResult result)
     {
-        Stream stream = await result.OpenReadAsync();
+        using Stream stream = await result.OpenReadAsync();
         Microsoft.Maui.Graphics.IImage? image;
-        string extension = System.IO.Path.GetExtension(result!.FullPath);
+        string extension = ".png"; // Save below writes PNG, whatever the picked file was
         string filename = Guid.NewGuid().ToString() + extension;
         string filePath = System.IO.Path.Combine(FileSystem.Current.CacheDirectory, filename);
         image = Microsoft.Maui.Graphics.Platform.PlatformImage.FromStream(stream);
@@ -265,7 +273,8 @@ public partial class RegisterPage : ContentPage
             }
         }
 
-        return filePath;
+        // Nothing is written for an image that can't be decoded.
+        return image != null ? filePath : "";
     }
     /// <summary>
     /// 请求访问相机权限　说明会使用录像功能
@@ -303,7 +312,8 @@ public partial class RegisterPage : ContentPage
     }
     private async Task<FileResult?> TakePhoto()
     {
-        await RequestCameraPermissions();
+        if (!await RequestCameraPermissions())
+            return null;
         // 调用 相机拍摄 来获取图片
         if (MediaPicker.Default.IsCaptureSupported)
         {

@@ -76,7 +76,9 @@ public partial class ReviewJoinClassPage : ContentPage
 		if (joinClassItem.ReviewStatus == "同意")//已经同意了
 			return;
 		// The listed item is changed before it is sent; a non-null result replaces it at the top
-		// of the list.
+		// of the list, and a refused review puts its status and time back.
+		string oldStatus = joinClassItem.ReviewStatus;
+		DateTime oldTime = joinClassItem.ReviewTime;
 		joinClassItem.ReviewStatus = "同意";
 		joinClassItem.ReviewTime = DateTime.Now;
 		var ret = await joinClassViewModel.joinClassService.ReviewJoinClass(joinClassItem);
@@ -84,6 +86,11 @@ public partial class ReviewJoinClassPage : ContentPage
 		{
 			joinClassViewModel.joinClassItems.Remove(joinClassItem);
 			joinClassViewModel.joinClassItems.Insert(0, ret);
+		}
+		else
+		{
+			joinClassItem.ReviewStatus = oldStatus;
+			joinClassItem.ReviewTime = oldTime;
 		}
 		// The selection may point at the replaced item, so both buttons stay off until another
 		// tap.
@@ -105,6 +112,8 @@ public partial class ReviewJoinClassPage : ContentPage
             return;
         if (joinClassItem.ReviewStatus == "拒绝")//已经拒绝了
             return;
+        string oldStatus = joinClassItem.ReviewStatus;
+        DateTime oldTime = joinClassItem.ReviewTime;
         joinClassItem.ReviewStatus = "拒绝";
         joinClassItem.ReviewTime = DateTime.Now;
         var ret = await joinClassViewModel.joinClassService.ReviewJoinClass(joinClassItem);
@@ -112,6 +121,11 @@ public partial class ReviewJoinClassPage : ContentPage
         {
             joinClassViewModel.joinClassItems.Remove(joinClassItem);
             joinClassViewModel.joinClassItems.Insert(0, ret);
+        }
+        else
+        {
+            joinClassItem.ReviewStatus = oldStatus;
+            joinClassItem.ReviewTime = oldTime;
         }
         btnAgree.IsEnabled = false;
         btnReject.IsEnabled = false;
@@ -134,10 +148,10 @@ public partial class ReviewJoinClassPage : ContentPage
         }
     }
 
-    private void imgPreviewTapGes_Tapped(object sender, TappedEventArgs e)
+    private async void imgPreviewTapGes_Tapped(object sender, TappedEventArgs e)
     {
         imgPreview.Scale = 1;
-        imgPreview.ScaleTo(0, 200);
+        await imgPreview.ScaleTo(0, 200);
         imgPreview.IsVisible = false;
     }
 }

@@ -493,8 +493,8 @@ public partial class ScorePage : ContentPage
 
     /// <summary>
     /// Timer tick for measure practice. Each note lasts Duration * noteProgressTicks ticks, one
-    /// tick per image column built in InitNoteProgress. For example, Duration 2 with 4 ticks per
-    /// unit gives 8 columns filled one per tick.
+    /// tick per image column built in InitNoteProgress, the duration cut to a whole number as
+    /// there. For example, Duration 2 with 4 ticks per unit gives 8 columns filled one per tick.
     /// </summary>
     private void MeasurePractise()
     {
@@ -503,7 +503,7 @@ public partial class ScorePage : ContentPage
         indexduration += 1;
         int lastindexN, lastindexM;
         //正在进行一个音
-        if (indexduration <= Convert.ToInt32(selectedMeasures[indexMeasure].noteItems[indexNote].notes[0].Duration) * noteProgressTicks)
+        if (indexduration <= (int)selectedMeasures[indexMeasure].noteItems[indexNote].notes[0].Duration * noteProgressTicks)
         {
             // matchduration records the tick at which the pitch was first matched, and stays -1
             // until then; it is passed with indexduration to AddNoteMatchPosition.
@@ -520,7 +520,7 @@ public partial class ScorePage : ContentPage
                         });
         }
         //当前音符完成
-        if (indexduration >= Convert.ToInt32(selectedMeasures[indexMeasure].noteItems[indexNote].notes[0].Duration) * noteProgressTicks)
+        if (indexduration >= (int)selectedMeasures[indexMeasure].noteItems[indexNote].notes[0].Duration * noteProgressTicks)
         {
             //没有匹配到当前音符的音高
             if (!isMatch&& selectedMeasures[indexMeasure].noteItems[indexNote].notes[0].Pitch != null)
@@ -530,13 +530,15 @@ public partial class ScorePage : ContentPage
                 // this note, so practice waits here until it is played.
                 if(!selectedMeasures[indexMeasure].noteItems[indexNote].border.Stroke.Equals(noteWaitColorBrush))
                 {
-                    // This callback reads indexNote and indexMeasure when it runs, not when it is
-                    // queued.
+                    // Copies of the cursor: a match and the next tick may move it on before the UI
+                    // thread runs this.
+                    var sindex = indexMeasure;
+                    var nindex = indexNote;
                     MainThread.BeginInvokeOnMainThread(() =>
                     {
-                        int mindex = jpView.measureList.IndexOf(selectedMeasures[indexMeasure]);
-                        recordModel.AddNoteSuspend(mindex, indexNote);
-                        jpView.measureList[mindex].noteItems[indexNote].border.Stroke = noteWaitColor;
+                        int mindex = jpView.measureList.IndexOf(selectedMeasures[sindex]);
+                        recordModel.AddNoteSuspend(mindex, nindex);
+                        jpView.measureList[mindex].noteItems[nindex].border.Stroke = noteWaitColor;
                     });
                 }
                 return;
@@ -669,9 +671,12 @@ public partial class ScorePage : ContentPage
             // carry over to later notes.
             if (!isMatch)
             {
+                // The note matched now: the timer may move the cursor on before the UI thread runs this.
+                var mindex = indexMeasure;
+                var nindex = indexNote;
                 MainThread.BeginInvokeOnMainThread(() =>
                 {
-                    selectedMeasures[indexMeasure].noteItems[indexNote].border.BackgroundColor = noteMatchColor;
+                    selectedMeasures[mindex].noteItems[nindex].border.BackgroundColor = noteMatchColor;
                 });
                 isMatch = true;
                 for (int i = 0; i < selectedMeasures[indexMeasure].noteItems[indexNote].noteismatch.Count; i++)

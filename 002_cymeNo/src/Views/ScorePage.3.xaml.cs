@@ -26,9 +26,10 @@ public partial class ScorePage
             indexduration++;
 
             // Up to the note's full length, each tick colours one more child image of the note's
-            // grid. The grid is expected to hold duration × noteProgressTicks images.
+            // grid. The grid holds duration × noteProgressTicks images, the duration cut to a
+            // whole number as InitNoteProgress does.
             if (indexduration <=
-                Convert.ToInt32(scoreMeasures[indexMeasure].noteItems[indexNote].notes[0].Duration) * noteProgressTicks)
+                (int)scoreMeasures[indexMeasure].noteItems[indexNote].notes[0].Duration * noteProgressTicks)
             {
                 // Records the first tick at which the microphone matched this note; -1 means it
                 // has not matched yet.
@@ -47,10 +48,9 @@ public partial class ScorePage
             }
 
             // This check uses >= and is separate from the block above, so the last tick both
-            // colours its cell and ends the note. The cast also happens at a different point from
-            // the check above: here the product is rounded, there only the duration is truncated.
-            if (indexduration >= Convert.ToInt32(scoreMeasures[indexMeasure].noteItems[indexNote].notes[0].Duration *
-                                                 noteProgressTicks))
+            // colours its cell and ends the note, at the same count of cells.
+            if (indexduration >= (int)scoreMeasures[indexMeasure].noteItems[indexNote].notes[0].Duration *
+                                 noteProgressTicks)
             {
                 // A pitched note that was never matched holds the cursor here. The timer keeps
                 // ticking and this branch returns on every tick until a matching tone arrives.
@@ -62,14 +62,15 @@ public partial class ScorePage
                     // marks its border.
                     if (!scoreMeasures[indexMeasure].noteItems[indexNote].border.Stroke.Equals(noteWaitColorBrush))
                     {
+                        // Copies of the cursor: a match and the next tick may move it on before
+                        // the UI thread runs this.
+                        int m = indexMeasure;
+                        int n = indexNote;
                         MainThread.BeginInvokeOnMainThread(() =>
                         {
-                            // This reads indexMeasure and indexNote on the UI thread, not copies.
-                            // It only works because the return below keeps the cursor from moving
-                            // until a match arrives.
-                            int MID = jpView.measureList.IndexOf(scoreMeasures[indexMeasure]);
-                            recordModel.AddNoteSuspend(MID, indexNote);
-                            scoreMeasures[indexMeasure].noteItems[indexNote].border.Stroke = noteWaitColor;
+                            int MID = jpView.measureList.IndexOf(scoreMeasures[m]);
+                            recordModel.AddNoteSuspend(MID, n);
+                            scoreMeasures[m].noteItems[n].border.Stroke = noteWaitColor;
                         });
                     }
 
@@ -224,10 +225,12 @@ public partial class ScorePage
                 // above.
                 if (!isMatch)
                 {
-                    //匹配音符显示颜色
+                    //匹配音符显示颜色，用此刻的音符（计时器可能先移到下一个音符）
+                    int m = indexMeasure;
+                    int n = indexNote;
                     MainThread.BeginInvokeOnMainThread(() =>
                     {
-                        scoreMeasures[indexMeasure].noteItems[indexNote].border.BackgroundColor = noteMatchColor;
+                        scoreMeasures[m].noteItems[n].border.BackgroundColor = noteMatchColor;
                     });
                     isMatch = true;
                     for (var i = 0; i < scoreMeasures[indexMeasure].noteItems[indexNote].noteismatch.Count; i++)
@@ -536,7 +539,7 @@ public partial class ScorePage
             audioPlayer.Stop();
 
         timerTempo.Stop();
-        imageButtonPlay.StyleId = "0";
+        imgBtnTempo.StyleId = "0";
 
         if (isSelectedMeasures)
             GoMeasurePractise();

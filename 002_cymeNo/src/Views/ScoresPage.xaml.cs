@@ -80,11 +80,11 @@ namespace cymeNo.Views
             }
         }
 
-        private void imgPreviewTapGes_Tapped(object sender, TappedEventArgs e)
+        private async void imgPreviewTapGes_Tapped(object sender, TappedEventArgs e)
         {
             imgPreview.Scale = 1;
-            imgPreview.ScaleTo(0, 200);
-            // Hidden right away, so the 200 ms shrink started above is not seen.
+            // Hidden once the 200 ms shrink has been seen.
+            await imgPreview.ScaleTo(0, 200);
             imgPreview.IsVisible = false;
         }
     }

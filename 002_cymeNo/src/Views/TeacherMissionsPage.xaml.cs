@@ -119,7 +119,9 @@ public partial class TeacherMissionsPage : ContentPage
         if (isOk)
         {
             bool ok= await mainViewModel.missionService.CloseMission(mainViewModel.SelectedTeacherMission) != null;
-            mainViewModel.TeacherMissions.Remove(mainViewModel.SelectedTeacherMission);
+            // A mission the server did not close stays in the list.
+            if (ok)
+                mainViewModel.TeacherMissions.Remove(mainViewModel.SelectedTeacherMission);
         }
     }
 }

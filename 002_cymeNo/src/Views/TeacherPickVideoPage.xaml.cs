@@ -123,7 +123,7 @@ public partial class TeacherPickVideoPage : ContentPage
     /// </summary>
     async Task<string> CompressPhoto(IScreenshotResult result)
     {
-        var st = await result.OpenReadAsync();
+        using var st = await result.OpenReadAsync();
 
         var _fileExtension = ".png";
         var _fileName = Guid.NewGuid().ToString() + _fileExtension;
@@ -134,7 +134,8 @@ public partial class TeacherPickVideoPage : ContentPage
         if (photo is not null)
         {
             using var mst = new MemoryStream();
-            st.CopyTo(mst);
+            // The stream was read to its end by the decoding above: the decoded image is written.
+            photo.Save(mst);
 
             using (FileStream outputFileStream = System.IO.File.Create(_filePath))
             {

@@ -78,7 +78,8 @@ public partial class ToolsPage : ContentPage
 
     string[] tLetter = new string[] { "M", "L", "K" };
     /// <summary>
-    /// Capture is opened here and again on Appearing. bIsWaveIn makes the second call a no-op.
+    /// Capture is opened here, once the microphone permission is answered, and again on
+    /// Appearing. bIsWaveIn makes the second call a no-op.
     /// </summary>
     public ToolsPage(UserViewModel uv)
     {
@@ -131,8 +132,8 @@ public partial class ToolsPage : ContentPage
         tapRecognizer.Tapped += TapRecognizer_Tapped;// 注册Tapped处理程序
         mediaElement.GestureRecognizers.Add(tapRecognizer);// 将TapGestureRecognizer对象添加到mediaElement的GestureRecognizers集合中
 
-        CheckAndRequestLocationPermission();
-        AudioStreamOpen();
+        // Capture opens once the microphone permission has been answered.
+        CheckAndRequestLocationPermission().ContinueWith(t => MainThread.BeginInvokeOnMainThread(AudioStreamOpen));
     }
 
     private void TapRecognizer_Tapped(object sender, TappedEventArgs e)
@@ -231,10 +232,10 @@ public partial class ToolsPage : ContentPage
             }
 
             // audioPlayer is assigned asynchronously in LoadMauiAssetStream. A tick that arrives
-            // before the asset has finished loading finds it unset.
+            // before the asset has finished loading finds it unset and plays nothing.
             if (tLetter[curp] == "L")
             {
-                audioPlayer.Play();
+                audioPlayer?.Play();
             }
         }
         else if (status == tempogostatus.start)
@@ -335,11 +336,14 @@ public partial class ToolsPage : ContentPage
     /// <summary>
     /// 打开音频流
     /// </summary>
-    void AudioStreamOpen()
+    async void AudioStreamOpen()
     {
         // This guard stops StartWaveIn from running twice when both the constructor and Appearing
         // open the stream.
         if (bIsWaveIn)
+            return;
+        // Without the microphone permission nothing opens, so a later call can open it once granted.
+        if (await Permissions.CheckStatusAsync<Permissions.Microphone>() != PermissionStatus.Granted)
             return;
         soundStream.Init(sampleRate, bitPerSample, micChannels, bufferMilliSeconds);
         soundStream.StartWaveIn();
@@ -499,13 +503,13 @@ public partial class ToolsPage : ContentPage
                 murl += "pipa.mp4";
                 break;
             case "erhu":
-                murl += "pipa.mp4";
+                murl += "erhu.mp4";
                 break;
             case "guzheng":
-                murl += "pipa.mp4";
+                murl += "guzheng.mp4";
                 break;
             case "ruan":
-                murl += "pipa.mp4";
+                murl += "ruan.mp4";
                 break;
             default:
                 murl += "pipa.mp4";

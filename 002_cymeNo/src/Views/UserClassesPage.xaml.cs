@@ -107,10 +107,10 @@ namespace cymeNo.Views
                 imgPreview.ScaleTo(1, 200);
             }
         }
-        private void imgPreviewTapGes_Tapped(object sender, TappedEventArgs e)
+        private async void imgPreviewTapGes_Tapped(object sender, TappedEventArgs e)
         {
             imgPreview.Scale = 1;
-            imgPreview.ScaleTo(0, 200);
+            await imgPreview.ScaleTo(0, 200);
             imgPreview.IsVisible = false;
 
         }

@@ -74,6 +74,10 @@ public partial class UserRecordsPage : ContentPage
         if (user == null || user.Id == "")
             return;
         labUserName.Text = user.Name;
+        // The week range is loaded, so the week button is the highlighted one.
+        borderWeek.BackgroundColor = new Color(0, 151, 167);
+        borderMonth.BackgroundColor = Colors.WhiteSmoke;
+        borderYear.BackgroundColor = Colors.WhiteSmoke;
         viewModel.GetUserRecords(user, "week");
     }
     private void SegmentedControl_SelectedIndexChanged(object sender, AlohaKit.Controls.SelectedIndexEventArgs e)

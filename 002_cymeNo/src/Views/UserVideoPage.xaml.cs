@@ -29,11 +29,8 @@ public partial class UserVideoPage : ContentPage
 
 		viewModel.LoadUserVideos(userViewModel.localUser.Id);
 
+		// Only teachers keep the add button (teacherPickVideoPage).
 		if (userViewModel.localUser != null && userViewModel.localUser.IsTeacher == false)
-		{
-			ToolbarItems.Remove(toolBarAdd);
-		}
-		else
 		{
 			ToolbarItems.Remove(toolBarAdd);
 		}
@@ -80,10 +77,10 @@ public partial class UserVideoPage : ContentPage
 		}
 	}
 
-	private void imgVideoSnapTapGes_Tapped(object sender, TappedEventArgs e)
+	private async void imgVideoSnapTapGes_Tapped(object sender, TappedEventArgs e)
 	{
 		gridMediaElement.Scale = 1;
-		gridMediaElement.ScaleTo(0, 200);
+		await gridMediaElement.ScaleTo(0, 200);
 
 		gridMediaElement.IsVisible = false;
 	}

@@ -181,6 +181,8 @@ public partial class UserVideoReviewPage : ContentPage
         if (mediaElement != null)
         {
             mediaElement.ShouldKeepScreenOn = false;
+            // The replay stops with the page; nothing is left to show it on.
+            timerForReview.Stop();
             mediaElement.Stop();
             mediaElement.Handler?.DisconnectHandler();
             // Setting the field to null makes every later handler that uses mediaElement fail
@@ -331,7 +333,7 @@ public partial class UserVideoReviewPage : ContentPage
             if (mmms != "")
                 labRecordSummary.Text += "\n其中第" + mmms + "小节停顿最多" + mm.ToString() + "次";
         }
-        catch (Exception) { }
+        catch (Exception ex) { await DisplayAlert("错误", ex.Message, "OK"); }
     }
 
     /// <summary>
@@ -428,7 +430,7 @@ public partial class UserVideoReviewPage : ContentPage
                 nInfo.nindex = Convert.ToInt32(mn[1]);
                 nInfo.matchduration = Convert.ToInt32(dur[0]);
                 nInfo.fullduration = Convert.ToInt32(dur[1]);
-                nInfo.noteduration = Convert.ToInt32(jpView.measureList[measureInfo.mindex].noteItems[nInfo.nindex].notes[0].Duration) * noteProgressTicks;
+                nInfo.noteduration = (int)jpView.measureList[measureInfo.mindex].noteItems[nInfo.nindex].notes[0].Duration * noteProgressTicks;
                 measureInfo.listN.Add(nInfo);
             }
             // 计算小节和具体音符发生的时间
@@ -481,7 +483,7 @@ public partial class UserVideoReviewPage : ContentPage
         timerForReview.Stop();
         timerForReview.Enabled = false;
         // Clears the colours of the note that was current when the timer stopped, then resets the
-        // counters so the next position update can restart the replay.
+        // counters so the next position update restarts the replay at the start of a note.
         int mi = listReviewMeasure[indexmeasure].mindex;
         int ni = listReviewMeasure[indexmeasure].listN[indexnote].nindex;
         jpView.measureList[mi].noteItems[ni].border.BackgroundColor = noteWaitColor.WithAlpha(0);
@@ -491,6 +493,7 @@ public partial class UserVideoReviewPage : ContentPage
         }
         indexmeasure = 0;
         indexnote = 0;
+        indexduration = 0;
     }
 
     /// <summary>
@@ -624,9 +627,9 @@ public partial class UserVideoReviewPage : ContentPage
         {
             mediaElement.Play();
             imgBtnVideoPlayOrPause.Source = ImageSource.FromFile("videopause.png");
-            // (0, 0) is the idle state left by StopTimerForReview or by a finished replay, so in
-            // that state the timer is left alone.
-            if (indexmeasure != 0 || indexnote != 0)
+            // (0, 0, 0) is the idle state left by StopTimerForReview or by a finished replay, so in
+            // that state the timer is left alone; on the first note it has ticks counted.
+            if (indexmeasure != 0 || indexnote != 0 || indexduration != 0)
             {
                 timerForReview.Start();
             }
@@ -635,7 +638,7 @@ public partial class UserVideoReviewPage : ContentPage
         {
             mediaElement.Pause();
             imgBtnVideoPlayOrPause.Source = ImageSource.FromFile("videoplay.png");
-            if (indexmeasure != 0 || indexnote != 0)
+            if (indexmeasure != 0 || indexnote != 0 || indexduration != 0)
             {
                 timerForReview.Stop();
             }

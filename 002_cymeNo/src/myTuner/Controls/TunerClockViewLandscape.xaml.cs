@@ -15,10 +15,11 @@ public partial class TunerClockViewLandscape : ContentView
         // is the short side, divided by Density to turn pixels into units, then scaled to 80%.
         clockWidth = DeviceDisplay.MainDisplayInfo.Height / DeviceDisplay.MainDisplayInfo.Density * 0.8;
         // The dial is a half circle, so its height is clockWidth / 2; if that would exceed the
-        // display Width, the width is capped at 0.7 of twice that width so the dial still fits.
-        if (clockWidth / 2d > DeviceDisplay.MainDisplayInfo.Width)
+        // display Width (in units too), the width is capped at 0.7 of twice that width so the dial
+        // still fits.
+        if (clockWidth / 2d > DeviceDisplay.MainDisplayInfo.Width / DeviceDisplay.MainDisplayInfo.Density)
         {
-            clockWidth = DeviceDisplay.MainDisplayInfo.Width * 2d * 0.7;
+            clockWidth = DeviceDisplay.MainDisplayInfo.Width / DeviceDisplay.MainDisplayInfo.Density * 2d * 0.7;
         }
 
         InitializeComponent();
@@ -202,7 +203,7 @@ public partial class TunerClockViewLandscape : ContentView
             {
                 // Each property is compared before being set, so it is only assigned when the
                 // value differs.
-                if (line.Stroke != Brush.ForestGreen) line.Stroke = Brush.ForestGreen;
+                if (line.Stroke != Brush.DarkGray) line.Stroke = Brush.DarkGray;
                 if (line.StrokeThickness != 0.5) line.StrokeThickness = 0.5;
             }
 
@@ -210,7 +211,7 @@ public partial class TunerClockViewLandscape : ContentView
 
             foreach (var line in lineDash)
             {
-                if (line.Stroke != Brush.ForestGreen) line.Stroke = Brush.ForestGreen;
+                if (line.Stroke != Brush.DarkGray) line.Stroke = Brush.DarkGray;
             }
 
             if (labCents.TextColor != Colors.ForestGreen) labCents.TextColor = Colors.ForestGreen;

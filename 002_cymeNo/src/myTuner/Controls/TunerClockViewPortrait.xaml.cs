@@ -196,7 +196,7 @@ public partial class TunerClockViewPortrait : ContentView
 
 
         // Within ten cents the in-tune elements turn green; outside it they go back to their plain
-        // colours.
+        // colours (the ticks and dashed guides to gray).
         if (cents >= -10 && cents <= 10)
         {
             foreach (Line li in lineBingo)
@@ -220,9 +220,9 @@ public partial class TunerClockViewPortrait : ContentView
             {
                 // Properties are assigned only when they differ, which avoids redundant property
                 // changes on every pitch update.
-                if (li.Stroke != Brush.ForestGreen)
+                if (li.Stroke != Brush.DarkGray)
                 {
-                    li.Stroke = Brush.ForestGreen;
+                    li.Stroke = Brush.DarkGray;
                 }
                 if (li.StrokeThickness != 1)
                 {
@@ -236,9 +236,9 @@ public partial class TunerClockViewPortrait : ContentView
 
             foreach (Line li in lineDash)
             {
-                if (li.Stroke != Brush.ForestGreen)
+                if (li.Stroke != Brush.DarkGray)
                 {
-                    li.Stroke = Brush.ForestGreen;
+                    li.Stroke = Brush.DarkGray;
                 }
             }
 
