@@ -54,6 +54,15 @@ namespace Android.App
             return shown;
         }
 
+        /// <summary>Takes the exceptions uncaught on the main thread so far, each of which would have ended the app on the phone.</summary>
+        public static List<Exception> TakeCrashes()
+        {
+            var crashes = new List<Exception>();
+            while (MainLooper.Crashes.TryDequeue(out var crash))
+                crashes.Add(crash);
+            return crashes;
+        }
+
         /// <summary>Calls the internal SetCurrent/SetDefault of an Essentials class with the device's implementation.</summary>
         static void SetEssential(Type essential, object implementation)
         {

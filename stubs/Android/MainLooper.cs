@@ -6,6 +6,9 @@ namespace Android.App
 {
     sealed class MainLooper : SynchronizationContext
     {
+        /// <summary>The exceptions that would have ended the app on the phone (uncaught on the main thread).</summary>
+        public static readonly ConcurrentQueue<Exception> Crashes = new();
+
         readonly BlockingCollection<Action> queue = new();
         readonly Thread thread;
 
@@ -49,7 +52,11 @@ namespace Android.App
             foreach (var action in queue.GetConsumingEnumerable())
             {
                 try { action(); }
-                catch (Exception e) { Console.Error.WriteLine("FATAL EXCEPTION: main\n" + e); }
+                catch (Exception e)
+                {
+                    Console.Error.WriteLine("FATAL EXCEPTION: main\n" + e);
+                    Crashes.Enqueue(e);
+                }
             }
         }
     }
