@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Xml.Serialization;
 using Android.App;
 using cymeNo.ViewModels;
@@ -76,6 +77,98 @@ public class ScoreEngineTests
         Assert.Equal(MusicXmlSchema.BarStyle.HeavyLight, jpView.measureList[1].measure.Barline[0].BarStyle.Value);
         Assert.Equal(MusicXmlSchema.BarlineLocation.Left, jpView.measureList[1].measure.Barline[0].Location);
         Assert.Equal(MusicXmlSchema.BarlineLocation.Right, jpView.measureList[2].measure.Barline[1].Location);
+    }
+
+    /// <summary>
+    /// A score of our own in the cache, as a download leaves it: one part with these measures, the first carrying
+    /// the attributes given (none when null) and a direction sound with this tempo.
+    /// </summary>
+    static string CachedScore(string attributes, string tempo, params string[] measures)
+    {
+        AndroidHost.Start();
+        string fileName = $"engine-{Guid.NewGuid():N}.musicxml";
+        var body = measures.Select((notes, i) => $"<measure number=\"{i + 1}\">" + (i == 0 ? attributes + $"<direction><sound tempo=\"{tempo}\"/></direction>" : "") + notes + "</measure>");
+        File.WriteAllText(Path.Combine(FileSystem.Current.CacheDirectory, fileName),
+            "<?xml version=\"1.0\" encoding=\"UTF-8\"?><score-partwise version=\"4.0\"><movement-title>测试</movement-title>" +
+            "<part-list><score-part id=\"P1\"><part-name>钢琴</part-name></score-part></part-list><part id=\"P1\">" + string.Concat(body) + "</part></score-partwise>");
+        return fileName;
+    }
+
+    const string Attributes = "<attributes><divisions>1</divisions><key><fifths>0</fifths></key><time><beats>4</beats><beat-type>4</beat-type></time></attributes>";
+
+    static string Note(string step, int duration, string type, string voice = "1", bool chord = false) =>
+        "<note>" + (chord ? "<chord/>" : "") + $"<pitch><step>{step}</step><octave>4</octave></pitch><duration>{duration}</duration><voice>{voice}</voice>" + (type == null ? "" : $"<type>{type}</type>") + "</note>";
+
+    /// <summary>Loads the cached score as the score pages do (LoadScore) and returns what ScoreLoaded said, and on which thread.</summary>
+    static async Task<(JPScoreViewModel view, string loaded, bool onMain)> Load(string fileName, bool local = false)
+    {
+        var jpView = new JPScoreViewModel(fileName, new XmlSerializer(typeof(MusicXmlSchema.ScorePartwise)));
+        var loaded = new TaskCompletionSource<(string, bool)>();
+        jpView.ScoreLoaded += (s, e) => loaded.TrySetResult((e, MainThread.IsMainThread));
+        if (local) jpView.LoadLocalScore(Path.Combine(FileSystem.Current.CacheDirectory, fileName));
+        else jpView.LoadScore();
+        var (said, onMain) = await loaded.Task.WaitAsync(TimeSpan.FromSeconds(20));
+        return (jpView, said, onMain);
+    }
+
+    [Fact]
+    public async Task ScoreLoad_ReadsADecimalTempo_LeavesOutVoiceTwoAndItsChords_AndReportsAFirstMeasureWithoutAttributes()
+    {
+        AndroidHost.TakeCrashes();
+        // Voice 2 (after a backup) has a chord; only voice 1's note is laid out.
+        var (jpView, said, _) = await Load(CachedScore(Attributes, "100.4",
+            Note("C", 4, "whole") + "<backup><duration>4</duration></backup>" + Note("E", 4, "whole", "2") + Note("G", 4, "whole", "2", chord: true)));
+        Assert.Equal("", said);
+        Assert.Equal(100, jpView.scoreHeadInfo.scoreTempo);
+        Assert.Equal(new[] { "C" }, jpView.measureList.Single().noteItems.Single().notes.Select(n => n.Pitch.Step.ToString()));
+
+        // A first measure without attributes can't be laid out: the page is told, and nothing crashes.
+        (_, said, _) = await Load(CachedScore(null, "90", Note("C", 4, "whole")));
+        Assert.NotEqual("", said);
+        Assert.Empty(AndroidHost.TakeCrashes());
+
+        // A score opened from a local file is built and reported on the main thread too.
+        (jpView, said, bool onMain) = await Load(CachedScore(Attributes, "90", Note("D", 4, "whole")), local: true);
+        Assert.Equal(("", true), (said, onMain));
+        Assert.Single(jpView.measureList);
+    }
+
+    /// <summary>An ICanvas that keeps the calls drawn on it.</summary>
+    public class RecordingCanvas : DispatchProxy
+    {
+        public readonly List<(string Name, object[] Args)> Calls = new();
+
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            Calls.Add((method.Name, args));
+            return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+        }
+
+        public static (ICanvas canvas, RecordingCanvas calls) Create()
+        {
+            var canvas = DispatchProxy.Create<ICanvas, RecordingCanvas>();
+            return (canvas, (RecordingCanvas)(object)canvas);
+        }
+    }
+
+    [Fact]
+    public async Task Drawing_EndsADiscontinueEndingWithoutAHook_AndDrawsANoteThatHasNoType()
+    {
+        // 反复练习's last measure: ending 2 starts on its left and is discontinued on its right, a top line with no
+        // closing hook (a 100 × 60 measure: the line at y 3.75, a hook would go down to 12 at x 98).
+        var jpView = await LoadSeed("repeat.musicxml");
+        var (canvas, calls) = RecordingCanvas.Create();
+        await StartTests.OnMain(() => { jpView.measureList[3].gv.Drawable.Draw(canvas, new RectF(0, 0, 100, 60)); return Task.FromResult(0); });
+        var lines = calls.Calls.Where(c => c.Name == "DrawLine").Select(c => string.Join(",", c.Args)).ToList();
+        Assert.Contains("2,3.75,98,3.75", lines);
+        Assert.DoesNotContain("98,3.75,98,12", lines);
+
+        // A pitched note may leave out its type: it is drawn as its degree in one cell.
+        (jpView, string said, _) = await Load(CachedScore(Attributes, "90", Note("C", 4, null)));
+        Assert.Equal("", said);
+        (canvas, calls) = RecordingCanvas.Create();
+        await StartTests.OnMain(() => { jpView.measureList[0].noteItems[0].gvs[0].Drawable.Draw(canvas, new RectF(0, 0, 40, 60)); return Task.FromResult(0); });
+        Assert.Contains(calls.Calls, c => c.Name == "DrawString" && (string)c.Args[0] == "1");
     }
 
     const int SampleRate = 24000;

@@ -547,7 +547,8 @@ namespace cymeNo.ViewModels
             // throws and the error message is passed to ScoreLoaded.
             scoreHeadInfo.scoreKeyFifths= Convert.ToInt32(Score.Part[0].Measure[0].Attributes[0].Key[0].Fifths);
             scoreHeadInfo.scoreKeyMode = Score.Part[0].Measure[0].Attributes[0].Key[0].Mode;
-            scoreHeadInfo.scoreCreator = Score.Identification.Creator.Count == 0 ? "" : Score.Identification.Creator[0].Value==null?"":Score.Identification.Creator[0].Value.ToString();
+            // <identification> is optional: a score without it has no creator.
+            scoreHeadInfo.scoreCreator = Score.Identification == null || Score.Identification.Creator.Count == 0 ? "" : Score.Identification.Creator[0].Value==null?"":Score.Identification.Creator[0].Value.ToString();
 
             //拍号
             foreach (MusicXmlSchema.ScorePartwisePartMeasure m in Score.Part[0].Measure)
