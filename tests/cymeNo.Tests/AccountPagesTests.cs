@@ -15,7 +15,13 @@ namespace cymeNo.Tests;
 [Collection("Server")]
 public class AccountPagesTests
 {
-    public AccountPagesTests(ServerFixture server) => _ = StartTests.Started;
+    readonly CymenoServer.Store store;
+
+    public AccountPagesTests(ServerFixture server)
+    {
+        _ = StartTests.Started;
+        store = server.Server.Store;
+    }
 
 
     static AppShell Shell => (AppShell)StartTests.Started.Page;
@@ -198,16 +204,40 @@ public class AccountPagesTests
                 Field<Entry>(page, "entryCode").Text = code;
                 Field<Entry>(page, "entryNickName").Text = "小吴";
             }));
-            await Do(() => { Field<CheckBox>(page, "chkAgreement").IsChecked = true; ButtonOf(page, "立即注册").SendClicked(); });
+            // The code holds only for the phone it was sent to.
+            Assert.Equal("验证码不正确", await Submit(() =>
+            {
+                Field<Entry>(page, "entryPhone").Text = NewPhone();
+                Field<CheckBox>(page, "chkAgreement").IsChecked = true;
+            }));
+
+            // A photo taken for the avatar; while the file server can't be reached, nothing is registered.
+            Environment.SetEnvironmentVariable("CYMENO_PHOTO", Path.Combine(CymenoServer.StandInServer.ProjectDir(), "seed", "files", "image", "cover", "book-2.png"));
+            int ftpPort = Helper.FtpConstant.FtpPort;
+            try
+            {
+                await Do(() => { Tap(Field<Image>(page, "imgHeadPic")); Field<Button>(page, "btnTakePhoto").SendClicked(); });
+                await Until(() => Field<Image>(page, "imgHeadPicFull").Source is FileImageSource, "preview");
+                await Do(() => Field<Button>(page, "btnConfirmPhoto").SendClicked());
+                await Until(() => Field<string>(page, "ImageUrl") != "", "photo confirmed");
+                Helper.FtpConstant.FtpPort = 1;
+                Assert.NotEqual("注册成功", await Submit(() => Field<Entry>(page, "entryPhone").Text = phone));
+                Assert.False(await Read(() => TipOf(page) == ""));
+                Assert.DoesNotContain(store.Users, u => u.PhoneNumber == phone);
+            }
+            finally { Helper.FtpConstant.FtpPort = ftpPort; Environment.SetEnvironmentVariable("CYMENO_PHOTO", null); }
+            await Do(() => ButtonOf(page, "立即注册").SendClicked());
             await Shown<LoginPage>();
             Assert.Equal("注册成功", await Read(() => TipOf(page)));
         });
 
-        // The account is on the server: a student with no VIP days yet.
+        // The account is on the server: a student with no VIP days yet, its avatar uploaded.
         var check = new UserViewModel();
         await check.Login(phone, "pw2024");
         Assert.True(check.isLogin);
         Assert.Equal(("小吴", false, 0), (check.localUser.Name, check.localUser.IsTeacher, check.localUser.VipValidDays));
+        Assert.StartsWith("/image/headpic/", check.localUser.ImageUrl);
+        Assert.Equal(System.Net.HttpStatusCode.OK, (await new HttpClient().GetAsync(check.localUser.FullPathImageUrl)).StatusCode);
     }
 
     [Fact]

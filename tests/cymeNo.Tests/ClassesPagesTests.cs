@@ -15,7 +15,13 @@ namespace cymeNo.Tests;
 public class ClassesPagesTests
 {
     // The app is started here, off the main thread (the start waits on the main thread).
-    public ClassesPagesTests(ServerFixture server) => Window = StartTests.Started;
+    public ClassesPagesTests(ServerFixture server)
+    {
+        Window = StartTests.Started;
+        store = server.Server.Store;
+    }
+
+    readonly CymenoServer.Store store;
 
     static Window Window;
     static AppShell Shell => (AppShell)Window.Page;
@@ -268,8 +274,8 @@ public class ClassesPagesTests
     {
         var teacher = await NewUser(true, "郑老师");
         var classItem = await new ClassService().CreateClass(new ClassItem { Name = "六班", CreateTime = DateTime.Now, TeacherId = teacher.Id, TeacherName = teacher.Name });
-        var (yes, no) = (await NewUser(false, "小南"), await NewUser(false, "小北"));
-        foreach (var s in new[] { no, yes })
+        var (yes, no, gone) = (await NewUser(false, "小南"), await NewUser(false, "小北"), await NewUser(false, "小西"));
+        foreach (var s in new[] { no, yes, gone })
             await new JoinClassService().JoinClass(new JoinClassItem { UserId = s.Id, ClassId = classItem.Id, TeacherId = teacher.Id, ClassName = classItem.Name, JoinTime = DateTime.Now, ReviewStatus = "等待审核" });
         var page = await SignIn(teacher);
         await Until(() => Field<CollectionView>(page, "cvClasses").SelectedItem != null, "class selected");
@@ -278,7 +284,7 @@ public class ClassesPagesTests
         await Until(() => Shell.CurrentPage is ReviewJoinClassPage, "review page");
         var review = await Current();
         var list = review.FindByName<ListView>("listViewJoinClass");
-        await Until(() => Items<JoinClassItem>(list.ItemsSource).Count == 2, "two requests");
+        await Until(() => Items<JoinClassItem>(list.ItemsSource).Count == 3, "three requests");
 
         // Tapping a pending request enables both buttons; once the review is saved both are off again.
         async Task<string> Review(User who, string button)
@@ -294,6 +300,14 @@ public class ClassesPagesTests
         }
         Assert.Equal(yes.Id + "同意", await Review(yes, "btnAgree"));
         Assert.Equal(no.Id + "拒绝", await Review(no, "btnReject"));
+
+        // A request the server no longer has: neither review is saved, so it stays waiting and can be reviewed again.
+        store.Joins.RemoveAll(j => j.UserId == gone.Id);
+        foreach (var button in new[] { "btnAgree", "btnReject" })
+        {
+            await Review(gone, button);
+            Assert.Equal("等待审核", await OnMain(() => Items<JoinClassItem>(list.ItemsSource).Single(j => j.UserId == gone.Id).ReviewStatus));
+        }
 
         // Back on the 班级 tab the approved student is a member.
         await OnMain(() => Shell.GoToAsync(".."));
@@ -327,6 +341,12 @@ public class ClassesPagesTests
         await OnMain(() => Click(Field<ImageButton>(empty, "imgBtnChart")));
         await Task.Delay(300);
         Assert.IsType<ClassesPage>(await Current());
+        // The ranking page reached with no class selected: a period tapped loads nothing.
+        await OnMain(() => Shell.GoToAsync("classRecordsPage", new Dictionary<string, object> { { "ClassesViewModel", new ClassesViewModel(MauiApplication.Current.Services.GetRequiredService<UserViewModel>()) } }));
+        var none = (ClassRecordsPage)await Current();
+        await OnMain(() => Tap(none.FindByName<Border>("borderMonth")));
+        Assert.Null(((ClassRecordsViewModel)none.BindingContext).No1User);
+        await OnMain(() => Shell.GoToAsync(".."));
 
         var classItem = await new ClassService().CreateClass(new ClassItem { Name = "七班", CreateTime = DateTime.Now, TeacherId = teacher.Id, TeacherName = teacher.Name });
         var students = new[] { await NewUser(false, "一号"), await NewUser(false, "二号"), await NewUser(false, "三号"), await NewUser(false, "四号") };
@@ -464,6 +484,13 @@ public class ClassesPagesTests
         });
         await Until(() => Shell.CurrentPage is ClassTeacherVideosPage && vm.teacherVideosAdded?.Count == 1, "video added");
         Assert.Equal(video.Id, Assert.Single(await new ClassTeacherVideoService().GetClassTeacherVideos(classItem.Id)).UserVideoId);
+        // The same list then loaded for another class of the teacher's, with no videos added: none listed as added.
+        var other = await new ClassService().CreateClass(new ClassItem { Name = "八班", CreateTime = DateTime.Now, TeacherId = teacher.Id, TeacherName = teacher.Name });
+        var notAdded = vm.teacherVideosNotAdded;
+        await OnMain(() => vm.LoadClassTeacherVideos(other.Id, teacher.Id));
+        await Until(() => vm.teacherVideosNotAdded != notAdded, "the other class loaded");
+        Assert.Empty(vm.teacherVideosAdded);
+        Assert.Equal(video.Id, Assert.Single(vm.teacherVideosNotAdded).Id);
 
         demos = await OpenDemoVideos(student);
         Assert.Empty(await OnMain(() => demos.ToolbarItems.ToList()));

@@ -16,8 +16,11 @@ namespace cymeNo.Tests;
 [Collection("Server")]
 public class HomeAndVideoTests
 {
+    readonly CymenoServer.StandInServer server;
+
     public HomeAndVideoTests(ServerFixture server)
     {
+        this.server = server.Server;
         _ = StartTests.Started;
         // The user agreed at the first start (the agreement test starts over without it).
         using var db = new SQLite.SQLiteConnection(Data.SqliteConstants.DatabasePath);
@@ -270,14 +273,14 @@ public class HomeAndVideoTests
     {
         var teacher = await NewUser(true, "周老师");
         var classItem = await new ClassService().CreateClass(new ClassItem { Name = "三班", Description = "", CreateTime = DateTime.Now, TeacherId = teacher.Id, TeacherName = teacher.Name, TeacherImageUrl = "" });
-        var (a, b) = (await NewUser(false, "小甲"), await NewUser(false, "小乙"));
-        foreach (var s in new[] { a, b })
+        var (a, b, c) = (await NewUser(false, "小甲"), await NewUser(false, "小乙"), await NewUser(false, "小丙"));
+        foreach (var s in new[] { a, b, c })
             await new JoinClassService().JoinClass(new JoinClassItem { UserId = s.Id, ClassId = classItem.Id, TeacherId = teacher.Id, TeacherName = teacher.Name, TeacherImageUrl = "", ClassName = classItem.Name, JoinTime = DateTime.Now, ReviewStatus = "等待审核" });
 
         await SignIn(teacher);
         var home = await OnMain(() => Home);
         var list = await OnMain(() => home.FindByName<ListView>("listViewJoinClass"));
-        await Until(() => home.FindByName<Grid>("gridTeacher").IsVisible && (list.ItemsSource as IList<JoinClassItem>)?.Count == 2);
+        await Until(() => home.FindByName<Grid>("gridTeacher").IsVisible && (list.ItemsSource as IList<JoinClassItem>)?.Count == 3);
         // 同意/拒绝 wait for a request to be picked.
         Assert.False(await OnMain(() => home.FindByName<Button>("btnAgree").IsEnabled || home.FindByName<Button>("btnReject").IsEnabled));
 
@@ -293,6 +296,12 @@ public class HomeAndVideoTests
         }
         await Review(a, "btnAgree");
         await Review(b, "btnReject");
+
+        // A request the server no longer has: the review is not saved, so it stays waiting in the list.
+        server.Store.Joins.RemoveAll(j => j.UserId == c.Id);
+        await Run(() => { list.NotifyRowTapped(0, null); home.FindByName<Button>("btnAgree").SendClicked(); });
+        await Task.Delay(500);
+        Assert.Equal((c.Id, "等待审核"), await OnMain(() => ((IList<JoinClassItem>)list.ItemsSource).Select(j => (j.UserId, j.ReviewStatus)).Single()));
 
         Assert.Equal(a.Id, Assert.Single(await new UserService().GetClassUser(classItem.Id)).Id);
         var reviewed = await new JoinClassService().GetJoinClassesByTeacher(new JoinClassItem { TeacherId = teacher.Id });
@@ -348,6 +357,16 @@ public class HomeAndVideoTests
         await Until(() => AndroidHost.TakeAlerts().Contains("提醒！: 确认提前结束《小星星》任务？"));
         Assert.Single(await new MissionService().GetMissionsByTeacher(teacher.Id));
 
+        // Confirmed while the server has lost the mission: not closed, so it stays listed.
+        var lost = server.Store.Missions.Single(m => m.Id == mission.Id);
+        server.Store.Missions.Remove(lost);
+        AndroidHost.TapOnNextAlert(true);
+        await Run(() => close.SendClicked());
+        await Until(() => AndroidHost.TakeAlerts().Any());
+        await Task.Delay(500);
+        Assert.Single(await OnMain(() => (IList<Mission>)missions.ItemsSource));
+        server.Store.Missions.Add(lost);
+
         AndroidHost.TapOnNextAlert(true);
         await Run(() => close.SendClicked());
         await Until(() => ((IList<Mission>)missions.ItemsSource).Count == 0);
@@ -374,7 +393,16 @@ public class HomeAndVideoTests
         await Until(() => Current is UsersVideosPage && (Current.FindByName<CollectionView>("cvVideos").ItemsSource as IList<UserVideo>)?.SingleOrDefault()?.Id == video.Id);
         await Do(() => Shell.GoToAsync("..", false));
 
-        // 结束任务 on the toolbar, confirmed.
+        // 结束任务 on the toolbar, confirmed; while the server has lost the mission it is not closed and stays listed.
+        var lost = server.Store.Missions.Single(m => m.Id == mission.Id);
+        server.Store.Missions.Remove(lost);
+        AndroidHost.TakeAlerts();
+        AndroidHost.TapOnNextAlert(true);
+        await Run(() => { list.NotifyRowTapped(0, null); ((IMenuItemController)page.ToolbarItems.Single(t => t.IconImageSource.ToString().Contains("closemission"))).Activate(); });
+        await Until(() => AndroidHost.TakeAlerts().Any());
+        await Task.Delay(500);
+        Assert.Single(await OnMain(() => (IList<Mission>)list.ItemsSource));
+        server.Store.Missions.Add(lost);
         AndroidHost.TapOnNextAlert(true);
         await Run(() => { list.NotifyRowTapped(0, null); ((IMenuItemController)page.ToolbarItems.Single(t => t.IconImageSource.ToString().Contains("closemission"))).Activate(); });
         await Until(() => ((IList<Mission>)list.ItemsSource).Count == 0);
@@ -478,6 +506,15 @@ public class HomeAndVideoTests
         Assert.Contains("♪=90", texts);
         Assert.Contains("30秒", texts);
         Assert.Equal("", await OnMain(() => page.FindByName<Label>("labTip").Text ?? ""));
+        Assert.False(await OnMain(() => page.ToolbarItems.Contains(page.FindByName<ToolbarItem>("toolBarAdd"))));
+
+        // A teacher's page keeps its add button, which opens the page to pick and import a video.
+        var (teacherPage, _) = await MyVideos(await NewUser(true, "韩老师"), 0);
+        var add = await OnMain(() => teacherPage.FindByName<ToolbarItem>("toolBarAdd"));
+        Assert.Contains(add, await OnMain(() => teacherPage.ToolbarItems.ToList()));
+        await Run(() => ((IMenuItemController)add).Activate());
+        await Until(() => Current is TeacherPickVideoPage);
+        await GoTo("//MainPage");
     }
 
     [Fact]
@@ -523,19 +560,24 @@ public class HomeAndVideoTests
         var student = await NewUser(false, "小北");
         var cloud = await CloudVideo(student);
         var local = await LocalVideo(student);
-        var (_, list) = await MyVideos(student, 2);
+        // A cloud video whose file is no longer on the file server: its download fails.
+        var gone = await CloudVideo(student);
+        File.Delete(Path.Combine(server.FilesDir, gone.VideoUrl.TrimStart('/')));
+        var (_, list) = await MyVideos(student, 3);
         string album = Path.Combine(FileSystem.Current.AppDataDirectory, "DCIM");
 
-        await Run(() => { Swipe(list, cloud.Id, "保存"); Swipe(list, local.Id, "保存"); });
+        await Run(() => { Swipe(list, cloud.Id, "保存"); Swipe(list, local.Id, "保存"); Swipe(list, gone.Id, "保存"); });
         await Until(() => File.Exists(Path.Combine(album, Path.GetFileName(cloud.VideoUrl))) && File.Exists(Path.Combine(album, Path.GetFileName(local.VideoUrl))));
-        await Until(() => !Videos(list).Any(v => v.aciUploadIsRunning));
+        // Each spinner stops and its button comes back, the failed download's too.
+        await Until(() => Videos(list).All(v => !v.aciUploadIsRunning && v.imgBtnUploadIsVisiable));
+        Assert.False(File.Exists(Path.Combine(album, Path.GetFileName(gone.VideoUrl))));
         Assert.Equal(140, new FileInfo(Path.Combine(album, Path.GetFileName(cloud.VideoUrl))).Length);
         // The cloud video's download is not kept.
         Assert.False(File.Exists(Path.Combine(FileSystem.Current.CacheDirectory, Path.GetFileName(cloud.VideoUrl))));
 
         await Run(() => { Swipe(list, cloud.Id, "删除"); Swipe(list, local.Id, "删除"); });
-        await Until(() => Videos(list).Count == 0);
-        Assert.Empty(await new UserVideoService().GetUserVideosByUser(student.Id));
+        await Until(() => Videos(list).Count == 1);
+        Assert.Equal(gone.Id, Assert.Single(await new UserVideoService().GetUserVideosByUser(student.Id)).Id);
         Assert.Equal(System.Net.HttpStatusCode.NotFound, (await new HttpClient().GetAsync(cloud.FullVideoUrl)).StatusCode);
         // The phone's copy goes once the upload is done.
         await Until(async () => !(await new Data.SqliteDatabase().GetUserVideoAsync()).Any(v => v.Id == local.Id) && !File.Exists(local.FullVideoUrl), "local copy removed");
@@ -551,7 +593,14 @@ public class HomeAndVideoTests
         var clean = new RecordItem { UserId = student.Id, ScoreId = "score-ode", StartTime = DateTime.Now.AddMinutes(-2), EndTime = DateTime.Now, SpendSec = 60, SpendMin = 1, Measures = 2, Notes = 7, Suspends = 0, MeasureDone = "0:1|1:1", NoteSuspend = "" };
         await SaveRecord(clean);
         var cleanVideo = await LocalVideo(student, recordId: clean.Id);
-        var (_, list) = await MyVideos(student, 2);
+        // A practice of a score with dotted beats of fractional durations, filmed with its measure and note times.
+        var dotted = await LocalVideo(student, recordId: clean.Id);
+        var score = TestApp.DottedScore();
+        (dotted.ScoreId, dotted.ScoreFileName, dotted.ScoreName, dotted.Tempo) = (score.Id, score.FileName, score.Title, 120);
+        dotted.MeasuresPosition = "0@" + dotted.EndTime.AddSeconds(-30).AddMilliseconds(200).ToString("yyyy-MM-dd HH:mm:ss.fff");
+        dotted.NoteMatchPosition = "0:0@1:4|0:1@0:6|0:2@1:6";
+        await new Data.SqliteDatabase().SaveUserVideoAsync(dotted);
+        var (_, list) = await MyVideos(student, 3);
 
         await Run(() => TapRow(list, Videos(list).Single(v => v.Id == local.Id)));
         await Until(() => Current is UserVideoReviewPage review && !string.IsNullOrEmpty(review.FindByName<Label>("labRecordSummary").Text));
@@ -572,6 +621,24 @@ public class HomeAndVideoTests
         Assert.Contains("练习停顿：0次\n练习准确率：100%", summary);
         Assert.DoesNotContain("停顿最多", summary);
         Assert.Equal("1", await OnMain(() => Field<JPScoreViewModel>(Current, "jpView").measureList[1].labMeasure.Text));
+
+        // The dotted practice replays note by note with its video, past the dotted rest (a beat: its 4 cells) without
+        // ending the app; a drag of the video's slider starts the replay over at the start of a note.
+        AndroidHost.TakeCrashes();
+        await Do(() => Shell.GoToAsync("..", false));
+        await Run(() => TapRow(list, Videos(list).Single(v => v.Id == dotted.Id)));
+        await Until(() => Current is UserVideoReviewPage review && review.UserVideoItem.Id == dotted.Id);
+        page = await OnMain(() => Current);
+        await Until(() => Field<int>(page, "indexnote") == 2 && Field<int>(page, "indexduration") > 0, "replay on the last note", seconds: 15);
+        Assert.Equal(0, await OnMain(() =>
+        {
+            var slider = (ISliderController)page.FindByName<Slider>("sliderVideo");
+            slider.SendDragStarted();
+            ((Slider)slider).Value = 300;
+            slider.SendDragCompleted();
+            return Field<int>(page, "indexduration");
+        }));
+        Assert.Empty(AndroidHost.TakeCrashes());
         await GoTo("//MainPage");
     }
 

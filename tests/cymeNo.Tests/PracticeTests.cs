@@ -246,6 +246,50 @@ public class PracticeTests
     }
 
     [Fact]
+    public async Task J30_ADottedBeatOfAFractionalDuration_TakesTheCellsItShows_InTappedMeasuresAndInTheWholeScore()
+    {
+        await SignIn("练琴戊");
+        var page = await OpenScore(new() { { "ScoreItem", TestApp.DottedScore() } });
+        var jp = await OnMain(() => Field<JPScoreViewModel>(page, "jpView"));
+        // Each note as the score gives it, the last held a beat longer so that a late cursor still hears it.
+        List<(int note, double sec)> Heard()
+        {
+            var notes = Played(jp, jp.measureList);
+            notes[^1] = (notes[^1].note, notes[^1].sec + 0.5);
+            return notes;
+        }
+        AndroidHost.TakeCrashes();
+        try
+        {
+            // The tapped measure, once.
+            await OnMain(() =>
+            {
+                Tap(jp.measureList[0].border);
+                Microphone(Heard());
+                Click(Field<ImageButton>(page, "imgBtnStart"));
+            });
+            await Until(() => Field<RecordViewModel>(page, "recordModel")?.Measures == 1, seconds: 20);
+            await OnMain(() => Click(Field<ImageButton>(page, "imgBtnStart")));
+            await Until(() => Field<GraphicsView>(page, "gvPractiseSummary").IsVisible);
+
+            // The whole score, once.
+            await OnMain(() =>
+            {
+                Tap(Field<GraphicsView>(page, "gvPractiseSummary"));
+                Tap(jp.measureList[0].border);
+                Microphone(Heard());
+                Click(Field<ImageButton>(page, "imgBtnStart"));
+            });
+            await Until(() => Field<RecordViewModel>(page, "recordModel")?.Scores == 1, seconds: 20);
+            await OnMain(() => Click(Field<ImageButton>(page, "imgBtnStart")));
+            await Until(() => Field<GraphicsView>(page, "gvPractiseSummary").IsVisible);
+        }
+        finally { Environment.SetEnvironmentVariable("CYMENO_MIC_WAV", null); }
+        // The cursor never went past the cells the dotted beats show (1 beat: 4 cells), which would end the app.
+        Assert.Empty(AndroidHost.TakeCrashes());
+    }
+
+    [Fact]
     public async Task J31_BlindPractice_ChartsTheNeededAndPlayedScaleDegrees_AndSavesThePlayedNotes()
     {
         var user = await SignIn("练琴丙");
@@ -559,7 +603,7 @@ public class PracticeTests
                 return tools.FindByName<CommunityToolkit.Maui.Views.MediaElement>("mediaElement");
             });
             await Until(() => player.IsVisible && player.CurrentState == CommunityToolkit.Maui.Core.Primitives.MediaElementState.Playing);
-            Assert.Equal(FtpConstant.FileUrl + "/video/pipa.mp4", await OnMain(() => player.Source.ToString()));
+            Assert.Equal(FtpConstant.FileUrl + "/video/erhu.mp4", await OnMain(() => player.Source.ToString()));
             await Until(() => tools.FindByName<Slider>("sliderVideo").Maximum == 30);
         }
         finally { Environment.SetEnvironmentVariable("CYMENO_MIC_WAV", null); }

@@ -127,5 +127,15 @@ public class ViewModelTests
         classes.LoadClassUserMissionProgress(mission);
         await Until(() => classes.ClassUsers[0].MissionTimes != null);
         Assert.Equal(("0%", "0/1"), (classes.ClassUsers[0].Percent, classes.ClassUsers[0].MissionTimes));
+
+        // A blind practice mission of two notes, twice over: only the second note played (twice), so still 0.
+        var notes = await new MissionService().CreateMission(new Mission { Name = "小星星", TeacherId = teacher.Id, ClassId = classItem.Id, ScoreId = "score-twinkle", Tempo = 100, NeedUsers = student.Id, NeedMeasures = "", NeedScores = 2, NeedNotes = "48:1|55:1", CreateTime = DateTime.Now.AddMinutes(-1), EndTime = DateTime.Now.AddDays(7) });
+        var played = new RecordItem { UserId = student.Id, ScoreId = "score-twinkle", MissionId = notes.Id, StartTime = DateTime.Now, EndTime = DateTime.Now, NoteDone = "55:2" };
+        new RecordItemService().SaveDataAsync(played);
+        await Until(() => played.IsUploaded);
+        classes.ClassUsers[0].MissionTimes = null;
+        classes.LoadClassUserMissionProgress(notes);
+        await Until(() => classes.ClassUsers[0].MissionTimes != null);
+        Assert.Equal(("0%", "0/2"), (classes.ClassUsers[0].Percent, classes.ClassUsers[0].MissionTimes));
     }
 }
