@@ -221,8 +221,9 @@ public class AccountPagesTests
                 await Do(() => Field<Button>(page, "btnConfirmPhoto").SendClicked());
                 await Until(() => Field<string>(page, "ImageUrl") != "", "photo confirmed");
                 Helper.FtpConstant.FtpPort = 1;
-                Assert.NotEqual("注册成功", await Submit(() => Field<Entry>(page, "entryPhone").Text = phone));
-                Assert.False(await Read(() => TipOf(page) == ""));
+                await Submit(() => { Field<Entry>(page, "entryPhone").Text = phone; Field<Label>(page, "labTip").Text = ""; });
+                await Until(() => TipOf(page) != "", "the upload's error told");
+                Assert.NotEqual("注册成功", await Read(() => TipOf(page)));
                 Assert.DoesNotContain(store.Users, u => u.PhoneNumber == phone);
             }
             finally { Helper.FtpConstant.FtpPort = ftpPort; Environment.SetEnvironmentVariable("CYMENO_PHOTO", null); }
