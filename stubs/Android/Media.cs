@@ -157,14 +157,17 @@ namespace Android.Media
             playing = true;
         }
 
-        /// <summary>Stops playing: what was heard is what the time since Play covered, up to the whole sound.</summary>
+        /// <summary>
+        /// Stops playing: what was heard is what the time since Play covered, up to the whole sound (give or take the
+        /// few milliseconds by which a timer and this clock may differ).
+        /// </summary>
         public void Stop()
         {
             if (!playing)
                 return;
             playing = false;
             long frame = channels * bytesPerSample;
-            long heard = Math.Min(written.Length, (long)((DateTime.UtcNow - started).TotalSeconds * bytesPerSecond) / frame * frame);
+            long heard = Math.Min(written.Length, (long)(((DateTime.UtcNow - started).TotalSeconds + 0.01) * bytesPerSecond) / frame * frame);
             Heard.Enqueue((written.ToArray()[..(int)heard], channels, bytesPerSample));
         }
 

@@ -624,8 +624,8 @@ public class HomeAndVideoTests
 
         // The dotted practice replays note by note with its video, past the dotted rest (a beat: its 4 cells) without
         // ending the app; a drag of the video's slider starts the replay over at the start of a note.
-        AndroidHost.TakeCrashes();
         await Do(() => Shell.GoToAsync("..", false));
+        AndroidHost.TakeCrashes();
         await Run(() => TapRow(list, Videos(list).Single(v => v.Id == dotted.Id)));
         await Until(() => Current is UserVideoReviewPage review && review.UserVideoItem.Id == dotted.Id);
         page = await OnMain(() => Current);
