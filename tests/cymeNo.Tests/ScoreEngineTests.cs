@@ -3,6 +3,7 @@ using System.Xml.Serialization;
 using Android.App;
 using cymeNo.ViewModels;
 using PitchDSP;
+using static cymeNo.Tests.TestApp;
 
 namespace cymeNo.Tests;
 
@@ -79,23 +80,6 @@ public class ScoreEngineTests
         Assert.Equal(MusicXmlSchema.BarlineLocation.Right, jpView.measureList[2].measure.Barline[1].Location);
     }
 
-    /// <summary>
-    /// A score of our own in the cache, as a download leaves it: one part with these measures, the first carrying
-    /// the attributes given (none when null) and a direction sound with this tempo.
-    /// </summary>
-    static string CachedScore(string attributes, string tempo, params string[] measures)
-    {
-        AndroidHost.Start();
-        string fileName = $"engine-{Guid.NewGuid():N}.musicxml";
-        var body = measures.Select((notes, i) => $"<measure number=\"{i + 1}\">" + (i == 0 ? attributes + $"<direction><sound tempo=\"{tempo}\"/></direction>" : "") + notes + "</measure>");
-        File.WriteAllText(Path.Combine(FileSystem.Current.CacheDirectory, fileName),
-            "<?xml version=\"1.0\" encoding=\"UTF-8\"?><score-partwise version=\"4.0\"><movement-title>测试</movement-title>" +
-            "<part-list><score-part id=\"P1\"><part-name>钢琴</part-name></score-part></part-list><part id=\"P1\">" + string.Concat(body) + "</part></score-partwise>");
-        return fileName;
-    }
-
-    const string Attributes = "<attributes><divisions>1</divisions><key><fifths>0</fifths></key><time><beats>4</beats><beat-type>4</beat-type></time></attributes>";
-
     static string Note(string step, int duration, string type, string voice = "1", bool chord = false) =>
         "<note>" + (chord ? "<chord/>" : "") + $"<pitch><step>{step}</step><octave>4</octave></pitch><duration>{duration}</duration><voice>{voice}</voice>" + (type == null ? "" : $"<type>{type}</type>") + "</note>";
 
@@ -116,7 +100,7 @@ public class ScoreEngineTests
     {
         AndroidHost.TakeCrashes();
         // Voice 2 (after a backup) has a chord; only voice 1's note is laid out.
-        var (jpView, said, _) = await Load(CachedScore(Attributes, "100.4",
+        var (jpView, said, _) = await Load(CachedScore(ScoreAttributes, "100.4",
             Note("C", 4, "whole") + "<backup><duration>4</duration></backup>" + Note("E", 4, "whole", "2") + Note("G", 4, "whole", "2", chord: true)));
         Assert.Equal("", said);
         Assert.Equal(100, jpView.scoreHeadInfo.scoreTempo);
@@ -128,7 +112,7 @@ public class ScoreEngineTests
         Assert.Empty(AndroidHost.TakeCrashes());
 
         // A score opened from a local file is built and reported on the main thread too.
-        (jpView, said, bool onMain) = await Load(CachedScore(Attributes, "90", Note("D", 4, "whole")), local: true);
+        (jpView, said, bool onMain) = await Load(CachedScore(ScoreAttributes, "90", Note("D", 4, "whole")), local: true);
         Assert.Equal(("", true), (said, onMain));
         Assert.Single(jpView.measureList);
     }
@@ -164,7 +148,7 @@ public class ScoreEngineTests
         Assert.DoesNotContain("98,3.75,98,12", lines);
 
         // A pitched note may leave out its type: it is drawn as its degree in one cell.
-        (jpView, string said, _) = await Load(CachedScore(Attributes, "90", Note("C", 4, null)));
+        (jpView, string said, _) = await Load(CachedScore(ScoreAttributes, "90", Note("C", 4, null)));
         Assert.Equal("", said);
         (canvas, calls) = RecordingCanvas.Create();
         await StartTests.OnMain(() => { jpView.measureList[0].noteItems[0].gvs[0].Drawable.Draw(canvas, new RectF(0, 0, 40, 60)); return Task.FromResult(0); });

@@ -20,22 +20,34 @@ static class TestApp
     }
 
     /// <summary>
-    /// A score of ours in the cache, as a download leaves it: one 4/4 measure at 120 of C4 (a beat), a rest of a beat
-    /// and a half and G4 (a beat and a half), its durations in beats (divisions 1), so the dotted beats are fractional.
+    /// A score of our own in the cache, as a download leaves it: one part with these measures, the first carrying
+    /// the attributes given (none when null) and a direction sound with this tempo. Returns its file name.
+    /// </summary>
+    internal static string CachedScore(string attributes, string tempo, params string[] measures)
+    {
+        Android.App.AndroidHost.Start();
+        string fileName = $"test-{Guid.NewGuid():N}.musicxml";
+        var body = measures.Select((notes, i) => $"<measure number=\"{i + 1}\">" + (i == 0 ? attributes + $"<direction><sound tempo=\"{tempo}\"/></direction>" : "") + notes + "</measure>");
+        File.WriteAllText(Path.Combine(FileSystem.Current.CacheDirectory, fileName),
+            "<?xml version=\"1.0\" encoding=\"UTF-8\"?><score-partwise version=\"4.0\"><movement-title>测试</movement-title>" +
+            "<part-list><score-part id=\"P1\"><part-name>钢琴</part-name></score-part></part-list><part id=\"P1\">" + string.Concat(body) + "</part></score-partwise>");
+        return fileName;
+    }
+
+    /// <summary>Beats counted in quarters (divisions 1), C major, 4/4.</summary>
+    internal const string ScoreAttributes = "<attributes><divisions>1</divisions><key><fifths>0</fifths></key><time><beats>4</beats><beat-type>4</beat-type></time></attributes>";
+
+    /// <summary>
+    /// A score of ours in the cache: one 4/4 measure at 120 of C4 (a beat), a rest of a beat and a half and G4 (a beat
+    /// and a half), its durations in beats (divisions 1), so the dotted beats are fractional.
     /// </summary>
     internal static Models.Score DottedScore()
     {
-        Android.App.AndroidHost.Start();
-        static string Note(string pitch, string duration, string type) =>
-            $"<note>{pitch}<duration>{duration}</duration><voice>1</voice><type>{type}</type>" + (duration == "1.5" ? "<dot/>" : "") + "</note>";
-        File.WriteAllText(Path.Combine(FileSystem.Current.CacheDirectory, "dotted.musicxml"),
-            "<?xml version=\"1.0\" encoding=\"UTF-8\"?><score-partwise version=\"4.0\"><movement-title>附点</movement-title>" +
-            "<part-list><score-part id=\"P1\"><part-name>钢琴</part-name></score-part></part-list><part id=\"P1\"><measure number=\"1\">" +
-            "<attributes><divisions>1</divisions><key><fifths>0</fifths></key><time><beats>4</beats><beat-type>4</beat-type></time></attributes>" +
-            "<direction><sound tempo=\"120\"/></direction>" +
-            Note("<pitch><step>C</step><octave>4</octave></pitch>", "1", "quarter") + Note("<rest/>", "1.5", "quarter") +
-            Note("<pitch><step>G</step><octave>4</octave></pitch>", "1.5", "quarter") + "</measure></part></score-partwise>");
-        return new Models.Score { Id = "score-dotted", Title = "附点", FileName = "dotted.musicxml", ImageUrl = "" };
+        static string Note(string pitch, string duration) =>
+            $"<note>{pitch}<duration>{duration}</duration><voice>1</voice><type>quarter</type>" + (duration == "1.5" ? "<dot/>" : "") + "</note>";
+        string fileName = CachedScore(ScoreAttributes, "120",
+            Note("<pitch><step>C</step><octave>4</octave></pitch>", "1") + Note("<rest/>", "1.5") + Note("<pitch><step>G</step><octave>4</octave></pitch>", "1.5"));
+        return new Models.Score { Id = "score-dotted", Title = "附点", FileName = fileName, ImageUrl = "" };
     }
 
     /// <summary>A private member of a page or view model (controls of layouts built in code, page state).</summary>
