@@ -1,5 +1,4 @@
 using Android.Media;
-using MediaStream;
 using Java.Lang;
 using System.IO;
 
@@ -88,9 +87,9 @@ namespace MediaStream {
 			// Each pass allocates a new array, so listeners may keep a chunk without it being
 			// overwritten. Length holds the Read result, which may be smaller than the array.
 			while (isRecord) {
-				byte[] dt = new byte[byteBufferSize];
-				int bytesRead = audioRecord.Read(dt, 0, dt.Length);
-				OnSoundDataDetected(this, new SoundByteDataEventArgs(bytesRead, dt));
+				byte[] chunk = new byte[byteBufferSize];
+				int bytesRead = audioRecord.Read(chunk, 0, chunk.Length);
+				OnSoundDataDetected(this, new SoundByteDataEventArgs(bytesRead, chunk));
 			}
 		}
 
@@ -126,7 +125,7 @@ namespace MediaStream {
 		public async void PlayByteArrayAsync(byte[] pcmData) {
 			// The sample count covers every channel, so the sizes below take it once, in samples
 			// of BitsPerSample.
-			int numberSamples = pcmData.Length / ((int)this.BitsPerSample / 8);
+			int numberSamples = pcmData.Length / (this.BitsPerSample / 8);
 			MemoryStream ms = new MemoryStream();
 			BinaryWriter bw = new BinaryWriter(ms, System.Text.Encoding.ASCII);
 			// RIFF header
@@ -146,16 +145,11 @@ namespace MediaStream {
 			bw.Write(new[] { 'd', 'a', 't', 'a' });
 			bw.Write(numberSamples * this.BitsPerSample / 8);
 			bw.Write(pcmData, 0, pcmData.Length);
-			ms.Seek(0, SeekOrigin.Begin);
-			// Output
-			ms.Position = 0;
-			byte[] buffer = new byte[ms.Length];
-			// Just the bytes written: the header, then the data.
-			buffer = ms.ToArray();
+			// Output: just the bytes written, the header, then the data.
+			byte[] buffer = ms.ToArray();
 			// Playback takes the channel count and bit depth Init set, mapped as Init maps them.
 			ChannelOut eChannels = this.ChannelCount == 2 ? ChannelOut.Stereo : ChannelOut.Mono;
 			Android.Media.Encoding eBitsEncoding = this.BitsPerSample == 32 ? Android.Media.Encoding.Pcm32bit : Android.Media.Encoding.Pcm16bit;
-			int minBuffer = AudioTrack.GetMinBufferSize(this.SampleRate, eChannels, eBitsEncoding);
 			// AudioTrack plays raw PCM, so it is given the data after the WAV header.
 			int header = buffer.Length - pcmData.Length;
 			AudioTrack newAudio = new AudioTrack(Android.Media.Stream.Music, this.SampleRate, eChannels, eBitsEncoding, pcmData.Length, AudioTrackMode.Static);
@@ -172,11 +166,9 @@ namespace MediaStream {
 			stream.Position = 0;
 			MemoryStream ms = new MemoryStream();
 			stream.CopyTo(ms);
-			byte[] buffer = new byte[ms.Length];
-			buffer = ms.ToArray();
+			byte[] buffer = ms.ToArray();
 			ChannelOut eChannels = this.ChannelCount == 2 ? ChannelOut.Stereo : ChannelOut.Mono;
 			Android.Media.Encoding eBitsEncoding = this.BitsPerSample == 32 ? Android.Media.Encoding.Pcm32bit : Android.Media.Encoding.Pcm16bit;
-			int minBuffer = AudioTrack.GetMinBufferSize(this.SampleRate, eChannels, eBitsEncoding);
 			AudioTrack newAudio = new AudioTrack(Android.Media.Stream.Music, this.SampleRate, eChannels, eBitsEncoding, buffer.Length, AudioTrackMode.Static);
 			await newAudio.WriteAsync(buffer, 0, buffer.Length);
 			newAudio.Play();

@@ -142,8 +142,6 @@ namespace Android.Media
             bytesPerSecond = sampleRateInHz * channels * bytesPerSample;
         }
 
-        public static int GetMinBufferSize(int sampleRateInHz, ChannelOut channelConfig, Encoding audioFormat) => sampleRateInHz / 10 * 2;
-
         public Task<int> WriteAsync(byte[] audioData, int offsetInBytes, int sizeInBytes)
         {
             written.Write(audioData, offsetInBytes, sizeInBytes);
