@@ -1,5 +1,5 @@
 // Part of the stand-in for the app's REST server: the rows it keeps in memory. Field names follow the
-// app's models (002_cymeNo/src/Models) and shared/notes/backend.md; they go out in camelCase.
+// app's models (cymeNo/src/Models) and shared/notes/backend.md; they go out in camelCase.
 // Strings the app posts are kept as posted ("" and null stay distinct); "" is only the value of a key
 // that was left out.
 using System.Text.Json.Serialization;

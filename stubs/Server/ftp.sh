@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Starts the FTP side of the stand-in for the app's file server: Debian's python3-pyftpdlib on 127.0.0.1:21,
-# user "ftpuser" with the password in 002_cymeNo/src/Helper/FtpConstant.cs, rooted at the server stand-in's
+# user "ftpuser" with the password in cymeNo/src/Helper/FtpConstant.cs, rooted at the server stand-in's
 # files folder (CYMENO_FILES, relative to the repository root; default stubs/Server/files), with write
 # permissions, so a file uploaded by FTP is then served over HTTP by the server stand-in.
 #   stubs/Server/ftp.sh [start|stop|status]
