@@ -6,11 +6,11 @@ namespace cymeNo.Views;
 
 public partial class ClassesPage : ContentPage
 {
-    object LoadClassMissionItemTemplate() => new cj { _scope0 = NameScope.GetNameScope(this) }.LoadDataTemplate();
+    object LoadClassMissionItemTemplate() => new ClassMissionTemplate { pageScope = NameScope.GetNameScope(this) }.LoadDataTemplate();
 
-    private sealed partial class cj
+    private sealed partial class ClassMissionTemplate
     {
-        internal INameScope _scope205, _scope193, _scope185, _scope162, _scope17, _scope0;
+        internal INameScope pageScope;
         internal object LoadDataTemplate()
         {
             object listViewMission = FindListViewMission();
@@ -82,15 +82,8 @@ public partial class ClassesPage : ContentPage
 
         private object FindListViewMission()
         {
-            // Scopes are tried in this order and the first match wins; a null scope is skipped.
-            foreach (INameScope scope in new INameScope[] { _scope205, _scope193, _scope185, _scope162, _scope17, _scope0 })
-            {
-                object found = scope?.FindByName("listViewMission");
-                if (found != null)
-                    return found;
-            }
-            // Returns null when no scope holds "listViewMission".
-            return null;
+            // Returns null when the page's scope is not set or does not hold "listViewMission".
+            return pageScope?.FindByName("listViewMission");
         }
     }
 }

@@ -7,9 +7,9 @@ namespace cymeNo.Views;
 
 public partial class MainPage : ContentPage
 {
-	private sealed partial class dh
+	private sealed partial class TeacherMissionTemplate
 	{
-		internal INameScope _scope305, _scope294, _scope255, _scope250, _scope4, _scope0;
+		internal INameScope pageScope;
 		internal object LoadDataTemplate()
 		{
 			var classNameLabel = new Label { Padding = new Thickness(5, 0, 0, 0) };
@@ -80,15 +80,8 @@ public partial class MainPage : ContentPage
 
 		private object FindReference(string name)
 		{
-			// Scopes are searched in this fixed order and the first match wins. Null scopes are
-			// skipped, and null comes back when no scope knows the name.
-			foreach (INameScope scope in new INameScope[] { _scope305, _scope294, _scope255, _scope250, _scope4, _scope0 })
-			{
-				var value = scope?.FindByName(name);
-				if (value != null)
-					return value;
-			}
-			return null;
+			// Null comes back when the page's scope is not set or does not know the name.
+			return pageScope?.FindByName(name);
 		}
 	}
 }

@@ -1,18 +1,16 @@
-using System.Linq;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Graphics;
 
-#nullable disable
 namespace cymeNo.Views
 {
   /// <summary>MainPage。</summary>
   public partial class MainPage : ContentPage
   {
-    private sealed partial class dg
+    private sealed partial class UserMissionTemplate
     {
-      internal NameScope _scope243, _scope235, _scope214, _scope35, _scope4, _scope0;
+      internal INameScope pageScope;
       /// <summary>
       /// Builds a new row for each item; every control here binds against that item's
       /// BindingContext unless a binding names another source.
@@ -113,11 +111,8 @@ namespace cymeNo.Views
         Grid.SetRow(detailGrid, 1);
         Grid.SetColumn(detailGrid, 0);
 
-        // Takes the first scope, in this order, that knows "listViewUserMissions". If none does,
-        // the result is null.
-        object listViewUserMissions = new NameScope[6] { _scope243, _scope235, _scope214, _scope35, _scope4, _scope0 }
-          .Select(scope => ((INameScope) scope)?.FindByName("listViewUserMissions"))
-          .FirstOrDefault(element => element != null);
+        // Null when the page's scope is not set or does not know "listViewUserMissions".
+        object listViewUserMissions = pageScope?.FindByName("listViewUserMissions");
 
         ImageButton detailButton = new ImageButton()
         {

@@ -23,8 +23,8 @@ public partial class MainPage : ContentPage
         // items. For example, 1080 px at density 3 gives 360, so each item is 120.
         userVideoViewModel.ItemHeight = DeviceDisplay.Current.MainDisplayInfo.Width / DeviceDisplay.Current.MainDisplayInfo.Density / 3;
         InitializeComponent();
-        listViewUserMissions.ItemTemplate = new DataTemplate(() => new dg { _scope0 = (NameScope)NameScope.GetNameScope(this) }.LoadDataTemplate());
-        listViewTeacherMissions.ItemTemplate = new DataTemplate(() => new dh { _scope0 = NameScope.GetNameScope(this) }.LoadDataTemplate());
+        listViewUserMissions.ItemTemplate = new DataTemplate(() => new UserMissionTemplate { pageScope = NameScope.GetNameScope(this) }.LoadDataTemplate());
+        listViewTeacherMissions.ItemTemplate = new DataTemplate(() => new TeacherMissionTemplate { pageScope = NameScope.GetNameScope(this) }.LoadDataTemplate());
         cvVideos.ItemTemplate = new DataTemplate(LoadDataTemplate);
         borderTeacherMissions.BackgroundColor = Color.FromArgb("#0097A7").WithAlpha(0.6f);
         borderMissionUsersVideos.BackgroundColor = Color.FromArgb("#0097A7").WithAlpha(0.6f);
