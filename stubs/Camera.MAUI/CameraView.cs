@@ -69,7 +69,7 @@ namespace Camera.MAUI
 
         public async Task<bool> StopCameraAsync()
         {
-            if (recordingFile != null) await StopRecordingCameraAsync();
+            if (recordingFile != null) await StopRecordingAsync();
             bool was = started;
             started = false;
             return was;
@@ -86,7 +86,7 @@ namespace Camera.MAUI
             return true;
         }
 
-        public async Task<bool> StopRecordingCameraAsync()
+        public async Task<bool> StopRecordingAsync()
         {
             if (recordingFile == null) return false;
             uint milliseconds = (uint)Math.Min(uint.MaxValue, (DateTime.UtcNow - recordingStart).TotalMilliseconds);

@@ -252,7 +252,7 @@ public partial class ScorePage : ContentPage
         }
         else
         {
-            await cameraView.StopRecordingCameraAsync();
+            await cameraView.StopRecordingAsync();
             if (chkboxCameraRecord.IsChecked)
             {
                 userVideoViewModel.recordVideo.EndTime = DateTime.Now;
