@@ -82,12 +82,12 @@ namespace cymeNo.Data
             {
            // The row is updated by primary key, and inserted only when no row was updated; the
            // result is the affected row count.
-           var item1 =  await Database.UpdateAsync(item);
-            if(item1 == 0)
+           var rowCount =  await Database.UpdateAsync(item);
+            if(rowCount == 0)
             {
-                item1 = await Database.InsertAsync(item);
+                rowCount = await Database.InsertAsync(item);
             }
-            return item1;
+            return rowCount;
             }
             finally { recordItemLock.Release(); }
         }
@@ -108,12 +108,12 @@ namespace cymeNo.Data
         public async Task<int> SaveUserVideoAsync(UserVideo item)
         {
             await Init();
-            var item1 = await Database.UpdateAsync(item);
-            if (item1 == 0)
+            var rowCount = await Database.UpdateAsync(item);
+            if (rowCount == 0)
             {
-                item1 = await Database.InsertAsync(item);
+                rowCount = await Database.InsertAsync(item);
             }
-            return item1;
+            return rowCount;
         }
 
         public async Task<List<UserVideo>> GetUserVideoAsync()

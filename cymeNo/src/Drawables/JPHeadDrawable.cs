@@ -24,7 +24,6 @@ public class JPHeadDrawable : IDrawable
     {
         string scoreTitle = headinfo.scoreTitle;
         int scoreKeyFifths = headinfo.scoreKeyFifths; //key FIFTH CIRCLE
-        string scoreKeyMode = headinfo.scoreKeyMode;
         // The tempo text follows a drawn note head and stem, so it reads as note = tempo.
         string scoreTempo = "=" + headinfo.scoreTempo.ToString();
         // Fixed vertical gap between the title row and the key, time and tempo row.
@@ -37,7 +36,7 @@ public class JPHeadDrawable : IDrawable
 
         //Draw music title
         canvas.DrawString(scoreTitle, 0, 0, dirtyRect.Width,
-            (fontsize + 0) * 2, HorizontalAlignment.Center, VerticalAlignment.Top);
+            fontsize * 2, HorizontalAlignment.Center, VerticalAlignment.Top);
 
         //--左边的1=C
         //Key
@@ -67,10 +66,10 @@ public class JPHeadDrawable : IDrawable
             float p = fontsize + PER_FONT_SIZE + (fontsize * 60) / 100f;
             canvas.DrawLine(beatStartPos, p, beatStartPos + fontsize - 4, p);
 
-            float x = fontsize - 4;
-            float y = fontsize - 4;
-            canvas.DrawString(beats, beatStartPos, p - (fontsize - 4), x, y, HorizontalAlignment.Center, VerticalAlignment.Center);
-            canvas.DrawString(beattype, beatStartPos, p, x, y, HorizontalAlignment.Center, VerticalAlignment.Center);
+            float w = fontsize - 4;
+            float h = fontsize - 4;
+            canvas.DrawString(beats, beatStartPos, p - (fontsize - 4), w, h, HorizontalAlignment.Center, VerticalAlignment.Center);
+            canvas.DrawString(beattype, beatStartPos, p, w, h, HorizontalAlignment.Center, VerticalAlignment.Center);
             // Each fraction takes fontsize - 4 in width, so several time signatures sit side by
             // side and the tempo mark follows the last.
             beatStartPos = beatStartPos + fontsize - 4;
@@ -160,6 +159,6 @@ public class JPHeadDrawable : IDrawable
                 break;
         }
 
-        return key = "1=" + key;
+        return "1=" + key;
     }
 }

@@ -39,16 +39,16 @@ internal class JPMeasureDrawable : IDrawable
 
         //右端竖线
         float SPACE = 0;
-        // START_X is the top of the bar lines, centring a lineHeight-tall (30) span vertically;
+        // START_Y is the top of the bar lines, centring a lineHeight-tall (30) span vertically;
         // e.g. a 60-high rect gives 15, so lines run from 15 to 45.
-        float START_X = (dirtyRect.Height - lineHeight) / 2;
+        float START_Y = (dirtyRect.Height - lineHeight) / 2;
         float BAR_WIDTH = 0;
 
         canvas.StrokeColor = color;
         canvas.StrokeSize = 1;
         // The closing bar line sits 0.5 in from the right edge so a 1-wide stroke stays inside the
         // rect.
-        canvas.DrawLine(dirtyRect.Width - 0.5f, START_X, dirtyRect.Width - 0.5f, START_X + lineHeight);
+        canvas.DrawLine(dirtyRect.Width - 0.5f, START_Y, dirtyRect.Width - 0.5f, START_Y + lineHeight);
 
         // SPACE is the x where the time signature starts; a left-side double bar pushes it right
         // so the fraction clears the bar lines.
@@ -86,18 +86,18 @@ internal class JPMeasureDrawable : IDrawable
 
                         canvas.StrokeColor = color;
                         canvas.StrokeSize = 3;
-                        canvas.DrawLine(1.5f, START_X, 1.5f, START_X + lineHeight);
+                        canvas.DrawLine(1.5f, START_Y, 1.5f, START_Y + lineHeight);
 
                         canvas.StrokeSize = 1;
-                        canvas.DrawLine(5.5f, START_X, 5.5f, START_X + lineHeight);
+                        canvas.DrawLine(5.5f, START_Y, 5.5f, START_Y + lineHeight);
 
                         if (bl.Repeat != null)
                         {
                             canvas.FillColor = color;
                             // Repeat dots sit at a quarter and three quarters of the line height,
                             // on the right of the heavy-light pair.
-                            canvas.FillCircle(10, START_X + lineHeight / 4, 1.5f);
-                            canvas.FillCircle(10, START_X + lineHeight * 3 / 4, 1.5f);
+                            canvas.FillCircle(10, START_Y + lineHeight / 4, 1.5f);
+                            canvas.FillCircle(10, START_Y + lineHeight * 3 / 4, 1.5f);
                         }
                         break;
                     case BarStyle.LightHeavy:
@@ -114,18 +114,18 @@ internal class JPMeasureDrawable : IDrawable
 
                         canvas.StrokeColor = color;
                         canvas.StrokeSize = 1;
-                        canvas.DrawLine(4.5f, START_X, 4.5f, START_X + lineHeight);
+                        canvas.DrawLine(4.5f, START_Y, 4.5f, START_Y + lineHeight);
 
                         canvas.StrokeSize = 3;
-                        canvas.DrawLine(8.5f, START_X, 8.5f, START_X + lineHeight);
+                        canvas.DrawLine(8.5f, START_Y, 8.5f, START_Y + lineHeight);
 
                         if (bl.Repeat != null)
                         {
                             canvas.FillColor = color;
                             // For light-heavy the repeat dots go at x 1, left of the thin line,
                             // facing back into the bar.
-                            canvas.FillCircle(1, START_X + lineHeight / 4, 1.5f);
-                            canvas.FillCircle(1, START_X + lineHeight * 3 / 4, 1.5f);
+                            canvas.FillCircle(1, START_Y + lineHeight / 4, 1.5f);
+                            canvas.FillCircle(1, START_Y + lineHeight * 3 / 4, 1.5f);
                         }
                         break;
                     case BarStyle.LightLight:
@@ -142,10 +142,10 @@ internal class JPMeasureDrawable : IDrawable
 
                         canvas.StrokeColor = color;
                         canvas.StrokeSize = 1;
-                        canvas.DrawLine(0.5f, START_X, 0.5f, START_X + lineHeight);
+                        canvas.DrawLine(0.5f, START_Y, 0.5f, START_Y + lineHeight);
 
                         canvas.StrokeSize = 1;
-                        canvas.DrawLine(3.5f, START_X, 3.5f, START_X + lineHeight);
+                        canvas.DrawLine(3.5f, START_Y, 3.5f, START_Y + lineHeight);
                         break;
                 }
 
@@ -159,7 +159,7 @@ internal class JPMeasureDrawable : IDrawable
                 // the bar lines; with a 60-high rect that is 15 / 4 = 3.75.
                 float y1 = (dirtyRect.Height - lineHeight) / 2 / 4;
                 // The bracket's hook stops 3 above the bar lines so it does not touch them.
-                float y2 = START_X - 3;
+                float y2 = START_Y - 3;
                 string number = bl.Ending.Number;
                 if (bl.Ending.Type == StartStopDiscontinue.Start)
                 {
@@ -213,10 +213,10 @@ internal class JPMeasureDrawable : IDrawable
             canvas.DrawLine(SPACE, y, SPACE + fontsize - 4, y);
             canvas.FontSize = (fontsize - 4);
             canvas.FontColor = color;
-            float x = fontsize - 4;
-            float s = fontsize - 4;
-            canvas.DrawString(beat, SPACE, y - (fontsize - 4), x, s, HorizontalAlignment.Center, VerticalAlignment.Center);
-            canvas.DrawString(beatType, SPACE, y, x, s, HorizontalAlignment.Center, VerticalAlignment.Center);
+            float w = fontsize - 4;
+            float h = fontsize - 4;
+            canvas.DrawString(beat, SPACE, y - (fontsize - 4), w, h, HorizontalAlignment.Center, VerticalAlignment.Center);
+            canvas.DrawString(beatType, SPACE, y, w, h, HorizontalAlignment.Center, VerticalAlignment.Center);
         }
     }
 }

@@ -108,9 +108,8 @@ class JPNoteDrawable : IDrawable
             }
             else
             {
-                // A rest with no type is drawn only when its measure value is specified and equals
-                // 0.
-                if (note.Rest.MeasureSpecified && (float)note.Rest.Measure == 0)
+                // A rest with no type is drawn only when its measure value is specified and is yes.
+                if (note.Rest.MeasureSpecified && note.Rest.Measure == YesNo.Yes)
                 {
                     canvas.DrawString(sRest, 0, 0, dirtyRect.Width, dirtyRect.Height, HorizontalAlignment.Center, VerticalAlignment.Center, TextFlow.OverflowBounds, 0);
                     X = dirtyRect.Width / 2;
@@ -225,28 +224,28 @@ class JPNoteDrawable : IDrawable
             }
         }
 
-        SizeF sizeF1;
+        SizeF size;
         if (note.Rest is not null)
         {
             // The underline and beam width comes from the measured glyph: "0" for rests and the
             // letter step name for pitches, not the digit actually drawn.
-            sizeF1 = canvas.GetStringSize("0", font, fontsize);
+            size = canvas.GetStringSize("0", font, fontsize);
         }
         else if (note.Pitch is not null)
         {
-            sizeF1 = canvas.GetStringSize(note.Pitch.Step.ToString(), font, fontsize);
+            size = canvas.GetStringSize(note.Pitch.Step.ToString(), font, fontsize);
         }
         else
         {
-            sizeF1 = canvas.GetStringSize("0", font, fontsize);
+            size = canvas.GetStringSize("0", font, fontsize);
         }
         if (note.Type is not null)
         {
-            float y1 = dirtyRect.Height / 2 + sizeF1.Height / 2 + 3;
+            float y1 = dirtyRect.Height / 2 + size.Height / 2 + 3;
             float y2 = y1 + 3;
             float y3 = y2 + 3;
-            float rx1 = dirtyRect.Width / 2 - sizeF1.Width / 2;
-            float rx2 = dirtyRect.Width / 2 + sizeF1.Width / 2;
+            float rx1 = dirtyRect.Width / 2 - size.Width / 2;
+            float rx2 = dirtyRect.Width / 2 + size.Width / 2;
             canvas.StrokeSize = 1;
             canvas.StrokeColor = color;
             switch (note.Type.Value)
@@ -272,38 +271,38 @@ class JPNoteDrawable : IDrawable
         }
         //绘制右侧的八分音符横线
         //根据当前断附件数量，画横线
-        float xbeam = dirtyRect.Height / 2 + sizeF1.Height / 2 + 3;
+        float yBeam = dirtyRect.Height / 2 + size.Height / 2 + 3;
         canvas.StrokeSize = 1;
         canvas.StrokeColor = color;
         // Each beam level is drawn 3 units below the one before, starting just under the glyph.
         // Begin and forward hook extend to the right edge, end and backward hook to the left, and
         // continue to both, so adjacent cells link up.
-        foreach (var item in note.Beam)
+        foreach (var beam in note.Beam)
         {
-            float xT = 0;
-            float yT = 0;
-            if (item.Value == BeamValue.Begin || item.Value == BeamValue.ForwardHook)
+            float x1 = 0;
+            float x2 = 0;
+            if (beam.Value == BeamValue.Begin || beam.Value == BeamValue.ForwardHook)
             {
-                xT = dirtyRect.Width / 2 + sizeF1.Width / 2;
-                yT = dirtyRect.Width;
-                canvas.DrawLine(xT, xbeam, yT, xbeam);
+                x1 = dirtyRect.Width / 2 + size.Width / 2;
+                x2 = dirtyRect.Width;
+                canvas.DrawLine(x1, yBeam, x2, yBeam);
             }
-            if (item.Value == BeamValue.Continue)
+            if (beam.Value == BeamValue.Continue)
             {
-                xT = 0;
-                yT = dirtyRect.Width / 2 - sizeF1.Width / 2;
-                canvas.DrawLine(xT, xbeam, yT, xbeam);
-                xT = dirtyRect.Width / 2 + sizeF1.Width / 2;
-                yT = dirtyRect.Width;
-                canvas.DrawLine(xT, xbeam, yT, xbeam);
+                x1 = 0;
+                x2 = dirtyRect.Width / 2 - size.Width / 2;
+                canvas.DrawLine(x1, yBeam, x2, yBeam);
+                x1 = dirtyRect.Width / 2 + size.Width / 2;
+                x2 = dirtyRect.Width;
+                canvas.DrawLine(x1, yBeam, x2, yBeam);
             }
-            if (item.Value == BeamValue.End || item.Value == BeamValue.BackwardHook)
+            if (beam.Value == BeamValue.End || beam.Value == BeamValue.BackwardHook)
             {
-                xT = 0;
-                yT = dirtyRect.Width / 2 - sizeF1.Width / 2;
-                canvas.DrawLine(xT, xbeam, yT, xbeam);
+                x1 = 0;
+                x2 = dirtyRect.Width / 2 - size.Width / 2;
+                canvas.DrawLine(x1, yBeam, x2, yBeam);
             }
-            xbeam = xbeam + 3;
+            yBeam = yBeam + 3;
         }
 
         //根据音符，计算、D、的位置  
@@ -319,7 +318,7 @@ class JPNoteDrawable : IDrawable
                 {
                     // Dots above are measured from the top of the glyph. Every one sits at X, the
                     // centre of the first cell, because whole and half notes move X there.
-                    Y = dirtyRect.Height / 2 - sizeF1.Height / 2;
+                    Y = dirtyRect.Height / 2 - size.Height / 2;
                     for (int i = 0; i < octave; i++)
                     {
                         Y = Y - 4;
@@ -344,40 +343,40 @@ class JPNoteDrawable : IDrawable
         }
 
         //演奏记号
-        foreach (var item in note.Notations)
+        foreach (var notation in note.Notations)
         {
             // Slurs are drawn above the glyph using Y, so octave dots drawn earlier push the slur
             // up. Each further slur on the same note is raised by another 5 units.
-            float qx = Y - fontsize / 2 - 1; //留出一个空隙;
-            foreach (var item1 in item.Slur)
+            float slurY = Y - fontsize / 2 - 1; //留出一个空隙;
+            foreach (var slur in notation.Slur)
             {
-                if (item1.Type == StartStopContinue.Start)
+                if (slur.Type == StartStopContinue.Start)
                 {//开始,绘制段落连接线
                     canvas.StrokeSize = 1;
                     canvas.StrokeColor = color;
                     // A start slur draws a quarter arc at the note and then a line to the right
                     // edge. A continue slur spans the full width and a stop slur closes from the
                     // left, so neighbouring notes join into one curve.
-                    canvas.DrawArc(X, qx, fontsize, fontsize, 180, 90, true, false);
-                    canvas.DrawLine(X + fontsize / 2, qx, dirtyRect.Width, qx);
+                    canvas.DrawArc(X, slurY, fontsize, fontsize, 180, 90, true, false);
+                    canvas.DrawLine(X + fontsize / 2, slurY, dirtyRect.Width, slurY);
 
                 }
-                if (item1.Type == StartStopContinue.Stop)
+                if (slur.Type == StartStopContinue.Stop)
                 {
                     canvas.StrokeSize = 1;
                     canvas.StrokeColor = color;
-                    canvas.DrawArc(X - fontsize, qx, fontsize, fontsize, 90, 0, true, false);
-                    canvas.DrawLine(0, qx, X - fontsize / 2, qx);
+                    canvas.DrawArc(X - fontsize, slurY, fontsize, fontsize, 90, 0, true, false);
+                    canvas.DrawLine(0, slurY, X - fontsize / 2, slurY);
 
                 }
-                if (item1.Type == StartStopContinue.Continue)
+                if (slur.Type == StartStopContinue.Continue)
                 {
                     canvas.StrokeSize = 1;
                     canvas.StrokeColor = color;
-                    canvas.DrawLine(0, qx, dirtyRect.Width, qx);
+                    canvas.DrawLine(0, slurY, dirtyRect.Width, slurY);
                 }
 
-                qx = qx - 5;
+                slurY = slurY - 5;
             }
         }
 
@@ -416,45 +415,45 @@ class JPNoteDrawable : IDrawable
     {
         if(key=="C")
         {
-            NoteInfo note1 = new NoteInfo();
-            note1.Step = note.Pitch.Step.ToString();
-            note1.Octave = Convert.ToInt32(note.Pitch.Octave);
-            note1.Alter = "";
+            NoteInfo noteInfo = new NoteInfo();
+            noteInfo.Step = note.Pitch.Step.ToString();
+            noteInfo.Octave = Convert.ToInt32(note.Pitch.Octave);
+            noteInfo.Alter = "";
             if (note.Pitch.AlterSpecified)
             {
                 if (note.Pitch.Alter == -1)
                 {
-                    note1.Alter = "b";
+                    noteInfo.Alter = "b";
                 }
                 if (note.Pitch.Alter == 1)
                 {
-                    note1.Alter = "#";
+                    noteInfo.Alter = "#";
                 }
             }
-            return note1;            
+            return noteInfo;            
         }
         else
         {
 
-            NoteInfo note1 = new NoteInfo();
-            note1.Step = note.Pitch.Step.ToString();
-            note1.Octave = Convert.ToInt32(note.Pitch.Octave);
-            note1.Alter = "";
+            NoteInfo noteInfo = new NoteInfo();
+            noteInfo.Step = note.Pitch.Step.ToString();
+            noteInfo.Octave = Convert.ToInt32(note.Pitch.Octave);
+            noteInfo.Alter = "";
             if (note.Pitch.AlterSpecified)
             {
                 if (note.Pitch.Alter == -1)
                 {
-                    note1.Alter = "b";
+                    noteInfo.Alter = "b";
                 }
                 if (note.Pitch.Alter == 1)
                 {
-                    note1.Alter = "#";
+                    noteInfo.Alter = "#";
                 }
             }
 
             // The MIDI round trip happens only for keys other than C. An unlisted key string
             // leaves changeM at 0, so the notes come out as in C.
-            int mid = NoteMIDIConvert.NoteInfoToMidi(note1);
+            int mid = NoteMIDIConvert.NoteInfoToMidi(noteInfo);
             int changeM = 0;//变化量
             //根据调号，计算对应mid的变化量
             if (key == "C")

@@ -197,7 +197,7 @@ class JPNotesDrawable : IDrawable
                 {
                     // The accidental is drawn at two thirds of the font size, left of the digit
                     // and aligned with its baseline; at fontsize 18 it is 12.
-                    float alterSize = (float)((fontsize) * 2.0f / 3.0f);
+                    float alterSize = fontsize * 2.0f / 3.0f;
                     canvas.FontSize = alterSize;
                     canvas.DrawString(alter, w / 2 - fontsize / 2 - alterSize / 2, dirtyRect.Height / 2 + fontsize / 2 - alterSize, alterSize, alterSize, HorizontalAlignment.Center, VerticalAlignment.Center);
                 }
@@ -348,14 +348,14 @@ class JPNotesDrawable : IDrawable
             }
             //연음표 표시
 
-            foreach (var notaionitem in note.Notations)
+            foreach (var notation in note.Notations)
             {
                 // Slurs sit above the highest octave dot; nested slurs on one note step 5 units
                 // further up.
                 float ssy = y_circle - (fontsize / 2) - 1;
-                foreach (var tt in notaionitem.Slur)
+                foreach (var slur in notation.Slur)
                 {
-                    if (tt.Type == StartStopContinue.Start)
+                    if (slur.Type == StartStopContinue.Start)
                     {
                         canvas.StrokeSize = 1;
                         canvas.StrokeColor = color;
@@ -365,14 +365,14 @@ class JPNotesDrawable : IDrawable
                         canvas.DrawArc(x_circle, ssy, fontsize, fontsize, 180, 90, true, false);
                         canvas.DrawLine(x_circle + fontsize / 2, ssy, dirtyRect.Width, ssy);
                     }
-                    if (tt.Type == StartStopContinue.Stop)
+                    if (slur.Type == StartStopContinue.Stop)
                     {
                         canvas.StrokeSize = 1;
                         canvas.StrokeColor = color;
                         canvas.DrawArc(x_circle - fontsize, ssy, fontsize, fontsize, 90, 0, true, false);
                         canvas.DrawLine(0, ssy, x_circle - fontsize / 2, ssy);
                     }
-                    if (tt.Type == StartStopContinue.Continue)
+                    if (slur.Type == StartStopContinue.Continue)
                     {
                         canvas.StrokeSize = 1;
                         canvas.StrokeColor = color;
@@ -480,7 +480,7 @@ class JPNotesDrawable : IDrawable
             }
         }
         var midi = NoteMIDIConvert.NoteInfoToMidi(noteInfo);
-        // midi - A
+        // midi - offset
         //C : 0
         //D 2
         //E 4
@@ -488,70 +488,69 @@ class JPNotesDrawable : IDrawable
         //G 7
         //A 9
         //B - 1
-        int A = 0;
+        int offset = 0;
         // The offset is the semitone distance of the key's tonic above C; B and bC use -1 and bB
         // uses -2, so those shift the pitch up instead. An unknown key leaves the offset at 0.
         if(key == "C")
         {
-            A = 0;
+            offset = 0;
         }
         else if (key == "D")
         {
-            A = 2;
+            offset = 2;
         }
         else if (key == "E")
         {
-            A = 4;
+            offset = 4;
         }
         else if (key == "F")
         {
-            A = 5;
+            offset = 5;
         }
         else if (key == "G")
         {
-            A = 7;
+            offset = 7;
         }
         else if (key == "A")
         {
-            A = 9;
+            offset = 9;
         }
         else if (key == "B")
         {
-            A = -1;
+            offset = -1;
         }
         else if (key == "#F")
         {
-            A = 6;
+            offset = 6;
         }
         else if (key == "#C")
         {
-            A = 1;
+            offset = 1;
         }
         else if (key == "bC")
         {
-            A = -1;
+            offset = -1;
         }
         else if (key == "bG")
         {
-            A = 6;
+            offset = 6;
         }
         else if (key == "bD")
         {
-            A = 1;
+            offset = 1;
         }
         else if (key == "bA")
         {
-            A = 8;
+            offset = 8;
         }
         else if (key == "bE")
         {
-            A = 3;
+            offset = 3;
         }
         else if (key == "bB")
         {
-            A = -2;
+            offset = -2;
         }
-        var rett = NoteMIDIConvert.MidiToNoteInfo(midi - A);
-        return rett;
+        return NoteMIDIConvert.MidiToNoteInfo(midi - offset);
     }
 }

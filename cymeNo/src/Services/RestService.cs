@@ -54,12 +54,11 @@ namespace cymeNo.Services
             try
             {
                 StringContent stringContent = new StringContent(content, Encoding.UTF8, "application/json");
-                HttpResponseMessage response = null;
-                response = await _client.PostAsync(uri, stringContent);
+                HttpResponseMessage response = await _client.PostAsync(uri, stringContent);
                 info.IsSuccess = response.IsSuccessStatusCode;
                 info.StatusCode = response.StatusCode.ToString();
                 // The body is read on error statuses too, so callers can show server error text.
-                info.ContentString = await response.Content.ReadAsStringAsync(); ;
+                info.ContentString = await response.Content.ReadAsStringAsync();
                 return info;
             }
             catch (Exception e)
@@ -72,7 +71,7 @@ namespace cymeNo.Services
 
 #region "CommonApi"
         /// <summary>
-        /// Same as Post but aimed at WebChatUrl. A null command is not replaced here.
+        /// Same as Post but aimed at WeChatUrl. A null command is not replaced here.
         /// </summary>
         public async Task<ResponseInfo> WeChatPost(string content, string command)
         {
@@ -85,11 +84,10 @@ namespace cymeNo.Services
             try
             {
                 StringContent stringContent = new StringContent(content, Encoding.UTF8, "application/json");
-                HttpResponseMessage response = null;
-                response = await _client.PostAsync(uri, stringContent);
+                HttpResponseMessage response = await _client.PostAsync(uri, stringContent);
                 info.IsSuccess = response.IsSuccessStatusCode;
                 info.StatusCode = response.StatusCode.ToString();
-                info.ContentString = await response.Content.ReadAsStringAsync(); ;
+                info.ContentString = await response.Content.ReadAsStringAsync();
                 return info;
             }
             catch (Exception e)
