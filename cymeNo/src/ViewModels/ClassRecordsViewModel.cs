@@ -117,8 +117,7 @@ namespace cymeNo.ViewModels
 
                 if (dicSortedChartUsers.Count > 0)
                 {
-                    string[] strs = new string[dicChartUsers.Count];
-                    strs = dicSortedChartUsers.Keys.ToArray();
+                    string[] strs = dicSortedChartUsers.Keys.ToArray();
                     // With fewer than three pupils, the places that are left stay null.
                     for (int i = 0; i < 3; i++)
                     {

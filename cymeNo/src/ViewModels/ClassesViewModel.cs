@@ -4,7 +4,6 @@ using CommunityToolkit.Maui.Core.Extensions;
 using CommunityToolkit.Maui.Views;
 using cymeNo.Models;
 using cymeNo.Services;
-using cymeNo.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -110,9 +109,7 @@ namespace cymeNo.ViewModels
         /// </summary>
         public async Task GetClassUser(string classid)
         {
-            List<User> datas = new List<User>();
-
-            datas = await userService.GetClassUser(classid);
+            List<User> datas = await userService.GetClassUser(classid);
             if (datas != null && datas.Count > 0)
             {
                 ClassUsers = new ObservableCollection<User>(datas);
@@ -232,9 +229,9 @@ namespace cymeNo.ViewModels
             List<RecordItem> records = await recordService.GetClassMissionUserRecords(record);
             // Every pupil is reset to 0 before the results are checked, so a failed or empty
             // response leaves the whole class at 0.
-            foreach(User kuser in ClassUsers)
+            foreach(User user in ClassUsers)
             {
-                kuser.Progress = 0;
+                user.Progress = 0;
             }
             if (records == null || records.Count == 0) return;
             if (!recordService.responseInfo.IsSuccess) return;
@@ -506,8 +503,8 @@ namespace cymeNo.ViewModels
             }
 
             // Truncates to whole minutes: 119 seconds gives 1.
-            foreach (User user3 in ClassUsers)
-                user3.SpendMin = (int)(user3.spendsec / 60);
+            foreach (User user in ClassUsers)
+                user.SpendMin = (int)(user.spendsec / 60);
         }
 
         public event EventHandler<Mission> MissionDetailTappedEvent;

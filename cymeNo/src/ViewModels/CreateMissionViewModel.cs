@@ -22,8 +22,6 @@ using cymeNo.Helper;
 
 using System.Collections.ObjectModel;
 
-using cymeNo;
-
 namespace cymeNo.ViewModels
 {
     public class CreateMissionViewModel : INotifyPropertyChanged
@@ -223,8 +221,7 @@ namespace cymeNo.ViewModels
         //加载班级用户
         public async Task LoadClassUsers(string classid)
         {
-            List<User> users = new();
-            users = await userService.GetClassUser(classid);
+            List<User> users = await userService.GetClassUser(classid);
             if (users != null && users.Count > 0)
             {
                 // Two separate collections, so removing a student from SelectedClassUsers leaves

@@ -240,39 +240,39 @@ namespace cymeNo.ViewModels
             //一行的音符个数
             int stars = (int)Math.Round((DeviceDisplay.Current.MainDisplayInfo.Width / DeviceDisplay.Current.MainDisplayInfo.Density) / (fontSize * 2.5));
             List<List<int>> lineMeasureIndex = new List<List<int>>(); //每行按音符个数划分乐谱数据元素
-            List<int> intl = new List<int>();
-            lineMeasureIndex.Add(intl);
-            int startIndex = 0;
+            List<int> lineMeasures = new List<int>();
+            lineMeasureIndex.Add(lineMeasures);
+            int lineStars = 0;
             for (int i = 0; i < measureList.Count; i++) //将小节数据加入每一行
             {
                 // Measures are packed greedily in score order; a measure goes on the current row
                 // only if its stars still fit within the row budget, so row order always matches
                 // measure order.
-                if ((measureList[i].stars + startIndex) <= stars)
+                if ((measureList[i].stars + lineStars) <= stars)
                 {
-                    intl.Add(i);
-                    startIndex += measureList[i].stars;
+                    lineMeasures.Add(i);
+                    lineStars += measureList[i].stars;
                 }
                 else
                 {
                     // A measure wider than the whole budget still gets a row. If the current row
                     // is empty it goes there alone, otherwise it starts a new row; rows are never
                     // left empty except when measureList is empty.
-                    if (intl.Count != 0)
+                    if (lineMeasures.Count != 0)
                     {
-                        intl = new List<int>();
-                        lineMeasureIndex.Add(intl);
-                        intl.Add(i);
+                        lineMeasures = new List<int>();
+                        lineMeasureIndex.Add(lineMeasures);
+                        lineMeasures.Add(i);
                         // The new row's running total starts at this measure's width, which may
                         // already exceed the budget, so the next measure then always opens another
                         // row.
-                        startIndex = measureList[i].stars;//重置当前行音符数且加上一小节音符数
+                        lineStars = measureList[i].stars;//重置当前行音符数且加上一小节音符数
                         
                     }
                     else//当前音符数小于小节的音符数,一个小节就占了一行
                     {
-                        intl.Add(i);
-                        startIndex = measureList[i].stars;//重置当前行音符数且加上一小节音符数
+                        lineMeasures.Add(i);
+                        lineStars = measureList[i].stars;//重置当前行音符数且加上一小节音符数
                     }
                 }
                    
@@ -515,11 +515,11 @@ namespace cymeNo.ViewModels
             // checked only when there are none. With several tempos, the last positive one wins.
             if(Score.Part[0].Measure[0].Sound.Count != 0)
             {
-                foreach (MusicXmlSchema.Sound s1 in Score.Part[0].Measure[0].Sound) //速度获取只取第一小节
+                foreach (MusicXmlSchema.Sound sound in Score.Part[0].Measure[0].Sound) //速度获取只取第一小节
                 {
-                    if (s1.Tempo > 0)
+                    if (sound.Tempo > 0)
                     {
-                        scoreHeadInfo.scoreTempo = Convert.ToInt32(s1.Tempo);                       
+                        scoreHeadInfo.scoreTempo = Convert.ToInt32(sound.Tempo);                       
 
                     }
                 }
@@ -548,7 +548,7 @@ namespace cymeNo.ViewModels
             scoreHeadInfo.scoreKeyFifths= Convert.ToInt32(Score.Part[0].Measure[0].Attributes[0].Key[0].Fifths);
             scoreHeadInfo.scoreKeyMode = Score.Part[0].Measure[0].Attributes[0].Key[0].Mode;
             // <identification> is optional: a score without it has no creator.
-            scoreHeadInfo.scoreCreator = Score.Identification == null || Score.Identification.Creator.Count == 0 ? "" : Score.Identification.Creator[0].Value==null?"":Score.Identification.Creator[0].Value.ToString();
+            scoreHeadInfo.scoreCreator = Score.Identification == null || Score.Identification.Creator.Count == 0 ? "" : Score.Identification.Creator[0].Value==null?"":Score.Identification.Creator[0].Value;
 
             //拍号
             foreach (MusicXmlSchema.ScorePartwisePartMeasure m in Score.Part[0].Measure)
@@ -626,23 +626,23 @@ namespace cymeNo.ViewModels
             if (scoreGrid.Children[1] as ScrollView == null) return;
             ScrollView sv = scoreGrid.Children[1] as ScrollView;
             if (sv.Content == null) return;
-            List<Grid> gd1 = sv.Content as StackLayout == null ? new List<Grid>() : (sv.Content as StackLayout).Children.OfType<Grid>().ToList();
+            List<Grid> lineGrids = sv.Content as StackLayout == null ? new List<Grid>() : (sv.Content as StackLayout).Children.OfType<Grid>().ToList();
             // mindex must be a valid index into measureList, and measureList must come from the
             // same layout as the rows in the StackLayout, or linegridindex points at the wrong
             // row.
-            int mindex1 = measureList[mindex].linegridindex;
+            int lineIndex = measureList[mindex].linegridindex;
             double startY = 0;
             double endY = 0;
             // Row heights are summed up to and including the target row to get its bottom edge;
             // subtracting its own height gives its top edge.
-            for (int i = 0; i <= mindex1; i++)
-                endY += gd1[i].Height;
-            startY = endY - gd1[mindex1].Height;
+            for (int i = 0; i <= lineIndex; i++)
+                endY += lineGrids[i].Height;
+            startY = endY - lineGrids[lineIndex].Height;
             
             // Scrolling only happens when the row is not fully visible, so the view stays still
             // while playback moves within rows already on screen.
             if (endY > sv.ScrollY + sv.Height || startY < sv.ScrollY)
-                await sv.ScrollToAsync(gd1[mindex1], ScrollToPosition.Center, true);
+                await sv.ScrollToAsync(lineGrids[lineIndex], ScrollToPosition.Center, true);
         }
         //返回key对于简谱的1相对其向上偏移的半个全音数
         public int GetKeyOffsetFromFifths(int fifths)
@@ -651,28 +651,28 @@ namespace cymeNo.ViewModels
             switch (fifths)
             {
 
-                case -(7)://bC
+                case -7://bC
                     res = -1;
                     break;
-                case -(6):
+                case -6:
                     res = 6;
                     break;
-                case -(5):
+                case -5:
                     res =  1;
                     break;
-                case -(4):
+                case -4:
                     res = 8;
                     break;
-                case -(3):
+                case -3:
                     res = 3;
                     break;
-                case -(2)://bB
+                case -2://bB
                     res = -2;
                     break;
-                case -(1):
+                case -1:
                     res = 5;
                     break;
-                case (0):
+                case 0:
                     res = 0;
                     break;
                 case 1: //G调
@@ -707,28 +707,28 @@ namespace cymeNo.ViewModels
             switch (fifths)
             {
 
-                case -(7)://bC
+                case -7://bC
                     result = "bC";
                     break;
-                case -(6):
+                case -6:
                     result = "bG";
                     break;
-                case -(5):
+                case -5:
                     result = "bD";
                     break;
-                case -(4):
+                case -4:
                     result = "bA";
                     break;
-                case -(3):
+                case -3:
                     result = "bE";
                     break;
-                case -(2): //bB
+                case -2: //bB
                     result = "bB";
                     break;
-                case -(1):
+                case -1:
                     result = "F";
                     break;
-                case (0): //C调
+                case 0: //C调
                     result = "C";
                     break;
                 case 1: //G调

@@ -81,10 +81,9 @@ namespace cymeNo.ViewModels
         /// </summary>
         public async void GetJoinClassesByUser()
         {
-            List<JoinClassItem> j = new List<JoinClassItem>();
             JoinClassItem jc = new JoinClassItem();
             jc.UserId = user.localUser.Id;
-            j = await joinClassService.GetJoinClassesByUser(jc);
+            List<JoinClassItem> j = await joinClassService.GetJoinClassesByUser(jc);
 
             // The list is replaced whole, so the notification below is what lets bindings see it.
             if (joinClassService.responseInfo.IsSuccess || j != null)
@@ -96,10 +95,9 @@ namespace cymeNo.ViewModels
 
         public async void GetJoinClassedByTeacher(string teacherid)
         {
-            List<JoinClassItem> j = new List<JoinClassItem>();
             JoinClassItem jc = new JoinClassItem();
             jc.TeacherId = teacherid;
-            j = await joinClassService.GetJoinClassesByTeacher(jc);
+            List<JoinClassItem> j = await joinClassService.GetJoinClassesByTeacher(jc);
 
             if (joinClassService.responseInfo.IsSuccess || j != null)
             {
@@ -110,10 +108,9 @@ namespace cymeNo.ViewModels
 
         public async void GetJoinClassesByClass(string classid)
         {
-            List<JoinClassItem> j = new List<JoinClassItem>();
             JoinClassItem jc = new JoinClassItem();
             jc.ClassId = classid;
-            j = await joinClassService.GetJoinClassesByClass(jc);
+            List<JoinClassItem> j = await joinClassService.GetJoinClassesByClass(jc);
 
             if (joinClassService.responseInfo.IsSuccess || j != null)
             {
@@ -191,17 +188,17 @@ namespace cymeNo.ViewModels
                 // An existing entry for the same user and class is replaced by the server's
                 // record, which moves to the top, so a repeated request shows once. If several
                 // entries match, only the last one found is removed.
-                JoinClassItem jcVerified = null;
-                foreach (var jji in joinClassItems)
+                JoinClassItem existingItem = null;
+                foreach (var item in joinClassItems)
                 {
-                    if (j.UserId == jji.UserId && j.ClassId == jji.ClassId)
+                    if (j.UserId == item.UserId && j.ClassId == item.ClassId)
                     {
-                        jcVerified = jji;
+                        existingItem = item;
                     }
                 }
-                if (jcVerified != null)
+                if (existingItem != null)
                 {
-                    joinClassItems.Remove(jcVerified);
+                    joinClassItems.Remove(existingItem);
                 }
                 joinClassItems.Insert(0, j);
                 OnPropertyChanged(nameof(joinClassItems));

@@ -164,7 +164,7 @@ namespace cymeNo.ViewModels
                         // time, and the first matching record wins.
                         if (r.Tempo - 1==Convert.ToInt32(DateTime.Now.DayOfWeek))
                         {
-                            return record = r;
+                            return r;
                         }
                     }
                 }
@@ -234,36 +234,36 @@ namespace cymeNo.ViewModels
                 Dictionary<int, ChartItem> datasSingle = new Dictionary<int, ChartItem>();
                 Dictionary<int, ChartItem> datasSuspends = new Dictionary<int, ChartItem>();
                 #region 给一周的列
-                ChartItem chartItem2 = new ChartItem { GroupId = 1, Value = (float)0,Label= "星期日" };
+                ChartItem chartItem2 = new ChartItem { GroupId = 1, Value = 0,Label= "星期日" };
                 datasSingle.Add(0, chartItem2);
-                chartItem2 = new ChartItem { GroupId = 1, Value = (float)0,Label= "星期一" };
+                chartItem2 = new ChartItem { GroupId = 1, Value = 0,Label= "星期一" };
                 datasSingle.Add(1, chartItem2);
-                chartItem2 = new ChartItem { GroupId = 1, Value = (float)0, Label = "星期二" };
+                chartItem2 = new ChartItem { GroupId = 1, Value = 0, Label = "星期二" };
                 datasSingle.Add(2, chartItem2);
-                chartItem2 = new ChartItem { GroupId = 1, Value = (float)0, Label = "星期三" };
+                chartItem2 = new ChartItem { GroupId = 1, Value = 0, Label = "星期三" };
                 datasSingle.Add(3, chartItem2);
-                chartItem2 = new ChartItem { GroupId = 1, Value = (float)0, Label = "星期四" };
+                chartItem2 = new ChartItem { GroupId = 1, Value = 0, Label = "星期四" };
                 datasSingle.Add(4, chartItem2);
-                chartItem2 = new ChartItem { GroupId = 1, Value = (float)0, Label = "星期五" };
+                chartItem2 = new ChartItem { GroupId = 1, Value = 0, Label = "星期五" };
                 datasSingle.Add(5, chartItem2);
-                chartItem2 = new ChartItem { GroupId = 1, Value = (float)0, Label = "星期六" };
+                chartItem2 = new ChartItem { GroupId = 1, Value = 0, Label = "星期六" };
                 datasSingle.Add(6, chartItem2);
 
 
                 // Suspend entries carry no Label.
-                ChartItem chartItem3 = new ChartItem { GroupId = 2, Value = (float)0 };
+                ChartItem chartItem3 = new ChartItem { GroupId = 2, Value = 0 };
                 datasSuspends.Add(0, chartItem3);
-                chartItem3 = new ChartItem { GroupId = 2, Value = (float)0 };
+                chartItem3 = new ChartItem { GroupId = 2, Value = 0 };
                 datasSuspends.Add(1, chartItem3);
-                chartItem3 = new ChartItem { GroupId = 2, Value = (float)0 };
+                chartItem3 = new ChartItem { GroupId = 2, Value = 0 };
                 datasSuspends.Add(2, chartItem3);
-                chartItem3 = new ChartItem { GroupId = 2, Value = (float)0 };
+                chartItem3 = new ChartItem { GroupId = 2, Value = 0 };
                 datasSuspends.Add(3, chartItem3);
-                chartItem3 = new ChartItem { GroupId = 2, Value = (float)0 };
+                chartItem3 = new ChartItem { GroupId = 2, Value = 0 };
                 datasSuspends.Add(4, chartItem3);
-                chartItem3 = new ChartItem { GroupId = 2, Value = (float)0 };
+                chartItem3 = new ChartItem { GroupId = 2, Value = 0 };
                 datasSuspends.Add(5, chartItem3);
-                chartItem3 = new ChartItem { GroupId = 2, Value = (float)0 };
+                chartItem3 = new ChartItem { GroupId = 2, Value = 0 };
                 datasSuspends.Add(6, chartItem3);
                 #endregion
                 foreach (RecordItem r in _weekRecords)
@@ -378,31 +378,31 @@ namespace cymeNo.ViewModels
                 #region 给每周的列
                 // All six weeks are created up front. Trailing empty weeks are removed below,
                 // after the values are filled in.
-                ChartItem chartItem2 = new ChartItem { GroupId = 1, Value = (float)0, Label = "第一周" };
+                ChartItem chartItem2 = new ChartItem { GroupId = 1, Value = 0, Label = "第一周" };
                 datasSingle.Add(0, chartItem2);
-                chartItem2 = new ChartItem { GroupId = 1, Value = (float)0, Label = "第二周" };
+                chartItem2 = new ChartItem { GroupId = 1, Value = 0, Label = "第二周" };
                 datasSingle.Add(1, chartItem2);
-                chartItem2 = new ChartItem { GroupId = 1, Value = (float)0, Label = "第三周" };
+                chartItem2 = new ChartItem { GroupId = 1, Value = 0, Label = "第三周" };
                 datasSingle.Add(2, chartItem2);
-                chartItem2 = new ChartItem { GroupId = 1, Value = (float)0, Label = "第四周" };
+                chartItem2 = new ChartItem { GroupId = 1, Value = 0, Label = "第四周" };
                 datasSingle.Add(3, chartItem2);
-                chartItem2 = new ChartItem { GroupId = 1, Value = (float)0, Label = "第五周" };
+                chartItem2 = new ChartItem { GroupId = 1, Value = 0, Label = "第五周" };
                 datasSingle.Add(4, chartItem2);
-                chartItem2 = new ChartItem { GroupId = 1, Value = (float)0, Label = "第六周" };
+                chartItem2 = new ChartItem { GroupId = 1, Value = 0, Label = "第六周" };
                 datasSingle.Add(5, chartItem2);
 
 
-                ChartItem chartItem3 = new ChartItem { GroupId = 2, Value = (float)0 };
+                ChartItem chartItem3 = new ChartItem { GroupId = 2, Value = 0 };
                 datasSuspends.Add(0, chartItem3);
-                chartItem3 = new ChartItem { GroupId = 2, Value = (float)0 };
+                chartItem3 = new ChartItem { GroupId = 2, Value = 0 };
                 datasSuspends.Add(1, chartItem3);
-                chartItem3 = new ChartItem { GroupId = 2, Value = (float)0 };
+                chartItem3 = new ChartItem { GroupId = 2, Value = 0 };
                 datasSuspends.Add(2, chartItem3);
-                chartItem3 = new ChartItem { GroupId = 2, Value = (float)0 };
+                chartItem3 = new ChartItem { GroupId = 2, Value = 0 };
                 datasSuspends.Add(3, chartItem3);
-                chartItem3 = new ChartItem { GroupId = 2, Value = (float)0 };
+                chartItem3 = new ChartItem { GroupId = 2, Value = 0 };
                 datasSuspends.Add(4, chartItem3);
-                chartItem3 = new ChartItem { GroupId = 2, Value = (float)0 };
+                chartItem3 = new ChartItem { GroupId = 2, Value = 0 };
                 datasSuspends.Add(5, chartItem3);
                 #endregion
                 foreach (RecordItem r in _monthRecords)
@@ -513,55 +513,55 @@ namespace cymeNo.ViewModels
                 Dictionary<int, ChartItem> datasSuspends = new Dictionary<int, ChartItem>();
                 // The multi-series keys months by Tempo - 1 (0 = January), twelve points per
                 // series.
-                ChartItem chartItem2 = new ChartItem { GroupId = 1, Value = (float)0, Label = "一月" };
+                ChartItem chartItem2 = new ChartItem { GroupId = 1, Value = 0, Label = "一月" };
                 datasSingle.Add(0, chartItem2);
-                chartItem2 = new ChartItem { GroupId = 1, Value = (float)0, Label = "二月" };
+                chartItem2 = new ChartItem { GroupId = 1, Value = 0, Label = "二月" };
                 datasSingle.Add(1, chartItem2);
-                chartItem2 = new ChartItem { GroupId = 1, Value = (float)0, Label = "三月" };
+                chartItem2 = new ChartItem { GroupId = 1, Value = 0, Label = "三月" };
                 datasSingle.Add(2, chartItem2);
-                chartItem2 = new ChartItem { GroupId = 1, Value = (float)0, Label = "四月" };
+                chartItem2 = new ChartItem { GroupId = 1, Value = 0, Label = "四月" };
                 datasSingle.Add(3, chartItem2);
-                chartItem2 = new ChartItem { GroupId = 1, Value = (float)0, Label = "五月" };
+                chartItem2 = new ChartItem { GroupId = 1, Value = 0, Label = "五月" };
                 datasSingle.Add(4, chartItem2);
-                chartItem2 = new ChartItem { GroupId = 1, Value = (float)0, Label = "六月" };
+                chartItem2 = new ChartItem { GroupId = 1, Value = 0, Label = "六月" };
                 datasSingle.Add(5, chartItem2);
-                chartItem2 = new ChartItem { GroupId = 1, Value = (float)0, Label = "七月" };
+                chartItem2 = new ChartItem { GroupId = 1, Value = 0, Label = "七月" };
                 datasSingle.Add(6, chartItem2);
-                chartItem2 = new ChartItem { GroupId = 1, Value = (float)0, Label = "八月" };
+                chartItem2 = new ChartItem { GroupId = 1, Value = 0, Label = "八月" };
                 datasSingle.Add(7, chartItem2);
-                chartItem2 = new ChartItem { GroupId = 1, Value = (float)0, Label = "九月" };
+                chartItem2 = new ChartItem { GroupId = 1, Value = 0, Label = "九月" };
                 datasSingle.Add(8, chartItem2);
-                chartItem2 = new ChartItem { GroupId = 1, Value = (float)0, Label = "十月" };
+                chartItem2 = new ChartItem { GroupId = 1, Value = 0, Label = "十月" };
                 datasSingle.Add(9, chartItem2);
-                chartItem2 = new ChartItem { GroupId = 1, Value = (float)0, Label = "十一" };
+                chartItem2 = new ChartItem { GroupId = 1, Value = 0, Label = "十一" };
                 datasSingle.Add(10, chartItem2);
-                chartItem2 = new ChartItem { GroupId = 1, Value = (float)0, Label = "十二" };
+                chartItem2 = new ChartItem { GroupId = 1, Value = 0, Label = "十二" };
                 datasSingle.Add(11, chartItem2);
 
 
-                ChartItem chartItem3 = new ChartItem { GroupId = 2, Value = (float)0 };
+                ChartItem chartItem3 = new ChartItem { GroupId = 2, Value = 0 };
                 datasSuspends.Add(0, chartItem3);
-                chartItem3 = new ChartItem { GroupId = 2, Value = (float)0 };
+                chartItem3 = new ChartItem { GroupId = 2, Value = 0 };
                 datasSuspends.Add(1, chartItem3);
-                chartItem3 = new ChartItem { GroupId = 2, Value = (float)0 };
+                chartItem3 = new ChartItem { GroupId = 2, Value = 0 };
                 datasSuspends.Add(2, chartItem3);
-                chartItem3 = new ChartItem { GroupId = 2, Value = (float)0 };
+                chartItem3 = new ChartItem { GroupId = 2, Value = 0 };
                 datasSuspends.Add(3, chartItem3);
-                chartItem3 = new ChartItem { GroupId = 2, Value = (float)0 };
+                chartItem3 = new ChartItem { GroupId = 2, Value = 0 };
                 datasSuspends.Add(4, chartItem3);
-                chartItem3 = new ChartItem { GroupId = 2, Value = (float)0 };
+                chartItem3 = new ChartItem { GroupId = 2, Value = 0 };
                 datasSuspends.Add(5, chartItem3);
-                chartItem3 = new ChartItem { GroupId = 2, Value = (float)0 };
+                chartItem3 = new ChartItem { GroupId = 2, Value = 0 };
                 datasSuspends.Add(6, chartItem3);
-                chartItem3 = new ChartItem { GroupId = 2, Value = (float)0 };
+                chartItem3 = new ChartItem { GroupId = 2, Value = 0 };
                 datasSuspends.Add(7, chartItem3);
-                chartItem3 = new ChartItem { GroupId = 2, Value = (float)0 };
+                chartItem3 = new ChartItem { GroupId = 2, Value = 0 };
                 datasSuspends.Add(8, chartItem3);
-                chartItem3 = new ChartItem { GroupId = 2, Value = (float)0 };
+                chartItem3 = new ChartItem { GroupId = 2, Value = 0 };
                 datasSuspends.Add(9, chartItem3);
-                chartItem3 = new ChartItem { GroupId = 2, Value = (float)0 };
+                chartItem3 = new ChartItem { GroupId = 2, Value = 0 };
                 datasSuspends.Add(10, chartItem3);
-                chartItem3 = new ChartItem { GroupId = 2, Value = (float)0 };
+                chartItem3 = new ChartItem { GroupId = 2, Value = 0 };
                 datasSuspends.Add(11, chartItem3);
                 foreach (RecordItem r in _yearRecords)
                 {

@@ -616,7 +616,7 @@ namespace cymeNo.ViewModels
                 obj.aciUploadIsRunning = true;
                 obj.imgBtnUploadIsVisiable = false;
 
-                string fullimgurl;
+                string fullVideoPath;
                 if (obj.IsUpload == true)
                 {
                     FTPClient ftpclient = new FTPClient(FtpConstant.FtpIP, Path.GetDirectoryName(obj.VideoUrl),
@@ -632,18 +632,18 @@ namespace cymeNo.ViewModels
                         {
                             obj.Progress = (int)(progress * 100);
                         });
-                    fullimgurl = Path.Combine(localfolder, filename);
+                    fullVideoPath = Path.Combine(localfolder, filename);
                 }
                 else
                 {
-                    fullimgurl = obj.FullVideoUrl;
+                    fullVideoPath = obj.FullVideoUrl;
                 } 
-                SaveToAlbumService.SaveVideo(fullimgurl);
+                SaveToAlbumService.SaveVideo(fullVideoPath);
                 if (obj.IsUpload == true)
                 {
-                    if (File.Exists(fullimgurl))
+                    if (File.Exists(fullVideoPath))
                     {
-                        File.Delete(fullimgurl);
+                        File.Delete(fullVideoPath);
                     }
                 }
                 obj.aciUploadIsRunning = false;
@@ -675,7 +675,7 @@ namespace cymeNo.ViewModels
         {
             try
             {
-                string fullimgurl;
+                string fullVideoPath;
                 if (obj.IsUpload == true)
                 {
                     FTPClient ftpclient = new FTPClient(FtpConstant.FtpIP, Path.GetDirectoryName(obj.VideoUrl),
@@ -684,19 +684,19 @@ namespace cymeNo.ViewModels
                     string localfolder = Microsoft.Maui.Storage.FileSystem.CacheDirectory;
                     string filename = Path.GetFileName(obj.VideoUrl);
                     ftpclient.Get(filename, localfolder, filename);
-                    fullimgurl = Path.Combine(localfolder, filename);
+                    fullVideoPath = Path.Combine(localfolder, filename);
                 }
                 else
                 {
-                    fullimgurl = obj.FullVideoUrl;
+                    fullVideoPath = obj.FullVideoUrl;
                 }
              
-             SaveToAlbumService.SaveVideo(fullimgurl);
+             SaveToAlbumService.SaveVideo(fullVideoPath);
                 if (obj.IsUpload == true)
                 {
-                    if (File.Exists(fullimgurl))
+                    if (File.Exists(fullVideoPath))
                     {
-                        File.Delete(fullimgurl);
+                        File.Delete(fullVideoPath);
                     }
                 }
             }
