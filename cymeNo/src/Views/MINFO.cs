@@ -6,7 +6,7 @@ namespace cymeNo.Views;
 internal class MINFO
 {
 	public int mindex;
-	public double duration;
+	public double startms;
 	public DateTime entertime;
 	public List<NINFO> listN;
 }

@@ -389,17 +389,17 @@ public partial class ScorePage : ContentPage
         if (e.VolumeDB < thresholdDB) return;
         if (e.PitchFrequence == 0 || e.PitchFrequence == -1) return;
         //区间内的音量变化，如果获取波峰
-        if (e.VolumeDB > this.isVol+2)
+        if (e.VolumeDB > this.volumeBaseline+2)
         {
             this.getTopTone = false;
 
-            // A new note above the volume floor is stored as a candidate, and isVol drops back to
+            // A new note above the volume floor is stored as a candidate, and volumeBaseline drops back to
             // the threshold; the note is only accepted on a later frame that keeps the same note
             // with falling volume.
             if (this.lastTone == null || this.lastTone.Note != e.Note)
             {
                 this.lastTone = e;
-                this.isVol = thresholdDB;
+                this.volumeBaseline = thresholdDB;
                 return;
             }
 
@@ -407,7 +407,7 @@ public partial class ScorePage : ContentPage
             // now is the tone routed to blind, measure or score practice.
             if (this.lastTone.Note == e.Note && e.VolumeDB < this.lastTone.VolumeDB)
             {
-                this.isTone = this.lastTone;
+                this.peakTone = this.lastTone;
                 this.getTopTone = true;
                 if (!IsBlindPractice)//非盲练
                 {
@@ -422,12 +422,12 @@ public partial class ScorePage : ContentPage
                 }
             }
         }
-        // After a peak, isVol follows the decaying volume, so the same note must rise more than 2
+        // After a peak, volumeBaseline follows the decaying volume, so the same note must rise more than 2
         // dB above its decay before it counts again. With a decay at 60 dB, a re-strike must
         // exceed 62 dB.
         if (this.lastTone != null && e.VolumeDB < this.lastTone.VolumeDB && this.getTopTone == true)
         {
-            this.isVol = e.VolumeDB;
+            this.volumeBaseline = e.VolumeDB;
         }
         // lastTone always holds the most recent frame that passed the two filters, whether or not
         // it was counted.
@@ -620,8 +620,8 @@ public partial class ScorePage : ContentPage
             MainThread.BeginInvokeOnMainThread(() =>
             {
                 selectedMeasures[lastindexM].noteItems[lastindexN].border.BackgroundColor = noteWaitColor.WithAlpha(0);
-                var nimage = selectedMeasures[lastindexM].noteItems[lastindexN].border.Content as Grid;
-                foreach (var item in nimage.Children)
+                var noteGrid = selectedMeasures[lastindexM].noteItems[lastindexN].border.Content as Grid;
+                foreach (var item in noteGrid.Children)
                 {
                     (item as Image).BackgroundColor = noteWaitColor.WithAlpha(0);
                 }
@@ -649,17 +649,17 @@ public partial class ScorePage : ContentPage
         if (indexNote >= selectedMeasures[indexMeasure].noteItems.Count) return;
         // Rests (null Pitch) are never matched by sound; only the timer moves past them.
         if (selectedMeasures[indexMeasure].noteItems[indexNote].notes[0].Pitch == null) return;
-        bool flag =false;
+        bool ifMatch =false;
         for (int i = 0; i < selectedMeasures[indexMeasure].noteItems[indexNote].notes.Count; i++)//和弦
         {
             var pitch = NoteMIDIConvert.NoteInfoToMidi(new NoteInfo(selectedMeasures[indexMeasure].noteItems[indexNote].notes[i]));
             if (e.Note == pitch)
             {
                 selectedMeasures[indexMeasure].noteItems[indexNote].noteismatch[i] = true;
-                flag = true;
+                ifMatch = true;
             }
         }
-        if (flag)//跟练音符音高匹配
+        if (ifMatch)//跟练音符音高匹配
         {
             if(!timerState && isStartMeasurePractise)
             {

@@ -68,8 +68,8 @@ public partial class ScorePage
                         int n = indexNote;
                         MainThread.BeginInvokeOnMainThread(() =>
                         {
-                            int MID = jpView.measureList.IndexOf(scoreMeasures[m]);
-                            recordModel.AddNoteSuspend(MID, n);
+                            int mindex = jpView.measureList.IndexOf(scoreMeasures[m]);
+                            recordModel.AddNoteSuspend(mindex, n);
                             scoreMeasures[m].noteItems[n].border.Stroke = noteWaitColor;
                         });
                     }
@@ -98,8 +98,8 @@ public partial class ScorePage
                 {
                     // scoreMeasures can repeat the same measure, for example when a section is
                     // repeated. This maps the entry back to its position on the rendered sheet.
-                    int MID = jpView.measureList.IndexOf(scoreMeasures[iMeasure]);
-                    recordModel.AddMeasureDone(MID);
+                    int mindex = jpView.measureList.IndexOf(scoreMeasures[iMeasure]);
+                    recordModel.AddMeasureDone(mindex);
                     iMeasure++;
                     iNote = 0;
                     //记录乐谱匹配进度

@@ -152,8 +152,8 @@ public partial class ScorePage : ContentPage
     {
         // 视频快进
         ImageButton img = (ImageButton)sender;
-        int a = Convert.ToInt32(img.StyleId);
-        mediaElement.SeekTo(TimeSpan.FromSeconds(Convert.ToDouble(a)));
+        int seconds = Convert.ToInt32(img.StyleId);
+        mediaElement.SeekTo(TimeSpan.FromSeconds(Convert.ToDouble(seconds)));
         if (mediaElement.CurrentState != MediaElementState.Playing)
         {
             mediaElement.Play();
@@ -288,7 +288,7 @@ public partial class ScorePage : ContentPage
     private bool isblindpractice;
     private bool isUnloaded;
     private bool isprivate;
-    private ToneDetectedEventArg isTone;
+    private ToneDetectedEventArg peakTone;
     private ToneDetectedEventArg lastTone;
     private bool getTopTone;
     private int indexduration;
@@ -398,31 +398,31 @@ public partial class ScorePage : ContentPage
                     if(n.notes.Count > 0)
                     {
                         // 和弦情况下，以和弦的最高音作为记录
-                        int index = -1;
+                        int highestPitch = -1;
                         foreach (var item in n.notes)
                         {
                             if (item.Pitch == null)
                             {
                                 continue;
                             }
-                            if (index == -1)
+                            if (highestPitch == -1)
                             {
-                                index = NoteMIDIConvert.NoteInfoToMidi(new NoteInfo(item));
+                                highestPitch = NoteMIDIConvert.NoteInfoToMidi(new NoteInfo(item));
                             }
-                            else if(NoteMIDIConvert.NoteInfoToMidi(new NoteInfo(item)) > index)
+                            else if(NoteMIDIConvert.NoteInfoToMidi(new NoteInfo(item)) > highestPitch)
                             {
-                                index = NoteMIDIConvert.NoteInfoToMidi(new NoteInfo(item));
+                                highestPitch = NoteMIDIConvert.NoteInfoToMidi(new NoteInfo(item));
                             }
                         }
-                        if(index>=0)
+                        if(highestPitch>=0)
                         {
-                            if (dicBlindPracticNotes.Keys.Contains(index))
+                            if (dicBlindPracticNotes.Keys.Contains(highestPitch))
                             {
-                                dicBlindPracticNotes[index]++;
+                                dicBlindPracticNotes[highestPitch]++;
                             }
                             else
                             {
-                                dicBlindPracticNotes.Add(index, 1);
+                                dicBlindPracticNotes.Add(highestPitch, 1);
                             }
                         }
                     }
@@ -609,7 +609,7 @@ public partial class ScorePage : ContentPage
     private System.Timers.Timer? timerTempo;
     private System.Timers.Timer? timerForPra;
 
-    private double isVol = thresholdDB;
+    private double volumeBaseline = thresholdDB;
 
     private bool isStartScorePractise = false;
     private bool isMatch = false;

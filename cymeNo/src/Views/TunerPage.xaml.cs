@@ -37,16 +37,16 @@ public partial class TunerPage : ContentPage
     /// Volume baseline in dB. It starts at noiseThreshold, and the pluck detector moves it down as
     /// a shown note decays.
     /// </summary>
-    double isVol = noiseThreshold;
+    double volumeBaseline = noiseThreshold;
 
     bool isUnloaded = false;
-    ToneDetectedEventArg isTone;
+    ToneDetectedEventArg peakTone;
     ToneDetectedEventArg lastTone;
     bool getTopTone = false;
     private int SelectedTimeLableIndex = -1;
 
     /// <summary>
-    /// This field is read by isVol's initializer, which works only because the field is static. An
+    /// This field is read by volumeBaseline's initializer, which works only because the field is static. An
     /// instance field could not be read there.
     /// </summary>
     private static double noiseThreshold = 50;
@@ -117,7 +117,7 @@ public partial class TunerPage : ContentPage
         // reading is reported only when the same note repeats at a lower volume than the frame
         // before it, so the loudest frame of the attack is held in lastTone and the display waits
         // until the level starts to fall.
-        if (e.VolumeDB > isVol + 2)
+        if (e.VolumeDB > volumeBaseline + 2)
         {
             getTopTone = false;
             // The first loud frame, or a loud frame whose note differs from the one before, is
@@ -132,11 +132,11 @@ public partial class TunerPage : ContentPage
             {
                 if (lastTone.Note == e.Note && e.VolumeDB < lastTone.VolumeDB)
                 {
-                    isTone = lastTone;
+                    peakTone = lastTone;
                     getTopTone = true;
 
                     // The displayed values come from the current, already quieter frame, not from
-                    // the peak frame saved in isTone.
+                    // the peak frame saved in peakTone.
                     dGetFreq = e.PitchFrequence;
                     dIsFreq = e.NoteFrequence;
                     iCents = e.Cents;
@@ -151,13 +151,13 @@ public partial class TunerPage : ContentPage
 
 
         // Once a peak has been shown, the baseline follows the decay downward. For example, after
-        // a peak shown at 70 dB a next frame at 64 dB sets isVol to 64, so a new pluck must pass
+        // a peak shown at 70 dB a next frame at 64 dB sets volumeBaseline to 64, so a new pluck must pass
         // 66 dB to count as loud.
         if (lastTone != null
         && e.VolumeDB < lastTone.VolumeDB
         && getTopTone)
         {
-            isVol = e.VolumeDB;
+            volumeBaseline = e.VolumeDB;
         }
 
         // Every frame that gets past the silence and noise filters becomes lastTone, which is what
@@ -519,8 +519,6 @@ public partial class TunerPage : ContentPage
             string strNoteNeibor0 = Notes.NoteOctaveString(Note0 + 1);
             string strNoteNeibor1 = Notes.NoteOctaveString(Note0 - 1);
             double dNoteValue = Notes.FrequencyFromNote(Note0);
-            double dNoteValue0 = Notes.FrequencyFromNote(Note0 + 1);
-            double dNoteValue1 = Notes.FrequencyFromNote(Note0 - 1);
             clockView.ResetNote(dNoteValue, strNoteOctave, dNoteValue, 0, strNoteNeibor1, strNoteNeibor0);
             return;
         }
@@ -541,13 +539,11 @@ public partial class TunerPage : ContentPage
 
         // The clock centres on the picked string's target with 0 cents until a tone comes in.
         int iNote = tunerList[tunerIndex].TimeLabelInfos[labIndex].MidiNote;
-        string strNoteOctaveNeibor0 = Notes.NoteOctaveString(iNote);
+        string strPickedNoteOctave = Notes.NoteOctaveString(iNote);
         string strNoteNeibor00 = Notes.NoteOctaveString(iNote + 1);
         string strNoteNeibor11 = Notes.NoteOctaveString(iNote - 1);
         double dNoteValue00 = Notes.FrequencyFromNote(iNote);
-        double dNoteValue00_0 = Notes.FrequencyFromNote(iNote + 1);
-        double dNoteValue00_1 = Notes.FrequencyFromNote(iNote - 1);
-        clockView.ResetNote(dNoteValue00, strNoteOctaveNeibor0, dNoteValue00, 0, strNoteNeibor11, strNoteNeibor00);
+        clockView.ResetNote(dNoteValue00, strPickedNoteOctave, dNoteValue00, 0, strNoteNeibor11, strNoteNeibor00);
 
     }
     private void mediaElement_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

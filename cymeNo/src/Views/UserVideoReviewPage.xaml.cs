@@ -442,7 +442,7 @@ public partial class UserVideoReviewPage : ContentPage
             {
                 var p = fm[j].Split("@");
                 listReviewMeasure[j].entertime = Convert.ToDateTime(p[1]);
-                listReviewMeasure[j].duration = Convert.ToInt32(new TimeSpan(Convert.ToDateTime(p[1]).Ticks - UserVideoItem.RecordTime.Ticks).TotalMilliseconds);
+                listReviewMeasure[j].startms = Convert.ToInt32(new TimeSpan(Convert.ToDateTime(p[1]).Ticks - UserVideoItem.RecordTime.Ticks).TotalMilliseconds);
             }
             // 开始练习，将第一个音符背景颜色设置为wait
             ((((jpView.measureList[listReviewMeasure[0].mindex].noteItems[listReviewMeasure[0].listN[0].nindex].border.Content as Grid).Children[0]) as Image)).BackgroundColor = noteWaitColor;
@@ -558,12 +558,12 @@ public partial class UserVideoReviewPage : ContentPage
             // only started while it is idle.
             for (int j = listReviewMeasure.Count - 1; j >= 0; j--)
             {
-                if (e.Position.TotalMilliseconds >= listReviewMeasure[j].duration || 
-                    e.Position.TotalMilliseconds >= listReviewMeasure[j].duration + 50)
+                if (e.Position.TotalMilliseconds >= listReviewMeasure[j].startms || 
+                    e.Position.TotalMilliseconds >= listReviewMeasure[j].startms + 50)
                 {
                     // Restarts the replay only when the position is within one second after the
                     // measure's offset, so position updates outside that window don't restart it.
-                    if (e.Position.TotalMilliseconds < listReviewMeasure[j].duration + 1000)
+                    if (e.Position.TotalMilliseconds < listReviewMeasure[j].startms + 1000)
                     {
                         indexmeasure = j;
                         indexnote = 0;
@@ -701,7 +701,7 @@ public partial class UserVideoReviewPage : ContentPage
         timerForReview.Interval = 60000 / jpView.scoreHeadInfo.scoreTempo / jpView.scoreHeadInfo.scoreDivision / noteProgressTicks;
         // Playback speed is the ratio of chosen tempo to recorded tempo. Example: recorded 80,
         // slider 120 gives 1.5x.
-        mediaElement.Speed = (double)sliderTemple.Value / (double)UserVideoItem.Tempo;
+        mediaElement.Speed = sliderTemple.Value / (double)UserVideoItem.Tempo;
     }
 
     /// <summary>
@@ -766,13 +766,13 @@ public partial class UserVideoReviewPage : ContentPage
         gp11.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
         gp11.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
         Button btncancel = new Button();
-        btncancel.BackgroundColor = Color.FromRgb((float)0.0, 0.592, 0.655);
+        btncancel.BackgroundColor = Color.FromRgb(0.0, 0.592, 0.655);
         btncancel.Text = "取消";
         btncancel.Clicked += BtnCancel_Clicked;
         gp11.Add(btncancel, 0, 0);
 
         Button btnconfirm = new Button();
-        btnconfirm.BackgroundColor = Color.FromRgb((float)0.0, 0.592, 0.655);
+        btnconfirm.BackgroundColor = Color.FromRgb(0.0, 0.592, 0.655);
         btnconfirm.Text = "确认";
         btnconfirm.Clicked += BtnConfirm_Clicked;
         gp11.Add(btnconfirm, 1, 0);

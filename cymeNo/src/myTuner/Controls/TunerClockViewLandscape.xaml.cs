@@ -104,22 +104,22 @@ public partial class TunerClockViewLandscape : ContentView
             Grid.SetColumn(lineDash[i], 1);
 
             var center = 0;
-            double o;
+            double angle0;
             // The two dashed lines sit at -10 and +10 cents, marking the edges of the in-tune
             // zone.
             if (i == 0)
-                o = -10 * angleper;
+                angle0 = -10 * angleper;
             else
-                o = 10 * angleper;
-            var xcd = center + (clockWidth / 2d) * Math.Cos(((90d - o)) * 3.14 / 180);
+                angle0 = 10 * angleper;
+            var xcd = center + (clockWidth / 2d) * Math.Cos(((90d - angle0)) * 3.14 / 180);
             xcd = clockWidth / 2d + xcd;
-            var ycd = 0 + (clockWidth / 2d) * Math.Sin(((90d - o)) * 3.14 / 180);
+            var ycd = 0 + (clockWidth / 2d) * Math.Sin(((90d - angle0)) * 3.14 / 180);
             ycd = clockWidth / 2d - ycd;
  
             lineDash[i].TranslateTo(xcd, ycd, 250);
             lineDash[i].AnchorX = 0;
             lineDash[i].AnchorY = 0;
-            lineDash[i].Rotation = o;
+            lineDash[i].Rotation = angle0;
         }
 
         for (var i = -4; i <= 4; i++)
@@ -141,11 +141,11 @@ public partial class TunerClockViewLandscape : ContentView
             var center = 0;
             // Labels sit 25 units inside the tick radius so they do not overlap the 20-unit major
             // ticks.
-            var o = clockWidth / 2d - 25;
-            double p = ((i) * 10) * angleper;
-            var xcd = center + o * Math.Cos(((90d - p)) * 3.14 / 180);
+            var R = clockWidth / 2d - 25;
+            double angle0 = ((i) * 10) * angleper;
+            var xcd = center + R * Math.Cos(((90d - angle0)) * 3.14 / 180);
             xcd = clockWidth / 2d + xcd;
-            var ycd = 0 + o * Math.Sin(((90d - p)) * 3.14 / 180);
+            var ycd = 0 + R * Math.Sin(((90d - angle0)) * 3.14 / 180);
             ycd = clockWidth / 2d - ycd;
 
             // Offsets of -10 and -2 roughly centre the label text on its computed point.

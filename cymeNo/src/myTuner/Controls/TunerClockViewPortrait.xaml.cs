@@ -29,7 +29,7 @@ public partial class TunerClockViewPortrait : ContentView
 
         // Degrees per cent: 50 cents times 1.8 gives 90 degrees, so -50 to +50 spans a half
         // circle.
-        double diff = 1.8;
+        double angleper = 1.8;
         for (int i = -50; i <= 50; i++)
         {
             Line line = new Line();
@@ -72,7 +72,7 @@ public partial class TunerClockViewPortrait : ContentView
             // Position on a circle of radius R centred at (clockWidth/2, clockWidth/2), with 0
             // cents straight up. Example: i = 50 gives angle 0, so x = clockWidth and y =
             // clockWidth/2.
-            double angle0 = i * diff;
+            double angle0 = i * angleper;
             double angle = 90 - angle0; //逆时针角度
             double x = x0 + R * Math.Cos(angle * 3.14 / 180);
             x = clockWidth / 2 + x;
@@ -109,8 +109,8 @@ public partial class TunerClockViewPortrait : ContentView
             double y0 = 0;
             double R = clockWidth / 2;
             double angle0;
-            if (i == 0) angle0 = -10 * diff;
-            else angle0 = 10 * diff;
+            if (i == 0) angle0 = -10 * angleper;
+            else angle0 = 10 * angleper;
 
             double angle = 90 - angle0; //逆时针角度
             double x = x0 + R * Math.Cos(angle * 3.14 / 180);
@@ -152,7 +152,7 @@ public partial class TunerClockViewPortrait : ContentView
             // Labels sit 25 units inside the ticks so they do not overlap them; the -10/-2 offset
             // roughly centres the text on its point.
             double R = clockWidth / 2 - 25;
-            double angle0 = i * 10 * diff;
+            double angle0 = i * 10 * angleper;
             double angle = 90 - angle0; //逆时针角度
             double x = x0 + R * Math.Cos(angle * 3.14 / 180);
             x = clockWidth / 2 + x;
