@@ -83,8 +83,8 @@ public partial class BooksPage : ContentPage
         {
             return;
         }
-        var books = e.CurrentSelection.FirstOrDefault() as Models.Book;
-        if (books == null)
+        var book = e.CurrentSelection.FirstOrDefault() as Models.Book;
+        if (book == null)
         {
             return;
         }
@@ -95,11 +95,11 @@ public partial class BooksPage : ContentPage
             cvBooks.SelectedItem = null;
             return;
         }
-        scoresViewModel.SearchBookId(books.Id);
+        scoresViewModel.SearchBookId(book.Id);
         Dictionary<string, object> pairs = new()
         {
             { nameof(ScoresViewModel),scoresViewModel },
-            {"BookName",books.BookName }
+            {"BookName",book.BookName }
         };
         Shell.Current.GoToAsync("bookScoresPage", true, pairs);
         // Clearing the selection lets the same book be chosen again.

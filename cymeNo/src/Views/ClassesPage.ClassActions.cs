@@ -36,7 +36,7 @@ public partial class ClassesPage : ContentPage
             },
             Margin = new(10),
         };
-        HorizontalStackLayout className = new HorizontalStackLayout
+        HorizontalStackLayout titleView = new HorizontalStackLayout
         {
             HorizontalOptions=LayoutOptions.Center,
             Margin=new(10),
@@ -45,8 +45,8 @@ public partial class ClassesPage : ContentPage
                 new Label{Text = "班级信息"},
             }
         };
-        Grid.SetRow(className, 0);
-        g.Add(className);
+        Grid.SetRow(titleView, 0);
+        g.Add(titleView);
         ImageButton copyButton = new ImageButton
         {
             WidthRequest = 30,

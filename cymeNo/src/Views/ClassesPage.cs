@@ -161,9 +161,9 @@ public partial class ClassesPage : ContentPage
         popup.Color =
             Color.FromRgb(0, 0.592, 0.655);
         popup.CanBeDismissedByTappingOutsideOfPopup = true;
-        // Eight equal star rows, one per detail line; each ms.Add below puts its line in column 0
+        // Eight equal star rows, one per detail line; each grid.Add below puts its line in column 0
         // at the matching row index 0 to 7.
-        var ms = new Grid()
+        var grid = new Grid()
         {
             RowDefinitions =
             {
@@ -178,7 +178,7 @@ public partial class ClassesPage : ContentPage
             }
         };
 
-        ms.Margin = new Thickness(10);
+        grid.Margin = new Thickness(10);
 
         var horStackLayout1 = new HorizontalStackLayout
         {
@@ -190,7 +190,7 @@ public partial class ClassesPage : ContentPage
             }
         };
 
-        ms.Add(horStackLayout1, 0, 0);
+        grid.Add(horStackLayout1, 0, 0);
 
         //任务名称
         var horStackLayout2 = new HorizontalStackLayout
@@ -204,7 +204,7 @@ public partial class ClassesPage : ContentPage
             }
         };
 
-        ms.Add(horStackLayout2, 0, 1);
+        grid.Add(horStackLayout2, 0, 1);
 
         //老师班级
         var horStackLayout3 = new HorizontalStackLayout
@@ -218,7 +218,7 @@ public partial class ClassesPage : ContentPage
             }
         };
 
-        ms.Add(horStackLayout3, 0, 2);
+        grid.Add(horStackLayout3, 0, 2);
 
         //练习内容
         var horStackLayout4 = new HorizontalStackLayout
@@ -241,7 +241,7 @@ public partial class ClassesPage : ContentPage
             (horStackLayout4.Children[1] as Label).Text = "整谱练习" + e.NeedScores.ToString() + "遍";
         }
 
-        ms.Add(horStackLayout4, 0, 3);
+        grid.Add(horStackLayout4, 0, 3);
 
         //练习模式
         var horStackLayout5 = new HorizontalStackLayout
@@ -265,7 +265,7 @@ public partial class ClassesPage : ContentPage
             (horStackLayout5.Children[1] as Label).Text = "盲奏练习";
         }
 
-        ms.Add(horStackLayout5, 0, 4);
+        grid.Add(horStackLayout5, 0, 4);
 
         //开始时间
         var horStackLayout6 = new HorizontalStackLayout
@@ -278,7 +278,7 @@ public partial class ClassesPage : ContentPage
             }
         };
 
-        ms.Add(horStackLayout6, 0, 5);
+        grid.Add(horStackLayout6, 0, 5);
 
         //结束时间
         var horStackLayout7 = new HorizontalStackLayout
@@ -291,7 +291,7 @@ public partial class ClassesPage : ContentPage
             }
         };
 
-        ms.Add(horStackLayout7, 0, 6);
+        grid.Add(horStackLayout7, 0, 6);
 
         //任务描述
         var horStackLayout8 = new HorizontalStackLayout
@@ -304,10 +304,10 @@ public partial class ClassesPage : ContentPage
             }
         };
 
-        ms.Add(horStackLayout8, 0, 7);
+        grid.Add(horStackLayout8, 0, 7);
 
 
-        popup.Content = ms;
+        popup.Content = grid;
         await this.ShowPopupAsync(popup);
     }
 

@@ -125,9 +125,9 @@ public partial class MainPage : ContentPage
             return;
         }
         SqliteDatabase sqliteDatabase = new SqliteDatabase();
-        var u = await sqliteDatabase.GetAgreementItemAsync();
+        var agreements = await sqliteDatabase.GetAgreementItemAsync();
         // Any saved agreement row counts as consent; its fields are not checked.
-        if (u != null && u.Count > 0)
+        if (agreements != null && agreements.Count > 0)
         {
             Agreemented = true;
             return;
@@ -149,8 +149,7 @@ public partial class MainPage : ContentPage
             Agreement a = new Agreement();
             a.UserAgreement = true;
             a.PrivateAgreement = true;
-            // Each acceptance gets a new random Id, so repeated saves add rows rather than
-            // overwrite one.
+            // Each acceptance gets a new random Id; the save keeps this row alone.
             a.Id = Guid.NewGuid().ToString();
             await sqliteDatabase.SaveAgreementItemAsync(a);
         }

@@ -247,7 +247,7 @@ public partial class MyPage : ContentPage
             new MediaPickerOptions
             {
                 Title = "请选择图片"
-            }); ;
+            });
         if (result == null)
         { return null; }
         if (result.ContentType != "image/png" && result.ContentType != "image/jpeg"

@@ -56,7 +56,7 @@ public partial class PrivateScoresPage : ContentPage
     }
     public async void LoadPrivateScores()
     {
-        if (userViewModel.localUser != null && userViewModel.localUser != null && privateScoresViewModel != null)
+        if (userViewModel.localUser != null && privateScoresViewModel != null)
         {
             await privateScoresViewModel.LoadPrivateScoresID();
             if (privateScoresViewModel.privateScoresID != null)

@@ -89,7 +89,7 @@ public partial class RegisterPage : ContentPage
         string randomString = "";
         for (int i = 0; i < 4; i++)
         {
-            randomString += chars[RandomNumberGenerator.GetInt32(0, chars.Length)]; ;
+            randomString += chars[RandomNumberGenerator.GetInt32(0, chars.Length)];
         }
         return randomString;
     }
@@ -185,7 +185,7 @@ public partial class RegisterPage : ContentPage
             labTip.Text = "请先同意用户协议和隐私协议";
             return;
         }
-        string ext = "";
+        string sex = "";
 
         // ImageUrl stays the local file, so a registration refused by the server uploads it again.
         string imageUrl = ImageUrl;
@@ -206,7 +206,7 @@ public partial class RegisterPage : ContentPage
         user.Name = entryNickName.Text;
         user.ImageUrl = imageUrl;
         user.IsTeacher = switchIsTeacher.IsToggled;
-        user.Sex = ext;
+        user.Sex = sex;
         user.RegisterTime = DateTime.Now;
         user.VipTime = user.RegisterTime;
         labTip.Text = await userViewModel.Register(user);

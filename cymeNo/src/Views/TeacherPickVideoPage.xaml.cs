@@ -19,7 +19,6 @@ public partial class TeacherPickVideoPage : ContentPage
             if (uvm != value)
             {
                 uvm = value;
-                var nop = uvm;
             }
         }
     }
@@ -33,7 +32,6 @@ public partial class TeacherPickVideoPage : ContentPage
             if (uvvm != value)
             {
                 uvvm = value;
-                var nop = uvvm;
             }
         }
     }
@@ -190,12 +188,8 @@ public partial class TeacherPickVideoPage : ContentPage
             if (File.Exists(filePath))
                 File.Delete(filePath);
 
-            FileInfo pfi = new FileInfo(videofile.FullPath);
-
             var changer = new MediaCodecHelper.VideoResolutionChanger(videofile.FullPath, filePath);
             changer.PrepareChangeResolution();
-
-            FileInfo fi = new FileInfo(filePath);
 
             mePickVideo.IsVisible = true;
             mePickVideo.Source = filePath;

@@ -133,7 +133,7 @@ public partial class ToolsPage : ContentPage
         mediaElement.GestureRecognizers.Add(tapRecognizer);// 将TapGestureRecognizer对象添加到mediaElement的GestureRecognizers集合中
 
         // Capture opens once the microphone permission has been answered.
-        CheckAndRequestLocationPermission().ContinueWith(t => MainThread.BeginInvokeOnMainThread(AudioStreamOpen));
+        CheckAndRequestMicrophonePermission().ContinueWith(t => MainThread.BeginInvokeOnMainThread(AudioStreamOpen));
     }
 
     private void TapRecognizer_Tapped(object sender, TappedEventArgs e)
@@ -307,7 +307,7 @@ public partial class ToolsPage : ContentPage
         mediaElement?.Handler?.DisconnectHandler();
     }
 
-    public async Task<PermissionStatus> CheckAndRequestLocationPermission()
+    public async Task<PermissionStatus> CheckAndRequestMicrophonePermission()
     {
         PermissionStatus status = await Permissions.CheckStatusAsync<Permissions.Microphone>();
 
@@ -391,12 +391,6 @@ public partial class ToolsPage : ContentPage
 
         if (isUpdateUI)
         {
-            DateTime ddt = e.DataDateTime;
-            DateTime dt1 = e.DetectDateTime;
-            double d2 = (double)(dt1 - ddt).Milliseconds;
-
-
-            double d = e.VolumeDB;
 
             dGetFreq = e.PitchFrequence;
             dIsFreq = e.NoteFrequence;
@@ -454,8 +448,6 @@ public partial class ToolsPage : ContentPage
         string n01str = Notes.NoteOctaveString(dNote + 1);
         string n02str = Notes.NoteOctaveString(dNote - 1);
 
-        double n01 = Notes.FrequencyFromNote(dNote + 1);
-        double n02 = Notes.FrequencyFromNote(dNote - 1);
         clockView.ResetNote(dGetFreq, getstr, dIsFreq, iCents, n02str, n01str);
     }
 
@@ -494,10 +486,10 @@ public partial class ToolsPage : ContentPage
 
     private async void ImageButtonYQ_Clicked(object sender, EventArgs e)
     {
-        var tt = sender as ImageButton;
+        var button = sender as ImageButton;
         string murl = FtpConstant.FileUrl + "/video/";
 
-        switch (tt.StyleId)
+        switch (button.StyleId)
         {
             case "pipa":
                 murl += "pipa.mp4";
