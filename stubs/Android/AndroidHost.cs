@@ -32,6 +32,7 @@ namespace Android.App
                 SetEssential(typeof(DeviceDisplay), new DeviceScreen());
                 SetEssential(typeof(AppInfo), new DeviceAppInfo(manifest));
                 SetEssential(typeof(MediaPicker), new DeviceMediaPicker());
+                SetEssential(typeof(Screenshot), new DeviceScreenshot());
                 SetEssential(typeof(Clipboard), new DeviceClipboard());
                 SetEssential(typeof(Share), share);
                 SetEssential(typeof(Launcher), share);

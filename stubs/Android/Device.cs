@@ -142,21 +142,22 @@ namespace Android.App
 
     /// <summary>
     /// The device's pickers and camera: nobody is at the screen, so each one comes back cancelled, except
-    /// that a photo picked or taken is the image file CYMENO_PHOTO names, when it is set.
+    /// that a photo picked or taken is the image file CYMENO_PHOTO names, and a video picked the file
+    /// CYMENO_VIDEO names, when they are set.
     /// </summary>
     sealed class DeviceMediaPicker : IMediaPicker
     {
         public bool IsCaptureSupported => true;
-        public Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null) => Task.FromResult(Photo());
+        public Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null) => Task.FromResult(Picked("CYMENO_PHOTO"));
         public Task<List<FileResult>> PickPhotosAsync(MediaPickerOptions options = null) => Task.FromResult(new List<FileResult>());
-        public Task<FileResult> CapturePhotoAsync(MediaPickerOptions options = null) => Task.FromResult(Photo());
-        public Task<FileResult> PickVideoAsync(MediaPickerOptions options = null) => Task.FromResult<FileResult>(null);
+        public Task<FileResult> CapturePhotoAsync(MediaPickerOptions options = null) => Task.FromResult(Picked("CYMENO_PHOTO"));
+        public Task<FileResult> PickVideoAsync(MediaPickerOptions options = null) => Task.FromResult(Picked("CYMENO_VIDEO"));
         public Task<List<FileResult>> PickVideosAsync(MediaPickerOptions options = null) => Task.FromResult(new List<FileResult>());
         public Task<FileResult> CaptureVideoAsync(MediaPickerOptions options = null) => Task.FromResult<FileResult>(null);
 
-        static FileResult Photo()
+        static FileResult Picked(string setting)
         {
-            string path = Environment.GetEnvironmentVariable("CYMENO_PHOTO");
+            string path = Environment.GetEnvironmentVariable(setting);
             if (string.IsNullOrEmpty(path))
                 return null;
             string type = Path.GetExtension(path).ToLowerInvariant() switch
@@ -166,10 +167,33 @@ namespace Android.App
                 ".gif" => "image/gif",
                 ".bmp" => "image/bmp",
                 ".webp" => "image/webp",
+                ".mp4" => "video/mp4",
                 _ => "application/octet-stream",
             };
             return new FileResult(Path.GetFullPath(path), type);
         }
+    }
+
+    /// <summary>A screenshot: nothing is rendered here, so each capture is a blank PNG of the display's size.</summary>
+    sealed class DeviceScreenshot : IScreenshot, IScreenshotResult
+    {
+        public bool IsCaptureSupported => true;
+        public int Width => (int)DeviceDisplay.Current.MainDisplayInfo.Width;
+        public int Height => (int)DeviceDisplay.Current.MainDisplayInfo.Height;
+
+        public Task<IScreenshotResult> CaptureAsync() => Task.FromResult<IScreenshotResult>(this);
+
+        public Task<Stream> OpenReadAsync(ScreenshotFormat format = ScreenshotFormat.Png, int quality = 100)
+        {
+            using var bitmap = new SkiaSharp.SKBitmap(Width, Height);
+            bitmap.Erase(SkiaSharp.SKColors.White);
+            using var image = SkiaSharp.SKImage.FromBitmap(bitmap);
+            using var data = image.Encode(SkiaSharp.SKEncodedImageFormat.Png, quality);
+            return Task.FromResult<Stream>(new MemoryStream(data.ToArray()));
+        }
+
+        // Not called by the app.
+        public Task CopyToAsync(Stream destination, ScreenshotFormat format = ScreenshotFormat.Png, int quality = 100) => throw new NotSupportedException();
     }
 
     sealed class DeviceClipboard : IClipboard

@@ -507,13 +507,55 @@ public class HomeAndVideoTests
         Assert.Contains("30秒", texts);
         Assert.Equal("", await OnMain(() => page.FindByName<Label>("labTip").Text ?? ""));
         Assert.False(await OnMain(() => page.ToolbarItems.Contains(page.FindByName<ToolbarItem>("toolBarAdd"))));
+    }
 
-        // A teacher's page keeps its add button, which opens the page to pick and import a video.
+    [Fact]
+    public async Task Teacher_ImportsAVideo_FromMyVideosAdd_RefusingOneThatIsNotMp4()
+    {
+        // A teacher's 我的视频 keeps its add button, which opens the page to pick and import a video.
         var (teacherPage, _) = await MyVideos(await NewUser(true, "韩老师"), 0);
         var add = await OnMain(() => teacherPage.FindByName<ToolbarItem>("toolBarAdd"));
         Assert.Contains(add, await OnMain(() => teacherPage.ToolbarItems.ToList()));
         await Run(() => ((IMenuItemController)add).Activate());
         await Until(() => Current is TeacherPickVideoPage);
+        var page = await OnMain(() => Current);
+        string erhu = Path.Combine(CymenoServer.StandInServer.ProjectDir(), "seed", "files", "video", "erhu.mp4");
+        string copy = Path.Combine(FileSystem.Current.CacheDirectory, "tvideo.mp4");
+        try
+        {
+            // A file that is not an MP4 is refused, and 导入 then still asks for a video.
+            string text = Path.Combine(Path.GetTempPath(), $"cymeno-{Guid.NewGuid():N}.txt");
+            File.WriteAllText(text, "不是视频");
+            Environment.SetEnvironmentVariable("CYMENO_VIDEO", text);
+            AndroidHost.TakeAlerts();
+            await Run(() => page.FindByName<Button>("btnSelectVideo").SendClicked());
+            await Until(() => AndroidHost.TakeAlerts().Contains("视频类型错误: 请选择新的视频"), "type refused");
+            await Run(() => page.FindByName<Button>("btnImport").SendClicked());
+            await Until(() => AndroidHost.TakeAlerts().Contains("提示: 请先选择视频"), "video asked for");
+            Assert.Null(await OnMain(() => page.FindByName<Entry>("entrySelectedVideo").Text));
+
+            // An MP4 is previewed from its copy in the cache.
+            Environment.SetEnvironmentVariable("CYMENO_VIDEO", erhu);
+            await Run(() => page.FindByName<Button>("btnSelectVideo").SendClicked());
+            await Until(() => page.FindByName<Entry>("entrySelectedVideo").Text == copy, "video previewed");
+            Assert.Equal(copy, await OnMain(() => page.FindByName<CommunityToolkit.Maui.Views.MediaElement>("mePickVideo").Source?.ToString()));
+
+            // With a score and a tempo, 导入 writes the compressed copy over the preview and clears its tip.
+            File.WriteAllText(copy, "");
+            await Run(() => page.FindByName<Button>("btnSelectScore").SendClicked());
+            await Until(() => Current is ScoresPage && (((ScoresViewModel)Current.BindingContext).Scores?.Count ?? 0) > 0);
+            await Run(() => { var cv = Current.FindByName<CollectionView>("cvScores"); TapRow(cv, ((IList<Score>)cv.ItemsSource).Single(x => x.Id == "score-twinkle")); });
+            await Until(() => Current == page && page.FindByName<Entry>("entrySelectedScore").Text == "小星星", "score picked");
+            await Run(() => page.FindByName<Slider>("sliderTempo").Value = 96);
+            Assert.Equal("96", await OnMain(() => page.FindByName<Entry>("entryTempo").Text));
+            await Run(() => page.FindByName<Button>("btnImport").SendClicked());
+            await Until(() => page.FindByName<Image>("imgPickVideo").Source != null && page.FindByName<Label>("labTip").Text == "", "imported");
+            Assert.Equal(File.ReadAllBytes(erhu), File.ReadAllBytes(copy));
+            Assert.Equal((copy, false), await OnMain(() => (page.FindByName<Entry>("entrySelectedVideo").Text, page.FindByName<ActivityIndicator>("acInd").IsRunning)));
+            Assert.Empty(AndroidHost.TakeAlerts());
+            Assert.Empty(AndroidHost.TakeCrashes());
+        }
+        finally { Environment.SetEnvironmentVariable("CYMENO_VIDEO", null); }
         await GoTo("//MainPage");
     }
 
