@@ -130,20 +130,30 @@ public class ClassesPagesTests
     {
         var (teacher, student, classItem, mission) = await ServiceTests.ClassWithMission();
         await Practised(student, 2, mission);
+        // A second mission, that nobody has practised: 欢乐颂 once.
+        var ode = await new MissionService().CreateMission(new Mission { Name = "欢乐颂", TeacherId = teacher.Id, ClassId = classItem.Id, ScoreId = "score-ode", Tempo = 100,
+            NeedUsers = student.Id, NeedMeasures = "", NeedScores = 1, NeedNotes = "", CreateTime = DateTime.Now.AddMinutes(-1), EndTime = DateTime.Now.AddDays(7) });
         var page = await SignIn(teacher);
+        await Until(() => Items<Mission>(Field<ListView>(page, "listViewMission").ItemsSource).Count == 2, "missions shown");
+        Task Pick(Mission picked) => OnMain(() => Field<ListView>(page, "listViewMission").SelectedItem = Items<Mission>(Field<ListView>(page, "listViewMission").ItemsSource).Single(m => m.Id == picked.Id));
+        await Pick(mission);
         await Until(() => Items<User>(Members(page).ItemsSource).Any(u => u.MissionTimes == "1/2"), "members with progress");
         var (classes, missions, members, buttons) = await Shown(page);
         Assert.Equal(classItem.Id, Assert.Single(classes).Id);
-        Assert.Equal((mission.Id, "进行中"), (Assert.Single(missions).Id, missions[0].MissionState));
+        Assert.Equal("进行中", missions.Single(m => m.Id == mission.Id).MissionState);
         var member = Assert.Single(members);
         Assert.Equal((student.Id, 5, 2, "50%"), (member.Id, member.Stars, member.SpendMin, member.Percent));
         Assert.Equal(new[] { true, true, true, true, false }, buttons);
+        // The mission without records shows its own target, not the count of the mission picked before.
+        await Pick(ode);
+        await Until(() => Items<User>(Members(page).ItemsSource).Single().MissionTimes == "0/1", "no progress on the second mission");
+        Assert.Equal("0%", await OnMain(() => Items<User>(Members(page).ItemsSource).Single().Percent));
 
         page = await SignIn(student);
         await UntilMembers(page, 1);
         (classes, missions, _, buttons) = await Shown(page);
         Assert.Equal((classItem.Id, "李老师"), (Assert.Single(classes).Id, classes[0].TeacherName));
-        Assert.Equal(mission.Id, Assert.Single(missions).Id);
+        Assert.Equal(new[] { mission.Id, ode.Id }.Order(), missions.Select(m => m.Id).Order());
         Assert.Equal(new[] { false, false, false, false, true }, buttons);
         Assert.True(await OnMain(() => Field<ListView>(page, "listViewMission").IsVisible && !Field<Label>(page, "labMissionTip").IsVisible));
     }

@@ -227,14 +227,13 @@ namespace cymeNo.ViewModels
             record.MissionId = selectedMission.Id;
 
             List<RecordItem> records = await recordService.GetClassMissionUserRecords(record);
-            // Every pupil is reset to 0 before the results are checked, so a failed or empty
-            // response leaves the whole class at 0.
+            // Every pupil is reset to 0 before the results are checked, and a failed response counts
+            // as no records, so a failed or empty response shows the whole class at 0 of the target.
             foreach(User user in ClassUsers)
             {
                 user.Progress = 0;
             }
-            if (records == null || records.Count == 0) return;
-            if (!recordService.responseInfo.IsSuccess) return;
+            if (records == null || !recordService.responseInfo.IsSuccess) records = new List<RecordItem>();
 
             // There are three modes. If NeedNotes is empty and NeedScores is 0, progress counts
             // named measures. If NeedNotes is empty and NeedScores is above 0, it counts the score
