@@ -185,11 +185,13 @@ namespace Android.App
 
         public Task<Stream> OpenReadAsync(ScreenshotFormat format = ScreenshotFormat.Png, int quality = 100)
         {
-            using var bitmap = new SkiaSharp.SKBitmap(Width, Height);
+            var bitmap = new SkiaSharp.SKBitmap(Width, Height);
             bitmap.Erase(SkiaSharp.SKColors.White);
-            using var image = SkiaSharp.SKImage.FromBitmap(bitmap);
-            using var data = image.Encode(SkiaSharp.SKEncodedImageFormat.Png, quality);
-            return Task.FromResult<Stream>(new MemoryStream(data.ToArray()));
+            using var blank = new DevicePhoto(bitmap);
+            var png = new MemoryStream();
+            blank.Save(png);
+            png.Position = 0;
+            return Task.FromResult<Stream>(png);
         }
 
         // Not called by the app.

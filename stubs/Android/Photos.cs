@@ -13,7 +13,7 @@ namespace Android.App
     {
         readonly SKBitmap bitmap;
 
-        DevicePhoto(SKBitmap bitmap) => this.bitmap = bitmap;
+        internal DevicePhoto(SKBitmap bitmap) => this.bitmap = bitmap;
 
         public static void Install()
         {

@@ -410,13 +410,13 @@ public class HomeAndVideoTests
         await GoTo("//MainPage");
     }
 
-    /// <summary>On CreateMissionPage: 琴谱 + opens the score library in pick mode; the tapped score comes back and its measures show.</summary>
-    static async Task PickScore(Page page, string scoreId)
+    /// <summary>琴谱 + opens the score library in pick mode; the tapped score comes back, and the page holds it once picked holds (on CreateMissionPage, untold: its measures show).</summary>
+    static async Task PickScore(Page page, string scoreId, Func<bool> picked = null)
     {
         await Run(() => page.FindByName<Button>("btnSelectScore").SendClicked());
         await Until(() => Current is ScoresPage && (((ScoresViewModel)Current.BindingContext).Scores?.Count ?? 0) > 0);
         await Run(() => { var cv = Current.FindByName<CollectionView>("cvScores"); TapRow(cv, ((IList<Score>)cv.ItemsSource).Single(x => x.Id == scoreId)); });
-        await Until(() => Current == page && ((CreateMissionViewModel)page.BindingContext).JPViewModel != null);
+        await Until(() => Current == page && (picked ?? (() => ((CreateMissionViewModel)page.BindingContext).JPViewModel != null))(), "score picked");
     }
 
     [Fact]
@@ -542,10 +542,7 @@ public class HomeAndVideoTests
 
             // With a score and a tempo, 导入 writes the compressed copy over the preview and clears its tip.
             File.WriteAllText(copy, "");
-            await Run(() => page.FindByName<Button>("btnSelectScore").SendClicked());
-            await Until(() => Current is ScoresPage && (((ScoresViewModel)Current.BindingContext).Scores?.Count ?? 0) > 0);
-            await Run(() => { var cv = Current.FindByName<CollectionView>("cvScores"); TapRow(cv, ((IList<Score>)cv.ItemsSource).Single(x => x.Id == "score-twinkle")); });
-            await Until(() => Current == page && page.FindByName<Entry>("entrySelectedScore").Text == "小星星", "score picked");
+            await PickScore(page, "score-twinkle", () => page.FindByName<Entry>("entrySelectedScore").Text == "小星星");
             await Run(() => page.FindByName<Slider>("sliderTempo").Value = 96);
             Assert.Equal("96", await OnMain(() => page.FindByName<Entry>("entryTempo").Text));
             await Run(() => page.FindByName<Button>("btnImport").SendClicked());
